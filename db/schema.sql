@@ -81,3 +81,4 @@ INSERT INTO zyuserdict.org_dict VALUES (1, '南苑街道社区卫生服务中心
 INSERT INTO zyuserdict.org_dict VALUES (2, '吉庆社区卫生服务站', '3201050101', 2);
 INSERT INTO zyuserdict.staff_dict VALUES (1001, '张医生', 1, 3);
 INSERT INTO zyuserdict.staff_dict VALUES (1002, '李护士', 1, 4);
+CREATE SEQUENCE IF NOT EXISTS zyhygiene.HYGIENE_SICK_ARCHIVE_NO_SEQ;
