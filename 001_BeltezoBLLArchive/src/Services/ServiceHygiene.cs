@@ -1,0 +1,8 @@
+using Beltezo.FrameWork.Database;
+
+namespace Beltezo.BLL.Archive.Services
+{
+    public partial class ServiceHygiene : ServiceBase
+    {
+    }
+}
