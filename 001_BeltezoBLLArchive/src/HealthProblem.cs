@@ -4,12 +4,8 @@ using Beltezo.DAL.Archive;
 using Beltezo.FrameWork;
 using Beltezo.FrameWork.Database;
 using System.Xml.Linq;
-using Beltezo.DAL.Common.Temp;
 using Beltezo.FrameWork.XML;
 using Beltezo.BLL.Common.Utility;
-using Beltezo.Model.Common;
-using Beltezo.Model;
-using Beltezo.DAL.Common.Dictionary;
 
 namespace Beltezo.BLL.Archive
 {
