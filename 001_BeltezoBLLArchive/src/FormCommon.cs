@@ -12,11 +12,9 @@ using Beltezo.BLL.Common.ServiceCommon;
 using Beltezo.DAL.Common.UtilityCommon;
 using Beltezo.DAL.TrustHis.Common;
 using Beltezo.FrameWork.Database;
-using Beltezo.FrameWork.IException;
 using Beltezo.FrameWork.XML;
 using Beltezo.IBLL.Archive;
 using Beltezo.IBLL.Form;
-using Beltezo.IBLL.TrustHis.Sick;
 using Beltezo.FrameWork;
 
 using System.Data.OracleClient;
@@ -24,7 +22,7 @@ using Newtonsoft.Json;
 
 namespace Beltezo.BLL.Archive
 {
-    public class FormCommon : ServiceBase, IFormCommon   
+    public partial class FormCommon : ServiceBase, IFormCommon   
     {
 
         /// <summary>
@@ -95,7 +93,7 @@ namespace Beltezo.BLL.Archive
         {
             try
             {
-                ServiceCommon.Utility utility = new ServiceCommon.Utility();
+                Common.ServiceCommon.Utility utility = new Common.ServiceCommon.Utility();
 
                 string fromXsl = utility.GetBillXsl(orgID, billName);
                 string formXmlDoc = GetSickFormXmlDoc(orgID, id, 0, formName, "");
@@ -125,7 +123,7 @@ namespace Beltezo.BLL.Archive
             try
             {
                 Dictionary<string, string> con = JsonConvert.DeserializeObject<Dictionary<string, string>>(condition);
-                ServiceCommon.Utility utility = new ServiceCommon.Utility();
+                Common.ServiceCommon.Utility utility = new Common.ServiceCommon.Utility();
 
                 string fromXsl = utility.GetBillXsl(orgID, billName);
                 DataTable dtSource = utility.GetBillData(orgID, billName, con);
@@ -169,7 +167,7 @@ namespace Beltezo.BLL.Archive
         {
             try
             {
-                ServiceCommon.Utility utility = new ServiceCommon.Utility();
+                Common.ServiceCommon.Utility utility = new Common.ServiceCommon.Utility();
 
                 string fromXsl = utility.GetBillXsl(orgID, billName);
                 string formXmlDoc = GetSickFormXmlDoc(orgID, id, 0, formName, "");
@@ -179,7 +177,7 @@ namespace Beltezo.BLL.Archive
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.LoadXml(formXmlDoc);
 
-                ServiceCommon.Utility serverUtility = new ServiceCommon.Utility();
+                Common.ServiceCommon.Utility serverUtility = new Common.ServiceCommon.Utility();
                 if (printType == 1 || printType == 3) //中文和无模具模式
                 {
                     //省
@@ -829,7 +827,7 @@ namespace Beltezo.BLL.Archive
 
                 if (!editRight)
                 {
-                    ServiceCommon.Utility utility = new ServiceCommon.Utility();
+                    Common.ServiceCommon.Utility utility = new Common.ServiceCommon.Utility();
                     if (editFlag == 3)
                     {
                         editRight = utility.GetDataAllowFlagByFunction(orgID, userInfoXml);
@@ -1112,7 +1110,7 @@ namespace Beltezo.BLL.Archive
         {
             try
             {
-                ServiceCommon.Utility utility = new ServiceCommon.Utility();
+                Common.ServiceCommon.Utility utility = new Common.ServiceCommon.Utility();
 
                 string fromXsl = utility.GetBillXsl(orgID, billName);
                 printHtml = utility.GetXslToHtml(fromXsl, xml);

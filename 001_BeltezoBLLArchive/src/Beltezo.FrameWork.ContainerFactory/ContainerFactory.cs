@@ -1,3 +1,5 @@
+using Beltezo.BLL.Archive;
+using Beltezo.IBLL.Form;
 using Unity;
 
 namespace Beltezo.FrameWork.ContainerFactory
@@ -9,6 +11,7 @@ namespace Beltezo.FrameWork.ContainerFactory
 
         private static IUnityContainer Register(IUnityContainer container)
         {
+            container.RegisterType<IFormHelper, FormCommon>();
             return container;
         }
 
