@@ -21,10 +21,9 @@ namespace Beltezo.Tests
         public ClientFollowUpServiceTests()
         {
             foreach (string table in new[] { "zyhygiene.hygiene_sick_followup_record", "zyhygiene.hygiene_mental_followup_record",
-                "zyhygiene.hygiene_sick_medical_record", "zyhygiene.hygiene_problem_master", "zyhygiene.hygiene_sick_archive_record", "zydisp.recipe_master_record" })
+                "zyhygiene.hygiene_sick_medical_record", "zyhygiene.hygiene_problem_master", "zyhygiene.hygiene_sick_archive_record", "zydisp.all_recipe_view" })
                 Db.Execute("DELETE FROM " + table + " WHERE ORG_ID = :org", "org", Org);
             Db.Execute("DELETE FROM zyhygiene.hygiene_problem_flow_detail WHERE PROBLEM_NO BETWEEN 919000 AND 919999");
-            Db.Execute("DELETE FROM zydisp.recipe_detail_record WHERE RECIPE_NO BETWEEN 919000 AND 919999");
             Db.Execute("INSERT IGNORE INTO zyuserdict.org_dict (ORG_ID, ORG_NAME, ZONE_CODE) VALUES (919, '测试中心', '3209190101')");
         }
 
@@ -120,11 +119,10 @@ namespace Beltezo.Tests
         [Fact]
         public void PrescriptionsFillTheGridTheFollowUpAndTheSoapNote()
         {
-            Db.Execute("INSERT INTO zydisp.recipe_master_record (RECIPE_NO, ORG_ID, SICK_ID, VISIT_NO, APPLY_TIME, APPLY_OPERATOR, DIAGNOSE_NAME) VALUES"
-                + " (919001, 919, 919005, 1, :old, 1002, '高血压'), (919002, 919, 919005, 2, :now, 1001, '糖尿病')", "old", DateTime.Today.AddDays(-30), "now", DateTime.Today);
-            Db.Execute("INSERT INTO zydisp.recipe_detail_record (RECIPE_NO, ROW_ID, PHYSIC_FLAG, CLASS_NAME, ITEM_CODE, ITEM_NAME, ITEM_QUANTITY, ITEM_UNIT, FREQUENCY, DAY_COUNT, \"USAGE\") VALUES"
-                + " (919001, 1, 1, '西药', 11, '硝苯地平', 1, '盒', 'qd', 30, '口服'), (919002, 1, 1, '胰岛素', 12, '门冬胰岛素', 1, '支', 'tid', 30, '皮下注射'),"
-                + " (919002, 2, 1, '西药', 13, '二甲双胍', 2, '盒', 'bid', 30, '口服'), (919002, 3, 0, '检查', 14, '血糖测定', 1, '次', null, null, null)");
+            Db.Execute("INSERT INTO zydisp.all_recipe_view (RECIPE_NO, ROW_ID, ORG_ID, SICK_ID, VISIT_NO, APPLY_TIME, APPLY_OPERATOR, PHYSIC_FLAG, CLASS_NAME, ITEM_CODE,"
+                + " ITEM_NAME, FREQUENCY, \"USAGE\") VALUES (919001, 1, 919, 919005, 1, :old, 1002, 1, '西药', 11, '硝苯地平', 'qd', '口服'),"
+                + " (919002, 1, 919, 919005, 2, :now, 1001, 1, '胰岛素', 12, '门冬胰岛素', 'tid', '皮下注射'), (919002, 2, 919, 919005, 2, :now, 1001, 1, '西药', 13, '二甲双胍', 'bid', '口服'),"
+                + " (919002, 3, 919, 919005, 2, :now, 1001, 0, '检查', 14, '血糖测定', null, null)", "old", DateTime.Today.AddDays(-30), "now", DateTime.Today);
 
             string output = null;
             DataTable grid = _service.GetRecipeDetailByMasterNo(919002, ref output).Tables[0];

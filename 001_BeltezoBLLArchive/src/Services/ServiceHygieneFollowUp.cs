@@ -117,11 +117,10 @@ namespace Beltezo.BLL.Archive.Services
         /// </summary>
         public DataSet GetSickPhysicInfo(double orgID, double sickID)
         {
-            DataSet ds = HygieneQuery.DataSetOf(HygieneDB.Select("SELECT M.APPLY_OPERATOR, D.CLASS_NAME, D.ITEM_CODE, D.ITEM_NAME, D.PHYSIC_DOSE, D.PHYSIC_DOSE_UNIT, D.FREQUENCY"
-                + " FROM zydisp.all_recipe_view M JOIN zydisp.recipe_detail_record D ON D.RECIPE_NO = M.RECIPE_NO"
-                + " WHERE M.ORG_ID = :org AND M.SICK_ID = :sick AND D.PHYSIC_FLAG = 1 AND M.VISIT_NO ="
+            DataSet ds = HygieneQuery.DataSetOf(HygieneDB.Select("SELECT D.APPLY_OPERATOR, D.CLASS_NAME, D.ITEM_CODE, D.ITEM_NAME, D.PHYSIC_DOSE, D.PHYSIC_DOSE_UNIT, D.FREQUENCY"
+                + " FROM zydisp.all_recipe_view D WHERE D.ORG_ID = :org AND D.SICK_ID = :sick AND D.PHYSIC_FLAG = 1 AND D.VISIT_NO ="
                 + " (SELECT V.VISIT_NO FROM zydisp.all_recipe_view V WHERE V.ORG_ID = :org AND V.SICK_ID = :sick ORDER BY V.APPLY_TIME DESC LIMIT 1)"
-                + " ORDER BY M.RECIPE_NO, D.ROW_ID", "org", orgID, "sick", sickID));
+                + " ORDER BY D.RECIPE_NO, D.ROW_ID", "org", orgID, "sick", sickID));
             DataTable flow = HygieneDB.Select("SELECT F.* FROM zyhygiene.hygiene_problem_flow_detail F JOIN zyhygiene.hygiene_problem_master P ON P.PROBLEM_NO = F.PROBLEM_NO"
                 + " WHERE P.SICK_ID = :sick ORDER BY F.ARCHIVE_TIME DESC LIMIT 1", "sick", sickID);
             flow.TableName = "zyhygiene.hygiene_problem_flow_detail";
@@ -135,8 +134,7 @@ namespace Beltezo.BLL.Archive.Services
         public DataSet GetSickPhysicUsedInfo(double orgID, double sickID, double visitNo, int physicFlag)
         {
             return HygieneQuery.DataSetOf(HygieneDB.Select("SELECT D.ITEM_NAME, D.ITEM_SPEC, D.ITEM_QUANTITY, D.ITEM_UNIT ITEM_UNIT_NAME, D.FREQUENCY FREQUENCY_NAME, D.DAY_COUNT, D.\"USAGE\" USAGE_NAME"
-                + " FROM zydisp.all_recipe_view M JOIN zydisp.recipe_detail_record D ON D.RECIPE_NO = M.RECIPE_NO"
-                + " WHERE M.ORG_ID = :org AND M.SICK_ID = :sick AND M.VISIT_NO = :visit AND D.PHYSIC_FLAG = :flag ORDER BY M.APPLY_TIME, M.RECIPE_NO, D.ROW_ID",
+                + " FROM zydisp.all_recipe_view D WHERE D.ORG_ID = :org AND D.SICK_ID = :sick AND D.VISIT_NO = :visit AND D.PHYSIC_FLAG = :flag ORDER BY D.RECIPE_NO, D.ROW_ID",
                 "org", orgID, "sick", sickID, "visit", visitNo, "flag", physicFlag));
         }
 
@@ -278,11 +276,10 @@ namespace Beltezo.BLL.Archive.Services
         public DataSet GetRecipeDetailByMasterNo(double recipeNo, ref string outputXml)
         {
             return HygieneQuery.Answer(null, ref outputXml, q => HygieneQuery.DataSetOf(HygieneDB.Select(
-                "SELECT M.DIAGNOSE_NAME, M.APPLY_TIME, D.ITEM_NAME, D.ITEM_SPEC, D.ITEM_PRICE, D.ITEM_QUANTITY, D.ITEM_UNIT, D.COST, D.CHARGE, D.SUBJECT_CLASS,"
+                "SELECT D.DIAGNOSE_NAME, D.APPLY_TIME, D.ITEM_NAME, D.ITEM_SPEC, D.ITEM_PRICE, D.ITEM_QUANTITY, D.ITEM_UNIT, D.COST, D.CHARGE, D.SUBJECT_CLASS,"
                 + " D.PHYSIC_DOSE, D.PHYSIC_DOSE_UNIT, D.FREQUENCY, D.DAY_COUNT, D.\"USAGE\", D.PHYSIC_AMOUNT, D.PHYSIC_AMOUNT_UNIT, D.APPLY_QUANTITY,"
-                + " D.HERB_USE_METHOD, D.HERB_FRY_TYPE, D.HERB_FRY_METHOD, D.REMARK, M.REMARK MASTER_REMARK, D.RECIPE_NO, D.ROW_ID, M.VISIT_NO, O.ORG_NAME"
-                + " FROM zydisp.all_recipe_view M JOIN zydisp.recipe_detail_record D ON D.RECIPE_NO = M.RECIPE_NO LEFT JOIN zyuserdict.org_dict O ON O.ORG_ID = M.ORG_ID"
-                + " WHERE M.RECIPE_NO = :no ORDER BY D.ROW_ID", "no", recipeNo)));
+                + " D.HERB_USE_METHOD, D.HERB_FRY_TYPE, D.HERB_FRY_METHOD, D.REMARK, D.MASTER_REMARK, D.RECIPE_NO, D.ROW_ID, D.VISIT_NO, O.ORG_NAME"
+                + " FROM zydisp.all_recipe_view D LEFT JOIN zyuserdict.org_dict O ON O.ORG_ID = D.ORG_ID WHERE D.RECIPE_NO = :no ORDER BY D.ROW_ID", "no", recipeNo)));
         }
 
         #endregion
