@@ -36,7 +36,7 @@ public class HealthProblemTests
     public void FollowUpDefaults_NewFollowUpTakesLastRecordDiagnosisAndFourDrugs()
     {
         long sick = NewId(), visit = NewId();
-        Db.Execute("INSERT INTO zyhygiene.hygiene_sick_followup_record (FOLLOWUP_NO, SICK_ID, FOLLOWUP_TIME, WEIGHT, SALT_SITUATION) VALUES (:n, :s, SYSDATE - 30, 70.5, 2)", "n", NewId(), "s", sick);
+        Db.Execute("INSERT INTO zyhygiene.hygiene_sick_followup_record (FOLLOWUP_NO, SICK_ID, FOLLOWUP_TIME, WEIGHT, SALT_SITUATION) VALUES (:n, :s, SYSDATE - INTERVAL 30 DAY, 70.5, 2)", "n", NewId(), "s", sick);
         Visit(1, visit, sick, "无明显不适；", ("a", 0), ("b", 0), ("c", 1), ("d", 0), ("e", 0));
 
         DataRow row = Defaults(1, visit, sick, 1);
