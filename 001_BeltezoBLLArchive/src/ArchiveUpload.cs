@@ -8,7 +8,6 @@ using System.Data;
 using System.Collections;
 using Beltezo.FrameWork.Database;
 using Beltezo.BLL.Common;
-using Beltezo.Data;
 using Beltezo.IBLL.Form;
 using Beltezo.IBLL.Extern.CitizenHealth;
 using System.Data.OracleClient;
@@ -19,7 +18,6 @@ using System.IO;
 using System.Threading;
 using Microsoft.Practices.Unity;
 using Beltezo.FrameWork.ContainerFactory;
-using Beltezo.FrameWork.Log;
 
 namespace Beltezo.BLL.Archive
 {
@@ -138,7 +136,7 @@ namespace Beltezo.BLL.Archive
                 string uploadData = string.Empty;
                 try
                 {
-                    string xmlUpload = Utility.Utility.GetSysParameterValue(_org_id, "upload_health_Hygiene");
+                    string xmlUpload = Common.Utility.Utility.GetSysParameterValue(_org_id, "upload_health_Hygiene");
                     
                     if (xmlUpload.Trim().Length > 0)
                     {
@@ -232,7 +230,7 @@ namespace Beltezo.BLL.Archive
                 }
                 else
                 {
-                    this.SetUploadLog(_org_id, _sick_id, 1, 1, _operator_id, "上传成功", "健康卡号：" + sickSSID);
+                    this.SetUploadLog(_org_id, _sick_id, 1, 1, _operator_id, "上传成功", sickSSID);
                 }
             }
             catch (Exception)
@@ -279,7 +277,7 @@ namespace Beltezo.BLL.Archive
                     DataTable dtHealthInfo = bllMethod.GetHealthInfoMatch(org_id, sick_name.Trim(), identity_card_no.Trim(), null, null, null, null);
                     if (dtHealthInfo != null && dtHealthInfo.Rows.Count > 0)
                     {
-                        health_card = dtHealthInfo.Rows[0]["HEALTH_CARD_NO"].ToString();
+                        health_card = dtHealthInfo.Rows[0]["ssid"].ToString();
                     }
                     else//创建市民健康卡
                     {
@@ -1007,7 +1005,7 @@ namespace Beltezo.BLL.Archive
                         }
                     }
 
-                    string xmlUpload = Utility.Utility.GetSysParameterValue(_org_id, "upload_health_Hygiene");
+                    string xmlUpload = Common.Utility.Utility.GetSysParameterValue(_org_id, "upload_health_Hygiene");
                     if (xmlUpload.Trim().Length > 0)
                     {
                          XmlDocument pXmlDoc = new XmlDocument();

@@ -3,7 +3,6 @@ using System.Data;
 using System.Threading;
 using Beltezo.BLL.Common.Utility;
 using Beltezo.DAL.Archive;
-using Beltezo.DAL.Common.Utility;
 using Beltezo.FrameWork;
 
 

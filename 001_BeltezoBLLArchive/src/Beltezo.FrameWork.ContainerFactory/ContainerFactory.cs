@@ -9,6 +9,7 @@ namespace Beltezo.FrameWork.ContainerFactory
 
         private static IUnityContainer Register(IUnityContainer container)
         {
+            container.RegisterFactory<Beltezo.IBLL.Extern.CitizenHealth.ICitizenHealthMethod>(c => ReflectionFactory.CreateClassByName("Beltezo.BLL.Extern.CitizenHealth.CitizenHealthMethod", "Beltezo.BLL.Extern"));
             return container;
         }
 
