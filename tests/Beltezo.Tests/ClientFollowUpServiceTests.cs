@@ -1,9 +1,12 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Beltezo.BLL.Archive.Services;
+using Beltezo.BLL.Archive;
 using Beltezo.FrameWork.Database;
+using Beltezo.Stubs;
 using Xunit;
 
 namespace Beltezo.Tests
@@ -24,6 +27,9 @@ namespace Beltezo.Tests
                 "zyhygiene.hygiene_sick_medical_record", "zyhygiene.hygiene_problem_master", "zyhygiene.hygiene_sick_archive_record", "zydisp.all_recipe_view" })
                 Db.Execute("DELETE FROM " + table + " WHERE ORG_ID = :org", "org", Org);
             Db.Execute("DELETE FROM zyhygiene.hygiene_problem_flow_detail WHERE PROBLEM_NO BETWEEN 919000 AND 919999");
+            Db.Execute("DELETE FROM zysick.sick_info_record WHERE SICK_ID BETWEEN 919000 AND 919999");
+            Db.Execute("DELETE FROM zyhygiene.hygiene_upload_log WHERE SICK_ID BETWEEN 919000 AND 919999");
+            Db.Execute("DELETE FROM zysys.sys_parameter WHERE ORG_ID = :org", "org", Org);
             Db.Execute("INSERT IGNORE INTO zyuserdict.org_dict (ORG_ID, ORG_NAME, ZONE_CODE) VALUES (919, '测试中心', '3209190101')");
         }
 
@@ -230,6 +236,39 @@ namespace Beltezo.Tests
             XElement root = XElement.Parse(output);
             Assert.Equal("false", root.Element("success").Value);
             Assert.NotEmpty(root.Element("error").Value);
+        }
+
+        [Fact]
+        public void UploadLogListsTheResidentAndHealthChecksAreUploadedAgain()
+        {
+            string key = Path.GetTempFileName();
+            File.WriteAllBytes(key, Guid.NewGuid().ToByteArray());
+            using (WCHISService district = new WCHISService(WCHISService.FreePort(), key))
+            {
+                Db.Execute("INSERT INTO zysys.sys_parameter VALUES (919, 'upload_health_Hygiene', :v)", "v", new XElement("root", new XElement("isupload", "Y"),
+                    new XElement("keypath", key), new XElement("webserviceurl", district.Url)).ToString());
+                Db.Execute("INSERT IGNORE INTO zyuserdict.org_extend_dict (ORG_ID, HEALTH_ORG_CODE) VALUES (919, 'H919')");
+                Db.Execute("INSERT INTO zysick.sick_info_record (SICK_ID, SICK_NAME, IDENTITY_CARD_NO) VALUES (919010, '上传甲', 'ID919010')");
+                Db.Execute("INSERT IGNORE INTO zyhygiene.citizen_health_card VALUES ('C919010', 919, '上传甲', 'ID919010', SYSDATE)");
+                Resident(919010, "上传甲");
+                Db.Execute("UPDATE zyhygiene.hygiene_sick_archive_record SET ARCHIVE_TIME = SYSDATE, MODIFY_OPERATOR = 1001 WHERE SICK_ID = 919010");
+                new ArchiveUpload(919010, Org, 1001, "").UpLoad();
+
+                // The screen's filter; a row ticked in the grid.
+                DataTable log = _service.GetUpLoadLog("<root><sick_name>上传甲</sick_name><org_id>919</org_id><upload_status>-1</upload_status></root>").Tables[0];
+                log.Rows.Cast<DataRow>().Single()["SELECTED"] = 1;
+                Assert.Equal(919010m, log.Select("SELECTED=1").Single()["SICK_ID"].To<decimal>());
+
+                DataTable table = Db.GetTable("zyhygiene.hygiene_sick_medical_record", "SICK_ID = 919010");
+                table.Rows.Add(table.NewRow());
+                table.Rows[0]["ORG_ID"] = Org;
+                table.Rows[0]["SICK_ID"] = 919010;
+                table.Rows[0]["MEDICAL_TIME"] = DateTime.Today;
+                int medicalNo = _service.UpdateHealthCheckRecord(1001, table);
+                Assert.True(_service.ResetUpLoadSickArchiveAll());
+                Assert.Contains(district.Received, c => c.Method == "HealthMedicalProcess" && c.Args["medicalNo"] == medicalNo.ToString());
+            }
+            File.Delete(key);
         }
     }
 }

@@ -283,6 +283,24 @@ namespace Beltezo.BLL.Archive.Services
         }
 
         #endregion
+
+        #region 上传日志
+
+        /// <summary>上传日志（条件为上传日志界面的 XML）；SELECTED 列供界面勾选补传</summary>
+        public DataSet GetUpLoadLog(string xmlCondition)
+        {
+            return HygieneQuery.DataSetOf(new ArchiveUpload().GetUpLoadLog(xmlCondition));
+        }
+
+        /// <summary>全部补传：重新上传所有未成功上传的体检记录</summary>
+        public bool ResetUpLoadSickArchiveAll()
+        {
+            string errorMsg = string.Empty;
+            if (new ServiceUploadArchive().ResetUpLoadSickMedicalAll(ref errorMsg) != 0) throw new BeltezoException(errorMsg);
+            return true;
+        }
+
+        #endregion
     }
 
     /// <summary>
