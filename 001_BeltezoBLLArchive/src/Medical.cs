@@ -1,11 +1,7 @@
-using Beltezo.Model.Archive;
 using Beltezo.DAL.Archive;
 using Beltezo.DAL.Common;
-using Beltezo.FrameWork.Serialize;
 using Beltezo.FrameWork;
 using Beltezo.FrameWork.XML;
-using Beltezo.DAL.Common.Temp;
-using Beltezo.DAL.Common.Dictionary;
 using Beltezo.BLL.Common.Utility;
  
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Beltezo.FrameWork.Database;
-using Beltezo.DAL.Common.Temp;
 using Beltezo.FrameWork;
 using Beltezo.DAL.Archive;
 using Beltezo.BLL.Common.Utility;

@@ -9,6 +9,7 @@ namespace Beltezo.FrameWork.ContainerFactory
 
         private static IUnityContainer Register(IUnityContainer container)
         {
+            container.RegisterType<Beltezo.IBLL.TrustHis.Sick.ISickRegister, Beltezo.BLL.TrustHis.Sick.SickRegister>();
             return container;
         }
 

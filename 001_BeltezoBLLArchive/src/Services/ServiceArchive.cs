@@ -159,7 +159,7 @@ namespace Beltezo.BLL.Archive.Services
                     // Optional coded fields are written only when present, so the form keeps its
                     // default instead of being given an empty or zero value.
                     if (dt.Rows[0]["SICK_SEX"].IsNotNull())
-                        xDoc.Element("ROOT").SetElementValue("SEX", dt.Rows[0]["SICK_SEX"].To<int>());
+                        xDoc.Element("ROOT").SetElementValue("SICK_SEX", dt.Rows[0]["SICK_SEX"].To<int>());
                     if (dt.Rows[0]["SICK_VILLAGE"].IsNotNull())
                     {
                         xDoc.Element("ROOT").SetElementValue("ZONE_CODE", dt.Rows[0]["SICK_VILLAGE"].ToString());
