@@ -16,7 +16,7 @@ using Xunit;
 namespace Beltezo.Tests
 {
     /// <summary>Archive, the record classes and ServiceArchiveComposite.</summary>
-    public class ArchiveTests
+    public partial class ArchiveTests
     {
         internal static readonly DB Db = new DB();
 
