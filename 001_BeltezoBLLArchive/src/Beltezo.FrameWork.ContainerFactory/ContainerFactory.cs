@@ -13,6 +13,7 @@ namespace Beltezo.FrameWork.ContainerFactory
         {
             container.RegisterType<IFormHelper, FormCommon>();
             container.RegisterFactory<Beltezo.IBLL.Extern.CitizenHealth.ICitizenHealthMethod>(c => ReflectionFactory.CreateClassByName("Beltezo.BLL.Extern.CitizenHealth.CitizenHealthMethod", "Beltezo.BLL.Extern"));
+            container.RegisterType<Beltezo.IBLL.TrustHis.Sick.ISickRegister, Beltezo.BLL.TrustHis.Sick.SickRegister>();
             return container;
         }
 
