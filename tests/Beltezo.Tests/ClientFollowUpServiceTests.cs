@@ -24,7 +24,7 @@ namespace Beltezo.Tests
         public ClientFollowUpServiceTests()
         {
             foreach (string table in new[] { "zyhygiene.hygiene_sick_followup_record", "zyhygiene.hygiene_mental_followup_record",
-                "zyhygiene.hygiene_sick_medical_record", "zyhygiene.hygiene_problem_master", "zyhygiene.hygiene_sick_archive_record", "zydisp.all_recipe_view" })
+                "zyhygiene.hygiene_sick_medical_record", "zyhygiene.hygiene_sick_assess_record", "zyhygiene.hygiene_problem_master", "zyhygiene.hygiene_sick_archive_record", "zydisp.all_recipe_view" })
                 Db.Execute("DELETE FROM " + table + " WHERE ORG_ID = :org", "org", Org);
             Db.Execute("DELETE FROM zyhygiene.hygiene_problem_flow_detail WHERE PROBLEM_NO BETWEEN 919000 AND 919999");
             Db.Execute("DELETE FROM zysick.sick_info_record WHERE SICK_ID BETWEEN 919000 AND 919999");
@@ -199,7 +199,7 @@ namespace Beltezo.Tests
         }
 
         [Fact]
-        public void HealthCheckIsSavedAndListed()
+        public void HealthCheckIsSavedListedAndDeleted()
         {
             Resident(919009, "体检甲");
             // The screen's table: the archive's medical records with a new row added by SickArchiveManager.
@@ -226,6 +226,30 @@ namespace Beltezo.Tests
             table.Rows[0]["MEDICAL_OPERATOR"] = "李护士";
             Assert.Equal(medicalNo, _service.UpdateHealthCheckRecord(1002, table));
             Assert.Equal("李护士/1001", Db.Select("SELECT MEDICAL_OPERATOR || '/' || CREATE_OPERATOR FROM zyhygiene.hygiene_sick_medical_record WHERE SICK_ID = 919009").Rows[0][0]);
+
+            Assert.True(_service.DeleteHealthCheckRecord(Org, medicalNo));
+            Assert.Equal(0, Db.Select<int>("SELECT COUNT(*) FROM zyhygiene.hygiene_sick_medical_record WHERE SICK_ID = 919009"));
+        }
+
+        [Fact]
+        public void SelfAssessmentIsSavedWithItsCreatorThenEdited()
+        {
+            DataTable table = Db.GetTable("zyhygiene.hygiene_sick_assess_record", "SICK_ID = 919011");
+            DataRow row = table.NewRow();
+            row["org_id"] = Org;
+            row["sick_id"] = 919011;
+            row["ASSESS_CONTENT"] = "<ROOT><ORG_ID>919</ORG_ID></ROOT>";
+            row["ASSESS_OPERATOR"] = "张医生";
+            row["ASSESS_TIME"] = DateTime.Today;
+            table.Rows.Add(row);
+            int assessNo = _service.UpdateSelfAssessInfo(1001, table);
+            Assert.True(assessNo > 0);
+
+            table = Db.GetTable("zyhygiene.hygiene_sick_assess_record", "SICK_ID = 919011");
+            table.Rows[0]["ASSESS_CONTENT"] = "<ROOT><总分>3</总分></ROOT>";
+            Assert.Equal(assessNo, _service.UpdateSelfAssessInfo(1002, table));
+            Assert.Equal("<ROOT><总分>3</总分></ROOT>/1001/1002", Db.Select("SELECT ASSESS_CONTENT || '/' || CREATE_OPERATOR || '/' || MODIFY_OPERATOR"
+                + " FROM zyhygiene.hygiene_sick_assess_record WHERE SICK_ID = 919011").Rows[0][0]);
         }
 
         [Fact]
@@ -239,7 +263,7 @@ namespace Beltezo.Tests
         }
 
         [Fact]
-        public void UploadLogListsTheResidentAndHealthChecksAreUploadedAgain()
+        public void ResidentTickedInTheUploadLogAndHealthChecksAreUploadedAgain()
         {
             string key = Path.GetTempFileName();
             File.WriteAllBytes(key, Guid.NewGuid().ToByteArray());
@@ -257,7 +281,10 @@ namespace Beltezo.Tests
                 // The screen's filter; a row ticked in the grid.
                 DataTable log = _service.GetUpLoadLog("<root><sick_name>上传甲</sick_name><org_id>919</org_id><upload_status>-1</upload_status></root>").Tables[0];
                 log.Rows.Cast<DataRow>().Single()["SELECTED"] = 1;
-                Assert.Equal(919010m, log.Select("SELECTED=1").Single()["SICK_ID"].To<decimal>());
+                string ids = string.Join(",", log.Select("SELECTED=1").Select(r => r["SICK_ID"].ToString()));
+                Assert.True(_service.ResetUpLoadSickArchive(ids));
+                for (int i = 0; i < 100 && Db.Select<int>("SELECT COUNT(*) FROM zyhygiene.hygiene_upload_log WHERE SICK_ID = 919010") < 2; i++) System.Threading.Thread.Sleep(100);
+                Assert.Equal(2, district.Received.Count(c => c.Method == "HealthDocProcessByXML_Back" && c.Document.Root.Element("person").Element("ssid").Value == "C919010"));
 
                 DataTable table = Db.GetTable("zyhygiene.hygiene_sick_medical_record", "SICK_ID = 919010");
                 table.Rows.Add(table.NewRow());

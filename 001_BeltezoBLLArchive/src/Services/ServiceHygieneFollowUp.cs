@@ -202,6 +202,22 @@ namespace Beltezo.BLL.Archive.Services
             }
         }
 
+        /// <summary>删除一份体检</summary>
+        public bool DeleteHealthCheckRecord(double orgID, double medicalNO)
+        {
+            new ServiceArchive().DeleteMedicalArchiveInfo((long)medicalNO);
+            return true;
+        }
+
+        /// <summary>
+        /// 保存评估表中新增或修改的一行（老年人生活自理能力评估）；返回其评估号
+        /// </summary>
+        public int UpdateSelfAssessInfo(double staffCode, DataTable table)
+        {
+            DataRow row = WithoutCreator(ChangedRow(table));
+            return (int)new ServiceArchive().SaveAssessArchiveInfo(row["ORG_ID"].To<long>(), row["SICK_ID"].To<long>(), row.Table, (int)staffCode);
+        }
+
         /// <summary>表中新增或修改的那一行</summary>
         private static DataRow ChangedRow(DataTable table)
         {
@@ -290,6 +306,12 @@ namespace Beltezo.BLL.Archive.Services
         public DataSet GetUpLoadLog(string xmlCondition)
         {
             return HygieneQuery.DataSetOf(new ArchiveUpload().GetUpLoadLog(xmlCondition));
+        }
+
+        /// <summary>补传勾选的居民档案（逗号分隔的 SICK_ID），在后台线程上传</summary>
+        public bool ResetUpLoadSickArchive(string sickIdList)
+        {
+            return new ServiceArchive().UploadArchive(sickIdList) == 0;
         }
 
         /// <summary>全部补传：重新上传所有未成功上传的体检记录</summary>
