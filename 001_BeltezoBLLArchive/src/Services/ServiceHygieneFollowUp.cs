@@ -388,8 +388,8 @@ namespace Beltezo.BLL.Archive.Services
         }
 
         /// <summary>
-        /// 一页数据，并在输出中给出总行数、总页数、页号和行号；keyColumn 的值为 key 的行
-        /// 在页号或行号为 -1 时决定页号和行号
+        /// 一页数据（页号超出时为末页），并在输出中给出总行数、总页数、页号和行号；
+        /// keyColumn 的值为 key 的行在页号或行号为 -1 时决定页号和行号
         /// </summary>
         public DataSet Page(string columns, string from, string order, string keyColumn = null, string key = null)
         {
@@ -408,10 +408,11 @@ namespace Beltezo.BLL.Archive.Services
                     rowIndex = (int)((position - 1) % size);
                 }
             }
-            pageIndex = Math.Max(pageIndex, 1);
+            int pages = (rows + size - 1) / size;
+            pageIndex = Math.Max(Math.Min(pageIndex, pages), 1);
             rowIndex = Math.Max(rowIndex, 0);
             DataTable dt = Db.Select("SELECT " + columns + source + " ORDER BY " + order + " LIMIT " + size + " OFFSET " + (pageIndex - 1) * size, args);
-            _output = new XElement("output", new XElement("tol_rows", rows), new XElement("tol_pages", (rows + size - 1) / size),
+            _output = new XElement("output", new XElement("tol_rows", rows), new XElement("tol_pages", pages),
                 new XElement("row_index", rowIndex), new XElement("page_index", pageIndex));
             return DataSetOf(dt);
         }
