@@ -10,7 +10,7 @@ using Beltezo.DAL.Archive;
 using Beltezo.FrameWork.ContainerFactory;
 using Beltezo.FrameWork.Database;
 using Beltezo.IBLL.Form;
-using Unity;
+using Microsoft.Practices.Unity;
 using Xunit;
 
 namespace Beltezo.Tests
@@ -19,12 +19,6 @@ namespace Beltezo.Tests
     public partial class ArchiveTests
     {
         internal static readonly DB Db = new DB();
-
-        static ArchiveTests()
-        {
-            IUnityContainer c = ContainerFactory.GetContainer();
-            if (!c.IsRegistered<IFormHelper>()) c.RegisterInstance<IFormHelper>(new FormStandIn());
-        }
 
         internal static IFormHelper Forms => ContainerFactory.GetContainer().Resolve<IFormHelper>();
 
@@ -206,44 +200,6 @@ namespace Beltezo.Tests
             Assert.Equal(2, total);
             Assert.Equal(new[] { withArchive, followed }, list(1, 0).OrderBy(x => x));
             Assert.Equal(new[] { followed }, list(2, 10));
-        }
-
-        /// <summary>
-        /// Stands in for the form service (FormCommon, registered as IFormHelper) until it is in the build:
-        /// a form is one row of its table, one element per column. Used only when the container has no IFormHelper.
-        /// </summary>
-        private class FormStandIn : IFormHelper
-        {
-            private static readonly Dictionary<string, string[]> Tables = new Dictionary<string, string[]>
-            {
-                ["BasicArchive"] = new[] { "zyhygiene.hygiene_sick_archive_record", "ARCHIVE_ID" },
-                ["MedicalArchive"] = new[] { "zyhygiene.hygiene_sick_medical_record", "MEDICAL_NO" }
-            };
-
-            public void SaveFormInfo(long orgId, long sickId, string formName, string xml, int staffCode, ref long id)
-            {
-                string[] t = Tables[formName];
-                DataTable dt = Db.GetTable(t[0], t[1] + " = :id", "id", id);
-                DataRow row = dt.Rows.Count > 0 ? dt.Rows[0] : dt.Rows.Add();
-                if (id <= 0) row[t[1]] = id = Utility.GetSequenceNo("SICK_DOCUMENT_NO_SEQ");
-                row["ORG_ID"] = orgId;
-                row["SICK_ID"] = sickId;
-                foreach (XElement e in XDocument.Parse(xml).Root.Elements().Where(e => dt.Columns.Contains(e.Name.LocalName) && e.Name.LocalName != t[1]))
-                    row[e.Name.LocalName] = e.Value.IsNull() ? DBNull.Value : e.Value;
-                Db.UpdateDataTable(dt);
-            }
-
-            public string GetFormInfo(long orgId, long sickId, long id, string formName, int deptCode, int staffCode)
-            {
-                string[] t = Tables[formName];
-                DataRow row = Db.GetTable(t[0], t[1] + " = :id", "id", id).Rows[0];
-                return new XElement("ROOT", row.Table.Columns.Cast<DataColumn>().Select(c => new XElement(c.ColumnName, row[c]))).ToString();
-            }
-
-            public string GetFormDefaultInfo(long orgId, long sickId, string formName, int deptCode, int staffCode)
-            {
-                return "<ROOT><ARCHIVE_CODE /><ZONE_CODE /></ROOT>";
-            }
         }
     }
 }
