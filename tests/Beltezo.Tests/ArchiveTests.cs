@@ -29,7 +29,7 @@ namespace Beltezo.Tests
             return new XElement("ROOT", new XElement("SICK_NAME", name), new XElement("IDENTITY_CARD_NO", idNo),
                 new XElement("ARCHIVE_CODE", code), new XElement("ZONE_CODE", zone), new XElement("INSUR_CARD_NO", insur),
                 new XElement("SICK_SEX", 1), new XElement("BIRTHDAY", "1960-03-08"), new XElement("HOME_ADDRESS", address),
-                new XElement("MARRIAGE", 2)).ToString();
+                new XElement("MARRIAGE", 2), new XElement("ARCHIVE_TIME", "2024-01-02")).ToString();
         }
 
         /// <summary>Saves a new resident's basic archive through Archive; (sickId, archiveId).</summary>
