@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Beltezo.Solsabex.Client.Report;
 using Beltezo.Solsabex.Client.Common;
 using System.Data;
 using Beltezo.Common;

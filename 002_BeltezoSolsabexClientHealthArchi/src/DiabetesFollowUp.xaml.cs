@@ -274,7 +274,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
             // A second pass overlays the row's column values on top of the content XML. The combo
             // boxes are then set directly from their columns.
-            string strCXmlData = new MyXMLEdit().CDataTableToXml(drArchive.Table);
+            string strCXmlData = new MyXMLEdit().CDataTableToXml(drArchive);
             if (strCXmlData.Trim().Length > 0)
             {
                 CFC_Main.SetControlXMLData(strCXmlData);

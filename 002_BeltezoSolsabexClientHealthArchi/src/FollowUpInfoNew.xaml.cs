@@ -5,9 +5,7 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using System.Data;
 using Beltezo.Solsabex.Client.Common;
-using Beltezo.Solsabex.Common;
 using Beltezo.Client.Common;
-using Beltezo.Solsabex.Client.Report;
 using Beltezo.Common;
 
 namespace Beltezo.Solsabex.Client.HealthArchive

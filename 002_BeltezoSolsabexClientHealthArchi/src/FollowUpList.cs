@@ -10,7 +10,6 @@ using System.Windows.Controls.Primitives;
 using Beltezo.Client.Common;
 using Beltezo.Client.Proxy;
 using Beltezo.Solsabex.Client.Common;
-using Beltezo.Solsabex.Common;
 using Beltezo.Solsabex.Contract;
 using Beltezo.Common;
 
@@ -313,7 +312,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             double followupStatusNew = 9;
             if (followupStatus == 9)
             {
-                if (Message.ConfirmYesNo("是否恢复选中的随访登记记录？", "提示") == MessageBoxResult.No)
+                if (Message.ConfirmYesNo("是否恢复选中的随访登记记录？", "提示") == 0)
                 {
                     return;
                 }
@@ -322,7 +321,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
             else
             {
-                if (Message.ConfirmYesNo("是否作废选中的随访登记记录？", "作废") == MessageBoxResult.No)
+                if (Message.ConfirmYesNo("是否作废选中的随访登记记录？", "作废") == 0)
                 {
                     return;
                 }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Beltezo.Client.Toolkit;
-using Beltezo.Solsabex.Common;
 using Beltezo.Solsabex.Client.Common;
 using System.Data;
 using Beltezo.Common;

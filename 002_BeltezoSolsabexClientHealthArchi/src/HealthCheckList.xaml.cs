@@ -9,7 +9,6 @@ using Beltezo.Client.Proxy;
 using Beltezo.Solsabex.Contract;
 using Beltezo.Common;
 using Beltezo.Client.Common;
-using Beltezo.Solsabex.Common;
 
 
 namespace Beltezo.Solsabex.Client.HealthArchive

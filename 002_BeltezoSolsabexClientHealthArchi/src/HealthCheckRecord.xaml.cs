@@ -44,7 +44,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             this.InitializeComponent();
             // In the designer no form layout is loaded, so construction stops here and no handlers
             // are attached.
-            if (DesignerProperties.IsInDesignMode(new DependencyObject()))
+            if (DesignerProperties.GetIsInDesignMode(new DependencyObject()))
             {
                 return;
             }

@@ -11,7 +11,6 @@ using Beltezo.Solsabex.Contract;
 using Beltezo.Client.Common;
 using Beltezo.Client.Toolkit;
 using Beltezo.Common;
-using Beltezo.Solsabex.Client.Report;
 
 namespace Beltezo.Solsabex.Client.HealthArchive
 {
@@ -248,7 +247,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             // This second load fills controls from the row's table columns, overriding any
             // same-named values from FOLLOWUP_CONTENT. The combo boxes are then set directly from
             // their columns.
-            string strXml = new MyXMLEdit().CDataTableToXml(drArchive.Table);
+            string strXml = new MyXMLEdit().CDataTableToXml(drArchive);
             if (strXml.Trim().Length > 0)
             {
                 this.CFC_Main.SetControlXMLData(strXml);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Beltezo.Solsabex.Common;
-using Beltezo.Solsabex.Contract.Medical013;
 using System.Windows.Controls;
 using Beltezo.Solsabex.Client.Common;
 using System.Data;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Beltezo.Solsabex.Client.Common;
-using Beltezo.Solsabex.Client.Common.DynamicControl;
 using Beltezo.Client.Toolkit;
 
 namespace Beltezo.Solsabex.Client.HealthArchive

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Beltezo.Solsabex.Common;
 using Beltezo.Solsabex.Contract;
-using Beltezo.Solsabex.Client.Proxy;
 using Beltezo.Common;
 using Beltezo.Client.Common;
 using Beltezo.Solsabex.Client.Common;

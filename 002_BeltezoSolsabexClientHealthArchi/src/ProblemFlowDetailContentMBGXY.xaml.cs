@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Beltezo.Solsabex.Client.Common;
-using Beltezo.Solsabex.Common;
 using Beltezo.Client.Toolkit;
 
 namespace Beltezo.Solsabex.Client.HealthArchive

@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Beltezo.Solsabex.Client.Common;
-using Beltezo.Solsabex.Common;
 using Beltezo.Solsabex.Contract;
-using Beltezo.Solsabex.Client.Proxy;
 using Beltezo.Common;
 using Beltezo.Client.Common;
 using Beltezo.Client.Toolkit;

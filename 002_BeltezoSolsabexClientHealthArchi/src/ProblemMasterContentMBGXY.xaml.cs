@@ -3,9 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Beltezo.Solsabex.Client.Common;
-using Beltezo.Solsabex.Common;
 using Beltezo.Common;
-using Beltezo.Solsabex.Client.Report;
 
 namespace Beltezo.Solsabex.Client.HealthArchive
 {

@@ -12,7 +12,6 @@ using Beltezo.Client.Common;
 using Beltezo.Solsabex.Client.Common;
 using System.Data.Common;
 using Beltezo.Client.Toolkit;
-using Beltezo.Solsabex.Client.Report;
 
 namespace Beltezo.Solsabex.Client.HealthArchive
 {

@@ -185,9 +185,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         /// <returns></returns>
         public int DeleteArchive()
         {
-            // Returns 0 only when the dialog result is OK; any other answer leaves the row
+            // Returns 0 only when the answer is yes; any other answer leaves the row
             // untouched and returns -1.
-            if (Beltezo.Client.Common.Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == MessageBoxResult.OK)
+            if (Beltezo.Client.Common.Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == 1)
             {
                 // The row is marked deleted before the table is handed to ArchiveOperate, and
                 // AcceptChanges runs only afterwards so the pending deletion is still visible to

@@ -12,7 +12,6 @@ using Beltezo.Common;
 using Beltezo.Client.Proxy;
 using Beltezo.Client.Common;
 using Beltezo.Solsabex.Contract;
-using Beltezo.Solsabex.Common;
 using Beltezo.Solsabex.Client.Common;
 using Beltezo.Client.Toolkit;
 

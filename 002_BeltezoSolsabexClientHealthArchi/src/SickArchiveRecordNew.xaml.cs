@@ -14,7 +14,6 @@ using Beltezo.Client.Proxy;
 using Beltezo.Client.Toolkit;
 using Beltezo.Common;
 using Beltezo.Solsabex.Client.Common;
-using Beltezo.Solsabex.Client.Report;
 using Beltezo.Solsabex.Contract;
 namespace Beltezo.Solsabex.Client.HealthArchive
 {

@@ -13,7 +13,6 @@ using Beltezo.Solsabex.Contract;
 using System.Threading;
 using Beltezo.Client.Common;
 using Beltezo.Common;
-using Beltezo.Solsabex.Client.Report;
 
 namespace Beltezo.Solsabex.Client.HealthArchive
 {

@@ -11,7 +11,6 @@ using Beltezo.Client.Proxy;
 using Beltezo.Common;
 using Beltezo.Solsabex.Client.Common;
 using Beltezo.Solsabex.Contract;
-using Beltezo.Solsabex.Common;
 
 namespace Beltezo.Solsabex.Client.HealthArchive
 {
