@@ -49,14 +49,17 @@ namespace Beltezo.Client.Common
             return Math.Round(value, digits, MidpointRounding.AwayFromZero);
         }
 
-        /// <summary>Puts the form XML in the table as one row, one column per element under the root.</summary>
+        /// <summary>
+        /// Puts the form XML in the table as one row, one column per element under the root: the
+        /// shown name (attribute NAME) where there is one, else the element's text.
+        /// </summary>
         public static void CXmlToDataTable(this XmlDocument doc, ref DataTable table)
         {
             XmlElement[] fields = doc.DocumentElement.ChildNodes.OfType<XmlElement>().ToArray();
             foreach (XmlElement field in fields)
                 if (!table.Columns.Contains(field.Name)) table.Columns.Add(field.Name);
             DataRow row = table.NewRow();
-            foreach (XmlElement field in fields) row[field.Name] = field.InnerText;
+            foreach (XmlElement field in fields) row[field.Name] = field.GetAttribute("NAME").Length > 0 ? field.GetAttribute("NAME") : field.InnerText;
             table.Rows.Add(row);
         }
     }

@@ -17,10 +17,11 @@ namespace Beltezo.Solsabex.Client.Common
     /// Binds a screen's named input controls to the registration of its layout name and to one ROOT
     /// document. The registration (IServiceUtility.GetFormControlConfig) gives per control its title,
     /// dictionary, default value and required / numeric flags; combo and spelt boxes get their items
-    /// from the dictionary named there. The document has one element per named input control: text
-    /// boxes their text, date pickers yyyy-MM-dd, check and radio buttons 1 or 0, combo and spelt
-    /// boxes the shown text with the code in the attribute CODE. On loading, an element without CODE
-    /// gives the code itself (as from MyXMLEdit.CDataTableToXml).
+    /// from the dictionary named there. The document has one element per named input control, whose
+    /// text is the control's value: text boxes their text, date pickers yyyy-MM-dd, check and radio
+    /// buttons 1 or 0, combo and spelt boxes the picked code (the typed text when none is picked),
+    /// with the attributes CODE (the code, empty when none is picked) and NAME (the text shown).
+    /// On loading, an element without CODE gives the code by its text (as MyXMLEdit.CDataTableToXml).
     /// </summary>
     public class ControlFormCommon
     {
@@ -68,10 +69,10 @@ namespace Beltezo.Solsabex.Client.Common
             return _owner.FindName(name) as Control;
         }
 
-        /// <summary>The control's value as text: its text, code, date (yyyy-MM-dd) or 1/0.</summary>
+        /// <summary>The control's value as text: its text, code (else typed text), date (yyyy-MM-dd) or 1/0.</summary>
         private static string Value(Control control)
         {
-            if (control is MySpeltBox) return ((MySpeltBox)control).CodeValue;
+            if (control is MySpeltBox) return ((MySpeltBox)control).CodeValue.Length > 0 ? ((MySpeltBox)control).CodeValue : ((MySpeltBox)control).TextValue;
             if (control is MyTextBoxMultiSelect) return ((MyTextBoxMultiSelect)control).Text;
             if (control is ComboBox) return Convert.ToString(((ComboBox)control).SelectedValue ?? ((ComboBox)control).Text);
             if (control is DatePicker) return ((DatePicker)control).SelectedDate?.ToString("yyyy-MM-dd") ?? string.Empty;
@@ -106,8 +107,8 @@ namespace Beltezo.Solsabex.Client.Common
             foreach (Control control in _controls)
             {
                 XElement field = new XElement(control.Name, Value(control));
-                if (control is MySpeltBox) field = new XElement(control.Name, new XAttribute("CODE", Value(control)), ((MySpeltBox)control).TextValue);
-                if (control is ComboBox) field = new XElement(control.Name, new XAttribute("CODE", Convert.ToString(((ComboBox)control).SelectedValue)), ((ComboBox)control).Text);
+                if (control is MySpeltBox) field.Add(new XAttribute("CODE", ((MySpeltBox)control).CodeValue), new XAttribute("NAME", ((MySpeltBox)control).TextValue));
+                if (control is ComboBox) field.Add(new XAttribute("CODE", Convert.ToString(((ComboBox)control).SelectedValue)), new XAttribute("NAME", ((ComboBox)control).Text));
                 _xml.Add(field);
             }
             return _xml.ToString();
