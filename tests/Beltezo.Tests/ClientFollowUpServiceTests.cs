@@ -33,11 +33,11 @@ namespace Beltezo.Tests
             Db.Execute("INSERT IGNORE INTO zyuserdict.org_dict (ORG_ID, ORG_NAME, ZONE_CODE) VALUES (919, '测试中心', '3209190101')");
         }
 
-        private static void Resident(long sickId, string name, string zone = "3209190101", long org = Org)
+        private static void Resident(long sickId, string name)
         {
             Db.Execute("INSERT INTO zyhygiene.hygiene_sick_archive_record (ARCHIVE_ID, SICK_ID, ORG_ID, ARCHIVE_CODE, SICK_NAME, IDENTITY_CARD_NO, ZONE_CODE, BIRTHDAY)"
-                + " VALUES (:id, :id, :org, :code, :name, :card, :zone, :birthday)", "id", sickId, "org", org, "code", "A" + sickId, "name", name,
-                "card", "32010519500101" + sickId % 10000, "zone", zone, "birthday", DateTime.Today.AddYears(-70));
+                + " VALUES (:id, :id, :org, :code, :name, :card, '3209190101', :birthday)", "id", sickId, "org", Org, "code", "A" + sickId, "name", name,
+                "card", "32010519500101" + sickId % 10000, "birthday", DateTime.Today.AddYears(-70));
         }
 
         private static void FollowUp(long no, long sickId, int cls, DateTime time, DateTime next, int status = 1, string table = "zyhygiene.hygiene_sick_followup_record")
