@@ -370,7 +370,7 @@ ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS CREAT
 ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS CREATE_TIME DATE;
 ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MODIFY_OPERATOR NUMBER(10);
 ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MODIFY_TIME DATE;
-CREATE SEQUENCE IF NOT EXISTS zyhygiene.HYGIENE_SICK_MEDICAL_SEQ;
+CREATE SEQUENCE IF NOT EXISTS zyhygiene.SICK_DOCUMENT_NO_SEQ;
 CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_assess_record (ASSESS_NO NUMBER(10) PRIMARY KEY);
 ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
 ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(10);

@@ -168,7 +168,7 @@ namespace Beltezo.BLL.Archive.Services
         }
 
         /// <summary>
-        /// 保存体检表中新增或修改的一行；返回其体检号（新体检取新号）
+        /// 保存体检表中新增或修改的一行；返回其体检号（新体检取 MedicalArchive 表单的文档序列）
         /// </summary>
         public int UpdateHealthCheckRecord(double staffCode, DataTable table)
         {
@@ -185,7 +185,7 @@ namespace Beltezo.BLL.Archive.Services
                     row.SetMatchValue(WithoutCreator(source));
                     if (row.RowState == DataRowState.Added)
                     {
-                        medicalNo = Utility.GetSequenceNo("HYGIENE_SICK_MEDICAL_SEQ");
+                        medicalNo = Utility.GetSequenceNo("SICK_DOCUMENT_NO_SEQ"); // 与 MedicalArchive 表单同一序列
                         row["MEDICAL_NO"] = medicalNo;
                         row["CREATE_OPERATOR"] = staffCode;
                         row["CREATE_TIME"] = Utility.GetSysTime();
