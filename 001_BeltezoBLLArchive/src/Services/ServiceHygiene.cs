@@ -1,0 +1,345 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Xml.Linq;
+using Microsoft.Practices.Unity;
+using Beltezo.BLL.Common;
+using Beltezo.BLL.Common.Utility;
+using Beltezo.FrameWork.ContainerFactory;
+using Beltezo.FrameWork.Database;
+using Beltezo.IBLL.TrustHis.Sick;
+
+namespace Beltezo.BLL.Archive.Services
+{
+    /// <summary>
+    ///     客户端健康档案服务——居民档案（列表、档案管理、档案编辑、身份核对）
+    /// </summary>
+    public partial class ServiceHygiene : ServiceBase
+    {
+        /// <summary>列表的列：先是列表网格的列，再是行里读取的列。</summary>
+        private const string ArchiveListColumns =
+            "a.ARCHIVE_CODE, a.SICK_NAME, a.IDENTITY_CARD_NO, a.ZONE_CODE, a.SICK_ADDRESS, a.ARCHIVE_TIME, a.CREATE_TIME, a.SICK_ID, a.ORG_ID";
+
+        /// <summary>各表单新增行的主键列及其序列。</summary>
+        private static readonly Dictionary<string, string[]> FormKeys = new Dictionary<string, string[]>
+        {
+            { "BaseArchive", new[] { "ARCHIVE_ID", "SICK_DOCUMENT_NO_SEQ" } },
+            { "FollowUpArchive", new[] { "FOLLOWUP_NO", "HYGIENE_FOLLOWUP_NO_SEQ" } },
+            { "MentalFollowUpArchive", new[] { "FOLLOWUP_NO", "HYGIENE_MENTAL_FOLLOWUP_NO_SEQ" } },
+            { "ProblemArchive", new[] { "PROBLEM_NO", "HYGIENE_PROBLEM_NO_SEQ" } },
+        };
+
+        /// <summary>GetArchiveBySick 的各表：表名及取该病人记录的条件。</summary>
+        private static readonly string[][] ArchiveTables =
+        {
+            new[] { "zyhygiene.hygiene_sick_archive_record", "a.SICK_ID = :sick_id" },
+            new[] { "zyhygiene.hygiene_sick_medical_record", "a.SICK_ID = :sick_id" },
+            new[] { "zyhygiene.hygiene_problem_master", "a.SICK_ID = :sick_id" },
+            new[] { "zyhygiene.hygiene_problem_soap_detail", "a.PROBLEM_NO IN (SELECT PROBLEM_NO FROM zyhygiene.hygiene_problem_master WHERE SICK_ID = :sick_id)" },
+            new[] { "zyhygiene.hygiene_problem_flow_detail", "a.PROBLEM_NO IN (SELECT PROBLEM_NO FROM zyhygiene.hygiene_problem_master WHERE SICK_ID = :sick_id)" },
+            new[] { "zyhygiene.hygiene_sick_followup_record", "a.SICK_ID = :sick_id" },
+            new[] { "zyhygiene.hygiene_sick_mental_record", "a.SICK_ID = :sick_id" },
+            new[] { "zyhygiene.hygiene_mental_followup_record", "a.SICK_ID = :sick_id" },
+            new[] { "zydisp.all_recipe_view", "a.SICK_ID = :sick_id" },
+            new[] { "zyhygiene.hygiene_sick_assess_record", "a.SICK_ID = :sick_id" },
+        };
+
+        private DB _db = new DB();
+
+        /// <summary>
+        ///     居民健康档案列表查询（分页）；outputXml 为 root/success、root/error、root/output 下的总数、页数、行号、页号
+        /// </summary>
+        public DataSet GetSickArchiveListRecord(string inputXml, ref string outputXml)
+        {
+            var ds = new DataSet();
+            var output = new XElement("output");
+            var result = new XElement("root", new XElement("success", "true"), new XElement("error"), output);
+            try
+            {
+                var root = XDocument.Parse(inputXml).Root;
+                var input = root.Element("input");
+                var args = new List<object>();
+                var where = ArchiveListCondition(root, input, args);
+                var rowSize = Value(input, "row_size").To<int>();
+                if (rowSize <= 0) rowSize = 14;
+                var pageIndex = Math.Max(Value(input, "page_index").To<int>(), 1);
+                var rowIndex = Value(input, "row_index").To<int>();
+
+                var rowsCount = _db.Select<int>("SELECT COUNT(*) FROM zyhygiene.v_hygiene_sick_archive_list a" + where, args.ToArray());
+                var rowSickID = Value(input, "row_sick_id");
+                if (rowSickID.Length > 0)
+                {
+                    // 定位到指定病人所在的页与行
+                    var keys = _db.Select("SELECT a.SICK_ID FROM zyhygiene.v_hygiene_sick_archive_list a" + where + " ORDER BY a.ARCHIVE_CODE DESC, a.SICK_ID", args.ToArray());
+                    for (var i = 0; i < keys.Rows.Count; i++)
+                    {
+                        if (keys.Rows[i][0].To<long>() != rowSickID.To<long>()) continue;
+                        pageIndex = i / rowSize + 1;
+                        rowIndex = i % rowSize;
+                        break;
+                    }
+                }
+                args.AddRange(new object[] { "skip", (pageIndex - 1) * rowSize, "take", rowSize });
+                var dt = _db.Select("SELECT " + ArchiveListColumns + " FROM zyhygiene.v_hygiene_sick_archive_list a" + where
+                    + " ORDER BY a.ARCHIVE_CODE DESC, a.SICK_ID LIMIT :skip, :take", args.ToArray());
+                ds.Tables.Add(dt);
+
+                output.Add(new XElement("tol_rows", rowsCount), new XElement("tol_pages", (rowsCount + rowSize - 1) / rowSize),
+                    new XElement("row_index", Math.Max(rowIndex, 0)), new XElement("page_index", pageIndex));
+            }
+            catch (Exception ex)
+            {
+                result.Element("success").Value = "false";
+                result.Element("error").Value = ex.Message;
+            }
+            outputXml = result.ToString(SaveOptions.DisableFormatting);
+            return ds;
+        }
+
+        private static string Value(XElement input, string name)
+        {
+            return (input?.Element(name)?.Value ?? string.Empty).Trim();
+        }
+
+        /// <summary>
+        ///     列表条件：机构/区域范围；有病人时按病人；有编号、姓名、残疾证号或身份证号时按其任一；否则按其余条件
+        /// </summary>
+        private static string ArchiveListCondition(XElement root, XElement input, List<object> args)
+        {
+            var sql = new StringBuilder(" WHERE 1 = 1");
+            Action<string, string, object> add = (condition, name, value) =>
+            {
+                sql.Append(condition);
+                args.Add(name);
+                args.Add(value);
+            };
+            Func<string, string> v = name => Value(input, name);
+
+            var orgID = Value(root, "org_id").To<long>();
+            add(" AND (a.ORG_ID = :org_id", "org_id", orgID);
+            if (Utility.GetParameterValue(orgID, "hygiene_archive_manage_mode") == "1" && v("default_zone_code").Length > 0)
+                add(" OR a.ZONE_CODE LIKE :default_zone", "default_zone", v("default_zone_code") + "%");
+            sql.Append(")");
+
+            if (v("sick_id").To<long>() > 0)
+            {
+                add(" AND (a.SICK_ID = :sick_id", "sick_id", v("sick_id").To<long>());
+                if (v("id_no").Length > 0)
+                {
+                    add(" OR (a.SICK_NAME = :sick_name", "sick_name", v("sick_name"));
+                    add(" AND a.IDENTITY_CARD_NO = :id_no)", "id_no", v("id_no"));
+                }
+                sql.Append(")");
+            }
+            else if (v("archive_code").Length > 0 || v("sick_name").Length > 0 || v("disability_no").Length > 0 || v("id_no").Length > 0)
+            {
+                sql.Append(" AND (1 = 2");
+                if (v("archive_code").Length > 0) add(" OR a.ARCHIVE_CODE = :archive_code", "archive_code", v("archive_code"));
+                if (v("sick_name").Length > 0) add(" OR a.SICK_NAME = :sick_name", "sick_name", v("sick_name"));
+                if (v("disability_no").Length > 0) add(" OR a.DISABILITY_NO = :disability_no", "disability_no", v("disability_no"));
+                if (v("id_no").Length > 0) add(" OR a.IDENTITY_CARD_NO = :id_no", "id_no", v("id_no"));
+                sql.Append(")");
+            }
+            else
+            {
+                if (v("start_date").Length > 0)
+                {
+                    add(" AND a.ARCHIVE_TIME >= :start_date", "start_date", DateTime.Parse(v("start_date")).Date);
+                    add(" AND a.ARCHIVE_TIME < :end_date", "end_date", DateTime.Parse(v("end_date")).Date.AddDays(1));
+                }
+                if (v("start_date2").Length > 0)
+                {
+                    add(" AND a.CREATE_TIME >= :start_date2", "start_date2", DateTime.Parse(v("start_date2")).Date);
+                    add(" AND a.CREATE_TIME < :end_date2", "end_date2", DateTime.Parse(v("end_date2")).Date.AddDays(1));
+                }
+                if (v("sick_addr").Length > 0) add(" AND a.SICK_ADDRESS LIKE :sick_addr", "sick_addr", "%" + v("sick_addr") + "%");
+                if (v("build_name").Length > 0) add(" AND a.ARCHIVE_OPERATOR_NAME = :build_name", "build_name", v("build_name"));
+                if (v("start_age").Length > 0) add(" AND a.AGE >= :start_age", "start_age", v("start_age").To<int>());
+                if (v("end_age").Length > 0) add(" AND a.AGE <= :end_age", "end_age", v("end_age").To<int>());
+                if (v("prom_code").Length > 0)
+                    add(" AND EXISTS (SELECT 1 FROM zyhygiene.hygiene_problem_master b WHERE b.SICK_ID = a.SICK_ID AND b.PROBLEM_CODE = :prom_code)", "prom_code", v("prom_code"));
+                if (v("is_disability") == "1") sql.Append(" AND a.IS_DISABILITY_FLAG = 1");
+                if (v("full_info").Length > 0) add(" AND a.INFO_FLAG = :full_info", "full_info", v("full_info").To<int>());
+                if (v("full_medical").Length > 0) add(" AND a.MEDICAL_FLAG = :full_medical", "full_medical", v("full_medical").To<int>());
+                if (v("follow_time").Length > 0) add(" AND a.FOLLOW_COUNT <= :follow_time", "follow_time", v("follow_time").To<int>());
+                if (v("mental_time").Length > 0) add(" AND a.MENTAL_COUNT <= :mental_time", "mental_time", v("mental_time").To<int>());
+
+                // 档案状态：1 非正常，2 死亡，3 正常，4 危险
+                var status = string.Empty;
+                if (v("status_non") == "1") status += "1,";
+                if (v("status_dead") == "1") status += "2,";
+                if (v("status_normal") == "1") status += "3,";
+                if (v("status_danger") == "1") status += "4,";
+                if (status.Length > 0) sql.Append(" AND (a.ARCHIVE_STATUS IS NULL OR a.ARCHIVE_STATUS IN (" + status + "0))");
+
+                var zone = v("zone_code").Length > 0 ? v("zone_code") : v("country_code");
+                if (zone.Length > 0) add(" AND a.ZONE_CODE LIKE :zone_code", "zone_code", zone + "%");
+            }
+            return sql.ToString();
+        }
+
+        /// <summary>
+        ///     删除居民健康档案
+        /// </summary>
+        public bool DeleteSickArchiveRecord(double orgID, double sickID)
+        {
+            return _db.Execute("DELETE FROM zyhygiene.hygiene_sick_archive_record WHERE ORG_ID = :org_id AND SICK_ID = :sick_id",
+                "org_id", (long)orgID, "sick_id", (long)sickID) > 0;
+        }
+
+        /// <summary>
+        ///     健康档案列表（条件为列表查询的 XML），以带架构的 DataSet XML 串返回
+        /// </summary>
+        public string GetArchiveList(string xmlCondition, bool isNewQuery, int pageIndex, int pageSize, ref int rowsCount, ref int pageTatol)
+        {
+            var doc = XDocument.Parse(xmlCondition);
+            var input = doc.Root.Element("input") ?? new XElement("input");
+            if (input.Parent == null) doc.Root.Add(input);
+            input.SetElementValue("page_index", pageIndex);
+            input.SetElementValue("row_size", pageSize);
+            input.SetElementValue("new_search", isNewQuery ? "1" : "0");
+            var outputXml = string.Empty;
+            var ds = GetSickArchiveListRecord(doc.ToString(), ref outputXml);
+            var output = XDocument.Parse(outputXml).Root;
+            if (output.Element("success").Value == "false") throw new BeltezoException(output.Element("error").Value);
+            rowsCount = output.Element("output").Element("tol_rows").Value.To<int>();
+            pageTatol = output.Element("output").Element("tol_pages").Value.To<int>();
+            using (var writer = new StringWriter())
+            {
+                ds.WriteXml(writer, XmlWriteMode.WriteSchema);
+                return writer.ToString();
+            }
+        }
+
+        /// <summary>
+        ///     某病人的全部档案：各表以表名命名，无记录时也带表结构
+        /// </summary>
+        public DataSet GetArchiveBySick(double sickID, double staffCode)
+        {
+            var ds = new DataSet();
+            foreach (var table in ArchiveTables)
+            {
+                var dt = _db.Select("SELECT a.* FROM " + table[0] + " a WHERE " + table[1], "sick_id", (long)sickID);
+                dt.TableName = table[0];
+                ds.Tables.Add(dt);
+            }
+            AddDictName(ds.Tables["zyhygiene.hygiene_problem_master"], "PROBLEM_CODE", "HYGIENE_PROBLEM_DICT");
+            AddDictName(ds.Tables["zyhygiene.hygiene_sick_followup_record"], "FOLLOWUP_CLASS", "FOLLOWUP_CLASS_DICT");
+            return ds;
+        }
+
+        /// <summary>加上编码列的名称列（列名为编码列名加 _NAME）。</summary>
+        private static void AddDictName(DataTable dt, string codeColumn, string dictName)
+        {
+            var nameColumn = dt.Columns.Add(codeColumn + "_NAME", typeof(string));
+            foreach (DataRow row in dt.Rows)
+                row[nameColumn] = DictCache.GetDictNameValue(dictName, row[codeColumn].ToString());
+            dt.AcceptChanges();
+        }
+
+        /// <summary>
+        ///     保存档案表的新增、修改、删除行；返回基本档案的病人ID、随访的随访号，其它为 0，失败为 -1
+        /// </summary>
+        public int SaveHealthArchive(string formName, DataTable table)
+        {
+            return WriteBack(table, dt =>
+            {
+                long result = 0;
+                string[] key;
+                FormKeys.TryGetValue(formName, out key);
+                foreach (DataRow row in dt.Rows)
+                {
+                    if (row.RowState == DataRowState.Deleted || row.RowState == DataRowState.Unchanged) continue;
+                    if (row.RowState == DataRowState.Added)
+                    {
+                        if (formName == "BaseArchive" && row["SICK_ID"].To<long>() <= 0) row["SICK_ID"] = Register(row);
+                        if (key != null && row[key[0]].To<long>() <= 0) row[key[0]] = Utility.GetSequenceNo(key[1]);
+                    }
+                    if (formName == "BaseArchive") result = row["SICK_ID"].To<long>();
+                    else if (key != null) result = row[key[0]].To<long>();
+                }
+                return (int)result;
+            });
+        }
+
+        /// <summary>新居民的登记信息，返回新的病人ID。</summary>
+        private static long Register(DataRow archive)
+        {
+            var orgID = archive["ORG_ID"].To<long>();
+            var register = ContainerFactory.GetContainer().Resolve<ISickRegister>();
+            var dt = register.GetSickRegisterInfo(orgID, 0);
+            var row = dt.NewRow();
+            row["SICK_STATUS"] = 1;
+            row["RATE_TYPE"] = 1;
+            row["SICK_NAME"] = archive["SICK_NAME"];
+            row["IDENTITY_CARD_NO"] = archive["IDENTITY_CARD_NO"];
+            dt.Rows.Add(row);
+            long sickID = 0;
+            register.SaveRegisterInfo(orgID, dt, 0, archive["CREATE_OPERATOR"].To<int>(), ref sickID);
+            return sickID;
+        }
+
+        /// <summary>
+        ///     删除档案表中标为删除的行；0 成功，-1 失败
+        /// </summary>
+        public int DeleteHealthArchive(DataTable dt)
+        {
+            return WriteBack(dt, copy => 0);
+        }
+
+        /// <summary>在一个事务里先处理表的副本，再按表名回写；失败回滚并返回 -1。</summary>
+        private int WriteBack(DataTable table, Func<DataTable, int> prepare)
+        {
+            using (var conn = OracleConnect.Connect())
+            {
+                var trans = conn.BeginTransaction();
+                try
+                {
+                    CreateDBTransaction(conn, trans);
+                    var dt = table.Copy();
+                    var result = prepare(dt);
+                    _db.UpdateDataTable(dt);
+                    trans.Commit();
+                    return result;
+                }
+                catch (Exception)
+                {
+                    trans.Rollback();
+                    return -1;
+                }
+            }
+        }
+
+        /// <summary>
+        ///     新的居民健康档案编号（本地序列或区县平台，依参数 hygiene_health_archive_no）
+        /// </summary>
+        public string GetSickArchiveNO(double orgID, double zoneCode)
+        {
+            var method = typeof(Archive).GetMethod("GetSickArchiveCode", BindingFlags.NonPublic | BindingFlags.Instance);
+            try
+            {
+                return (string)method.Invoke(new Archive(), new object[] { (long)orgID, zoneCode.ToString("0") });
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+
+        /// <summary>
+        ///     是否已有同姓名、同身份证号的档案；新居民时 sickID 返回已有居民的病人ID
+        /// </summary>
+        public bool CheckIdentityCardNo(double orgID, string sickName, string identityCardNo, ref double sickID)
+        {
+            long id = (long)sickID, archiveID = 0;
+            var errorMsg = string.Empty;
+            var exists = new ServiceArchive().CheckIdentityCardNo((long)orgID, sickName, identityCardNo, ref id, ref archiveID, ref errorMsg);
+            if (errorMsg.Length > 0) throw new BeltezoException(errorMsg);
+            sickID = id;
+            return exists;
+        }
+    }
+}
