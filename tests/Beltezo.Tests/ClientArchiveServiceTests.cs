@@ -67,6 +67,8 @@ namespace Beltezo.Tests
 
             var ds = _hygiene.GetArchiveBySick(sickID, Staff);
             Assert.Equal(10, ds.Tables.Count);
+            // the manager gives a new row its sick_id only when that column is not the first
+            Assert.All(ds.Tables.Cast<DataTable>(), t => Assert.NotEqual(0, t.Columns.IndexOf("sick_id")));
             var archive = ds.Tables["zyhygiene.hygiene_sick_archive_record"].Rows[0];
             Assert.Equal(17, archive["ARCHIVE_CODE"].ToString().Length);
             Assert.StartsWith("3201050101", archive["ARCHIVE_CODE"].ToString());

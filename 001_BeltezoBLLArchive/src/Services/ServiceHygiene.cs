@@ -26,25 +26,26 @@ namespace Beltezo.BLL.Archive.Services
         /// <summary>各表单新增行的主键列及其序列。</summary>
         private static readonly Dictionary<string, string[]> FormKeys = new Dictionary<string, string[]>
         {
-            { "BaseArchive", new[] { "ARCHIVE_ID", "SICK_DOCUMENT_NO_SEQ" } },
+            { "BaseArchive", new[] { "ARCHIVE_ID", "HYGIENE_SICK_ARCHIVE_NO_SEQ" } },
             { "FollowUpArchive", new[] { "FOLLOWUP_NO", "HYGIENE_FOLLOWUP_NO_SEQ" } },
             { "MentalFollowUpArchive", new[] { "FOLLOWUP_NO", "HYGIENE_MENTAL_FOLLOWUP_NO_SEQ" } },
             { "ProblemArchive", new[] { "PROBLEM_NO", "HYGIENE_PROBLEM_NO_SEQ" } },
         };
 
-        /// <summary>GetArchiveBySick 的各表：表名及取该病人记录的条件。</summary>
+        /// <summary>GetArchiveBySick 的各表：表名及取该病人记录的查询。</summary>
         private static readonly string[][] ArchiveTables =
         {
-            new[] { "zyhygiene.hygiene_sick_archive_record", "a.SICK_ID = :sick_id" },
-            new[] { "zyhygiene.hygiene_sick_medical_record", "a.SICK_ID = :sick_id" },
-            new[] { "zyhygiene.hygiene_problem_master", "a.SICK_ID = :sick_id" },
-            new[] { "zyhygiene.hygiene_problem_soap_detail", "a.PROBLEM_NO IN (SELECT PROBLEM_NO FROM zyhygiene.hygiene_problem_master WHERE SICK_ID = :sick_id)" },
-            new[] { "zyhygiene.hygiene_problem_flow_detail", "a.PROBLEM_NO IN (SELECT PROBLEM_NO FROM zyhygiene.hygiene_problem_master WHERE SICK_ID = :sick_id)" },
-            new[] { "zyhygiene.hygiene_sick_followup_record", "a.SICK_ID = :sick_id" },
-            new[] { "zyhygiene.hygiene_sick_mental_record", "a.SICK_ID = :sick_id" },
-            new[] { "zyhygiene.hygiene_mental_followup_record", "a.SICK_ID = :sick_id" },
-            new[] { "zydisp.all_recipe_view", "a.SICK_ID = :sick_id" },
-            new[] { "zyhygiene.hygiene_sick_assess_record", "a.SICK_ID = :sick_id" },
+            new[] { "zyhygiene.hygiene_sick_archive_record", null },
+            new[] { "zyhygiene.hygiene_sick_medical_record", null },
+            new[] { "zyhygiene.hygiene_problem_master", null },
+            new[] { "zyhygiene.hygiene_problem_soap_detail", "SELECT a.* FROM zyhygiene.hygiene_problem_soap_detail a WHERE a.PROBLEM_NO IN (SELECT PROBLEM_NO FROM zyhygiene.hygiene_problem_master WHERE SICK_ID = :sick_id)" },
+            new[] { "zyhygiene.hygiene_problem_flow_detail", "SELECT a.* FROM zyhygiene.hygiene_problem_flow_detail a WHERE a.PROBLEM_NO IN (SELECT PROBLEM_NO FROM zyhygiene.hygiene_problem_master WHERE SICK_ID = :sick_id)" },
+            new[] { "zyhygiene.hygiene_sick_followup_record", null },
+            new[] { "zyhygiene.hygiene_sick_mental_record", null },
+            new[] { "zyhygiene.hygiene_mental_followup_record", null },
+            // 处方视图每个药品一行，档案树每张处方一个节点
+            new[] { "zydisp.all_recipe_view", "SELECT a.RECIPE_NO, a.SICK_ID, MIN(a.APPLY_TIME) APPLY_TIME FROM zydisp.all_recipe_view a WHERE a.SICK_ID = :sick_id GROUP BY a.RECIPE_NO, a.SICK_ID" },
+            new[] { "zyhygiene.hygiene_sick_assess_record", null },
         };
 
         private DB _db = new DB();
@@ -222,8 +223,10 @@ namespace Beltezo.BLL.Archive.Services
             var ds = new DataSet();
             foreach (var table in ArchiveTables)
             {
-                var dt = _db.Select("SELECT a.* FROM " + table[0] + " a WHERE " + table[1], "sick_id", (long)sickID);
+                var dt = _db.Select(table[1] ?? "SELECT a.* FROM " + table[0] + " a WHERE a.SICK_ID = :sick_id", "sick_id", (long)sickID);
                 dt.TableName = table[0];
+                // 档案管理只给第 0 列以后的 sick_id 列设新行的默认值
+                if (dt.Columns.IndexOf("SICK_ID") == 0) dt.Columns[0].SetOrdinal(dt.Columns.Count - 1);
                 ds.Tables.Add(dt);
             }
             AddDictName(ds.Tables["zyhygiene.hygiene_problem_master"], "PROBLEM_CODE", "HYGIENE_PROBLEM_DICT");
