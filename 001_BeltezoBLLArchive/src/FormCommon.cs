@@ -15,6 +15,7 @@ using Beltezo.FrameWork.Database;
 using Beltezo.FrameWork.XML;
 using Beltezo.IBLL.Archive;
 using Beltezo.IBLL.Form;
+using Beltezo.IBLL.TrustHis.Sick;
 using Beltezo.FrameWork;
 
 using System.Data.OracleClient;
