@@ -26,7 +26,7 @@ namespace Beltezo.BLL.Archive.Services
         /// <summary>各表单新增行的主键列及其序列。</summary>
         private static readonly Dictionary<string, string[]> FormKeys = new Dictionary<string, string[]>
         {
-            { "BaseArchive", new[] { "ARCHIVE_ID", "HYGIENE_SICK_ARCHIVE_NO_SEQ" } },
+            { "BaseArchive", new[] { "ARCHIVE_ID", "SICK_DOCUMENT_NO_SEQ" } },
             { "FollowUpArchive", new[] { "FOLLOWUP_NO", "HYGIENE_FOLLOWUP_NO_SEQ" } },
             { "MentalFollowUpArchive", new[] { "FOLLOWUP_NO", "HYGIENE_MENTAL_FOLLOWUP_NO_SEQ" } },
             { "ProblemArchive", new[] { "PROBLEM_NO", "HYGIENE_PROBLEM_NO_SEQ" } },
