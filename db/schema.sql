@@ -698,3 +698,7 @@ ALTER TABLE zydisp.all_recipe_view ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(10), 
 CREATE TABLE IF NOT EXISTS zysick.sick_visit_record (VISIT_NO NUMBER(10) PRIMARY KEY);
 ALTER TABLE zysick.sick_visit_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10), ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(10),
   ADD COLUMN IF NOT EXISTS VISIT_TIME DATE;
+-- a form layout's controls (IServiceUtility.GetFormControlConfig): title, required and numeric flags
+ALTER TABLE zysys.sys_form_column_config ADD COLUMN IF NOT EXISTS CONTROL_TITLE VARCHAR2(100);
+ALTER TABLE zysys.sys_form_column_config ADD COLUMN IF NOT EXISTS NOT_NULL NUMBER(1);
+ALTER TABLE zysys.sys_form_column_config ADD COLUMN IF NOT EXISTS IS_NUMBER NUMBER(1);

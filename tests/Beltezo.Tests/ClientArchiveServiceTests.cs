@@ -4,7 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Beltezo.BLL.Archive.Services;
+using Beltezo.FrameWork.ContainerFactory;
 using Beltezo.FrameWork.Database;
+using Beltezo.Solsabex.Contract;
+using Microsoft.Practices.Unity;
 using Xunit;
 
 namespace Beltezo.Tests
@@ -73,7 +76,7 @@ namespace Beltezo.Tests
             Assert.Equal(17, archive["ARCHIVE_CODE"].ToString().Length);
             Assert.StartsWith("3201050101", archive["ARCHIVE_CODE"].ToString());
             Assert.Equal(0, ds.Tables["zydisp.all_recipe_view"].Rows.Count);
-            Assert.Equal("王新", new ServiceSick().GetSickInfo(Org, sickID).Tables[0].Rows[0]["SICK_NAME"]);
+            Assert.Equal("王新", ContainerFactory.GetContainer().Resolve<IServiceSick>().GetSickInfo(Org, sickID).Tables[0].Rows[0]["SICK_NAME"]);
         }
 
         [Fact]
@@ -186,7 +189,7 @@ namespace Beltezo.Tests
             var sickID = SaveNewResident("问题", NewIdNo());
             Db.Execute("INSERT INTO zyhygiene.hygiene_problem_master (PROBLEM_NO, ORG_ID, SICK_ID, PROBLEM_CODE) VALUES (:no, :org, :sick, 'MBGXY')",
                 "no", 880000 + sickID % 100000, "org", Org, "sick", sickID);
-            var utility = new ServiceUtility();
+            var utility = ContainerFactory.GetContainer().Resolve<IServiceUtility>();
             Assert.True((utility.GetSysTime() - DateTime.Now).Duration() < TimeSpan.FromMinutes(5));
             int pages = 0, rows = 0;
             var dt = utility.GetDBTableDataByPageNew("zysys.v_hygiene_sick_problem_record", " order by archive_code asc ", 1, 14, ref pages, ref rows);
@@ -194,6 +197,11 @@ namespace Beltezo.Tests
             Assert.Equal((rows + 13) / 14, pages);
             Assert.True(rows >= 1);
             Assert.Equal(Math.Min(rows, 14), dt.Rows.Count);
+
+            // what ClientCache and ControlFormCommon read
+            Assert.Equal("3201050101", utility.GetDict(Org, "ORG_DICT", " and A.org_id = 1").Rows[0]["ZONE_CODE"]);
+            Assert.Equal("1", utility.GetParameterValue(Org, "hygiene_archive_manage_mode"));
+            Assert.Contains(utility.GetFormControlConfig("BasicArchive").Select(), r => r["CONTROL_NAME"].ToString() == "ARCHIVE_CODE");
         }
     }
 }

@@ -14,6 +14,8 @@ namespace Beltezo.FrameWork.ContainerFactory
             container.RegisterType<IFormHelper, FormCommon>();
             container.RegisterFactory<Beltezo.IBLL.Extern.CitizenHealth.ICitizenHealthMethod>(c => ReflectionFactory.CreateClassByName("Beltezo.BLL.Extern.CitizenHealth.CitizenHealthMethod", "Beltezo.BLL.Extern"));
             container.RegisterType<Beltezo.IBLL.TrustHis.Sick.ISickRegister, Beltezo.BLL.TrustHis.Sick.SickRegister>();
+            container.RegisterType<Beltezo.Solsabex.Contract.IServiceSick, Beltezo.BLL.Archive.Services.ServiceSick>();
+            container.RegisterType<Beltezo.Solsabex.Contract.IServiceUtility, Beltezo.BLL.Archive.Services.ServiceUtility>();
             return container;
         }
 

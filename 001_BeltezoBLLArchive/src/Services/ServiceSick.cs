@@ -3,13 +3,14 @@ using Microsoft.Practices.Unity;
 using Beltezo.FrameWork.ContainerFactory;
 using Beltezo.FrameWork.Database;
 using Beltezo.IBLL.TrustHis.Sick;
+using Beltezo.Solsabex.Contract;
 
 namespace Beltezo.BLL.Archive.Services
 {
     /// <summary>
     ///     客户端病人服务
     /// </summary>
-    public class ServiceSick : ServiceBase
+    public class ServiceSick : ServiceBase, IServiceSick
     {
         /// <summary>
         ///     病人登记信息

@@ -3,13 +3,14 @@ using System.Data;
 using Beltezo.BLL.Common;
 using Beltezo.BLL.Common.Utility;
 using Beltezo.FrameWork.Database;
+using Beltezo.Solsabex.Contract;
 
 namespace Beltezo.BLL.Archive.Services
 {
     /// <summary>
     ///     客户端公用服务
     /// </summary>
-    public class ServiceUtility : ServiceBase
+    public class ServiceUtility : ServiceBase, IServiceUtility
     {
         private DB _db = new DB();
 
