@@ -335,21 +335,6 @@ CREATE SEQUENCE IF NOT EXISTS zyhygiene.SICK_DOCUMENT_NO_SEQ;
 CREATE SEQUENCE IF NOT EXISTS zyhygiene.HYGIENE_FOLLOWUP_NO_SEQ;
 CREATE SEQUENCE IF NOT EXISTS zyhygiene.HYGIENE_MENTAL_FOLLOWUP_NO_SEQ;
 CREATE SEQUENCE IF NOT EXISTS zyhygiene.HYGIENE_PROBLEM_NO_SEQ;
--- the dictionaries the archive screens and the archive manager name
-CREATE TABLE IF NOT EXISTS zysysdict.hygiene_problem_dict (PROBLEM_CODE VARCHAR2(20) PRIMARY KEY);
-ALTER TABLE zysysdict.hygiene_problem_dict ADD COLUMN IF NOT EXISTS PROBLEM_NAME VARCHAR2(100);
-ALTER TABLE zysysdict.hygiene_problem_dict ADD COLUMN IF NOT EXISTS PROBLEM_CLASS VARCHAR2(20);
-CREATE TABLE IF NOT EXISTS zysysdict.followup_class_dict (FOLLOWUP_CLASS NUMBER(4) PRIMARY KEY);
-ALTER TABLE zysysdict.followup_class_dict ADD COLUMN IF NOT EXISTS FOLLOWUP_CLASS_NAME VARCHAR2(50);
-INSERT IGNORE INTO zysysdict.followup_class_dict (FOLLOWUP_CLASS, FOLLOWUP_CLASS_NAME) VALUES (1, '高血压');
-INSERT IGNORE INTO zysysdict.followup_class_dict (FOLLOWUP_CLASS, FOLLOWUP_CLASS_NAME) VALUES (2, '糖尿病');
-INSERT IGNORE INTO zysysdict.followup_class_dict (FOLLOWUP_CLASS, FOLLOWUP_CLASS_NAME) VALUES (4, '精神病');
-INSERT IGNORE INTO zysys.sys_dict_config VALUES ('HYGIENE_PROBLEM_DICT', 'SELECT A.PROBLEM_CODE CODE, A.PROBLEM_NAME NAME, A.PROBLEM_CLASS FROM zysysdict.hygiene_problem_dict A WHERE 1 = 1', 0);
-INSERT IGNORE INTO zysys.sys_dict_config VALUES ('FOLLOWUP_CLASS_DICT', 'SELECT A.FOLLOWUP_CLASS CODE, A.FOLLOWUP_CLASS_NAME NAME FROM zysysdict.followup_class_dict A WHERE 1 = 1', 0);
-INSERT IGNORE INTO zysys.sys_dict_config VALUES ('V_SPELT_STAFF_DICT_BY_NAME', 'SELECT A.STAFF_NAME CODE, A.STAFF_NAME NAME, A.ORG_ID, A.WORK_TYPE FROM zyuserdict.staff_dict A WHERE 1 = 1', 1);
-INSERT IGNORE INTO zysys.sys_dict_config VALUES ('QUALIFIED_FLAG_DICT', 'SELECT * FROM (SELECT 1 CODE, ''合格'' NAME FROM DUAL UNION ALL SELECT 0, ''不合格'' FROM DUAL) A WHERE 1 = 1', 0);
-INSERT IGNORE INTO zysys.sys_dict_config VALUES ('YES_NO_FLAG_DICT', 'SELECT * FROM (SELECT 1 CODE, ''是'' NAME FROM DUAL UNION ALL SELECT 0, ''否'' FROM DUAL) A WHERE 1 = 1', 0);
-INSERT IGNORE INTO zysys.sys_dict_config VALUES ('V_ZONE_DICT', 'SELECT A.ZONE_CODE CODE, A.ZONE_NAME NAME, A.ZONE_CODE, A.SORT_NO, CASE WHEN EXISTS (SELECT 1 FROM zyuserdict.org_dict O WHERE O.ZONE_CODE LIKE A.ZONE_CODE || ''%'') THEN 0 ELSE 1 END ZONE_ORG_SORT FROM zysysdict.zone_dict A WHERE 1 = 1', 0);
 -- dynamic forms, dictionaries and printing (FormCommon)
 -- A form name (per organisation, ORG_ID 0 for all) maps to tables with their keys (TABLE_NAME and
 -- TABLE_PK_NAME may be ';'-lists) and to per-control settings; a control need not name a table.
@@ -698,10 +683,6 @@ ALTER TABLE zydisp.all_recipe_view ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(10), 
 CREATE TABLE IF NOT EXISTS zysick.sick_visit_record (VISIT_NO NUMBER(10) PRIMARY KEY);
 ALTER TABLE zysick.sick_visit_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10), ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(10),
   ADD COLUMN IF NOT EXISTS VISIT_TIME DATE;
--- a form layout's controls (IServiceUtility.GetFormControlConfig): title, required and numeric flags
-ALTER TABLE zysys.sys_form_column_config ADD COLUMN IF NOT EXISTS CONTROL_TITLE VARCHAR2(100);
-ALTER TABLE zysys.sys_form_column_config ADD COLUMN IF NOT EXISTS NOT_NULL NUMBER(1);
-ALTER TABLE zysys.sys_form_column_config ADD COLUMN IF NOT EXISTS IS_NUMBER NUMBER(1);
 
 -- client form layouts (ControlFormCommon) and the dictionaries the client asks for
 -- A layout is a form name (sys_form_dict, ORG_ID 0) whose column settings name a control each
