@@ -198,7 +198,7 @@ namespace Beltezo.BLL.Archive
         /// 获取居民健康档案编号
         /// </summary>
         /// <returns></returns>
-        private string GetSickArchiveCode(long orgId, string zoneCode)
+        internal string GetSickArchiveCode(long orgId, string zoneCode)
         {
             string archiveCode = String.Empty;
             string strIsEqual = Utility.GetParameterValue(orgId, "hygiene_health_archive_no");

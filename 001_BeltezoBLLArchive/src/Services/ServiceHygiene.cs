@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
 using Microsoft.Practices.Unity;
@@ -321,15 +320,7 @@ namespace Beltezo.BLL.Archive.Services
         /// </summary>
         public string GetSickArchiveNO(double orgID, double zoneCode)
         {
-            var method = typeof(Archive).GetMethod("GetSickArchiveCode", BindingFlags.NonPublic | BindingFlags.Instance);
-            try
-            {
-                return (string)method.Invoke(new Archive(), new object[] { (long)orgID, zoneCode.ToString("0") });
-            }
-            catch (TargetInvocationException ex)
-            {
-                throw ex.InnerException;
-            }
+            return new Archive().GetSickArchiveCode((long)orgID, zoneCode.ToString("0"));
         }
 
         /// <summary>
