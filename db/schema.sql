@@ -183,6 +183,158 @@ CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_chro_manage_record (
   MODIFY_TIME DATE
 );
 
+-- client archive services (part 002: archive list, archive manager, base archive editor)
+CREATE TABLE IF NOT EXISTS zysick.sick_info_record (
+  SICK_ID NUMBER(12) PRIMARY KEY,
+  SICK_NAME VARCHAR2(50),
+  IDENTITY_CARD_NO VARCHAR2(30)
+);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS SICK_NAME VARCHAR2(50);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS IDENTITY_CARD_NO VARCHAR2(30);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS SICK_SEX NUMBER(2);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS BIRTHDAY DATE;
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS INSUR_CARD_NO VARCHAR2(30);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS SICK_WORK_COMPANY VARCHAR2(100);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS SICK_PHONE VARCHAR2(30);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS SICK_ADDRESS VARCHAR2(200);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS NATION NUMBER(4);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS SICK_HOUSEHOLD_VILLAGE VARCHAR2(20);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS MARITAL_STATE NUMBER(4);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS HYGIENE_PROFESSION NUMBER(4);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS SICK_STATUS NUMBER(2);
+ALTER TABLE zysick.sick_info_record ADD COLUMN IF NOT EXISTS RATE_TYPE NUMBER(2);
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_archive_record (
+  ARCHIVE_ID NUMBER(12) PRIMARY KEY,
+  ORG_ID NUMBER(10),
+  SICK_ID NUMBER(12)
+);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ARCHIVE_CODE VARCHAR2(30);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS CUSTOM_CODE VARCHAR2(30);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ZONE_CODE VARCHAR2(20);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ARCHIVE_OPERATOR_NAME VARCHAR2(50);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ARCHIVE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ARCHIVE_CONTENT CLOB;
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ARCHIVE_STATUS NUMBER(2);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS SICK_NAME VARCHAR2(50);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS IDENTITY_CARD_NO VARCHAR2(30);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS DISABILITY_NO VARCHAR2(30);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS CREATE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS CREATE_OPERATOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS MODIFY_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS MODIFY_OPERATOR NUMBER(10);
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_medical_record (
+  MEDICAL_NO NUMBER(12) PRIMARY KEY,
+  ORG_ID NUMBER(10),
+  SICK_ID NUMBER(12)
+);
+ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_problem_master (
+  PROBLEM_NO NUMBER(12) PRIMARY KEY,
+  ORG_ID NUMBER(10),
+  SICK_ID NUMBER(12)
+);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS HAPPEN_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS PROBLEM_CLASS VARCHAR2(20);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS PROBLEM_CODE VARCHAR2(20);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS PROBLEM_TYPE VARCHAR2(20);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS PROBLEM_LEVEL VARCHAR2(20);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS PROBLEM_CONTENT CLOB;
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS ARCHIVE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS ARCHIVE_OPERATOR_NAME VARCHAR2(50);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS CREATE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS CREATE_OPERATOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS MODIFY_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS MODIFY_OPERATOR NUMBER(10);
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_problem_soap_detail (
+  PROBLEM_NO NUMBER(12) NOT NULL,
+  SOAP_SUB_NO NUMBER(6) NOT NULL,
+  PRIMARY KEY (PROBLEM_NO, SOAP_SUB_NO)
+);
+ALTER TABLE zyhygiene.hygiene_problem_soap_detail ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_problem_soap_detail ADD COLUMN IF NOT EXISTS ARCHIVE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_problem_soap_detail ADD COLUMN IF NOT EXISTS ARCHIVE_OPERATOR_NAME VARCHAR2(50);
+ALTER TABLE zyhygiene.hygiene_problem_soap_detail ADD COLUMN IF NOT EXISTS DESCRIBE_S VARCHAR2(4000);
+ALTER TABLE zyhygiene.hygiene_problem_soap_detail ADD COLUMN IF NOT EXISTS DESCRIBE_O VARCHAR2(4000);
+ALTER TABLE zyhygiene.hygiene_problem_soap_detail ADD COLUMN IF NOT EXISTS DESCRIBE_A VARCHAR2(4000);
+ALTER TABLE zyhygiene.hygiene_problem_soap_detail ADD COLUMN IF NOT EXISTS DESCRIBE_P VARCHAR2(4000);
+ALTER TABLE zyhygiene.hygiene_problem_soap_detail ADD COLUMN IF NOT EXISTS CREATE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_problem_soap_detail ADD COLUMN IF NOT EXISTS CREATE_OPERATOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_problem_soap_detail ADD COLUMN IF NOT EXISTS MODIFY_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_problem_soap_detail ADD COLUMN IF NOT EXISTS MODIFY_OPERATOR NUMBER(10);
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_problem_flow_detail (
+  PROBLEM_NO NUMBER(12) NOT NULL,
+  FLOW_SUB_NO NUMBER(6) NOT NULL,
+  PRIMARY KEY (PROBLEM_NO, FLOW_SUB_NO)
+);
+ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS ARCHIVE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS ARCHIVE_OPERATOR_NAME VARCHAR2(50);
+ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS FLOW_CONTENT CLOB;
+ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS CREATE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS CREATE_OPERATOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS MODIFY_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS MODIFY_OPERATOR NUMBER(10);
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_followup_record (
+  FOLLOWUP_NO NUMBER(12) PRIMARY KEY,
+  ORG_ID NUMBER(10),
+  SICK_ID NUMBER(12)
+);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_CLASS NUMBER(4);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_STATUS NUMBER(2);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_CONTENT CLOB;
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_DOCTOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_WAY NUMBER(4);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS COMPLIANCE_STATE NUMBER(4);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS DRUG_STATE NUMBER(4);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_NEXTTIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS CREATE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS CREATE_OPERATOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS MODIFY_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS MODIFY_OPERATOR NUMBER(10);
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_mental_record (
+  ORG_ID NUMBER(10),
+  SICK_ID NUMBER(12) PRIMARY KEY,
+  MENTAL_CONTENT CLOB,
+  ARCHIVE_TIME DATE,
+  CREATE_TIME DATE,
+  CREATE_OPERATOR NUMBER(10),
+  MODIFY_TIME DATE,
+  MODIFY_OPERATOR NUMBER(10)
+);
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_mental_followup_record (
+  FOLLOWUP_NO NUMBER(12) PRIMARY KEY,
+  ORG_ID NUMBER(10),
+  SICK_ID NUMBER(12)
+);
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_STATUS NUMBER(2);
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_CONTENT CLOB;
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_DOCTOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS CREATE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS CREATE_OPERATOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS MODIFY_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS MODIFY_OPERATOR NUMBER(10);
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_assess_record (
+  ASSESS_NO NUMBER(12) PRIMARY KEY,
+  ORG_ID NUMBER(10),
+  SICK_ID NUMBER(12)
+);
+ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
+CREATE SEQUENCE IF NOT EXISTS zyhygiene.SICK_DOCUMENT_NO_SEQ;
+CREATE SEQUENCE IF NOT EXISTS zyhygiene.HYGIENE_FOLLOWUP_NO_SEQ;
+CREATE SEQUENCE IF NOT EXISTS zyhygiene.HYGIENE_MENTAL_FOLLOWUP_NO_SEQ;
+CREATE SEQUENCE IF NOT EXISTS zyhygiene.HYGIENE_PROBLEM_NO_SEQ;
 -- dynamic forms, dictionaries and printing (FormCommon)
 -- A form name (per organisation, ORG_ID 0 for all) maps to tables with their keys (TABLE_NAME and
 -- TABLE_PK_NAME may be ';'-lists) and to per-control settings; a control need not name a table.
