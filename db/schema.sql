@@ -475,176 +475,6 @@ INSERT IGNORE INTO zysys.sys_bill_template (ORG_ID, BILL_NAME, BILL_XSL, BILL_SQ
   '<xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform"><xsl:output method="html"/><xsl:template match="/"><html><body><xsl:for-each select="ROOT|NewDataSet/SQL"><p><xsl:value-of select="ARCHIVE_CODE"/>:<xsl:value-of select="SICK_NAME"/>:<xsl:value-of select="ZONE_CODE/@NAME"/></p></xsl:for-each></body></html></xsl:template></xsl:stylesheet>',
   'SELECT ARCHIVE_CODE, SICK_NAME FROM zyhygiene.hygiene_sick_archive_record WHERE SICK_ID = :SICK_ID ORDER BY ARCHIVE_ID');
 
--- Part 002's services, 2: follow-ups, health checks, assessments, problems, prescriptions
--- (ServiceHygieneFollowUp.cs). The resident (name, identity number, zone, organisation) is read
--- from the archive; B and C of the screens' SQL fragments are both that archive.
-CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_archive_record (
-  ARCHIVE_ID NUMBER(12) PRIMARY KEY,
-  SICK_ID NUMBER(12)
-);
-ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
-ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
-ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ARCHIVE_CODE VARCHAR2(20);
-ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS SICK_NAME VARCHAR2(50);
-ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS IDENTITY_CARD_NO VARCHAR2(20);
-ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ZONE_CODE VARCHAR2(20);
-ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS BIRTHDAY DATE;
-CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_followup_record (
-  FOLLOWUP_NO NUMBER(12) PRIMARY KEY
-);
-ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
-ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
-ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_CLASS NUMBER(4);
-ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_WAY NUMBER(4);
-ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_TIME DATE;
-ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_NEXTTIME DATE;
-ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_DOCTOR NUMBER(10);
-ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_STATUS NUMBER(4);
-ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS MODIFY_TIME DATE;
-CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_mental_followup_record (
-  FOLLOWUP_NO NUMBER(12) PRIMARY KEY
-);
-ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
-ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
-ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_TIME DATE;
-ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_NEXTTIME DATE;
-ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_DOCTOR NUMBER(10);
-ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_STATUS NUMBER(4);
-CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_medical_record (
-  MEDICAL_NO NUMBER(12) PRIMARY KEY
-);
-ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
-ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
-ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MEDICAL_TIME DATE;
-ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MEDICAL_OPERATOR VARCHAR2(50);
-ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MEDICAL_CONTENT CLOB;
-ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS CREATE_OPERATOR NUMBER(10);
-ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS CREATE_TIME DATE;
-ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MODIFY_OPERATOR NUMBER(10);
-ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MODIFY_TIME DATE;
-CREATE SEQUENCE IF NOT EXISTS zyhygiene.SICK_DOCUMENT_NO_SEQ;
-CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_assess_record (ASSESS_NO NUMBER(10) PRIMARY KEY);
-ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
-ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(10);
-ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS ASSESS_TIME DATE;
-ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS ASSESS_OPERATOR VARCHAR2(50);
-ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS ASSESS_CONTENT CLOB;
-CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_problem_master (
-  PROBLEM_NO NUMBER(12) PRIMARY KEY
-);
-ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
-ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
-ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS PROBLEM_CODE VARCHAR2(20);
-ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS DIAGNOSE_CODE VARCHAR2(20);
-ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS DIAGNOSE_NAME VARCHAR2(100);
-ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS ARCHIVE_TIME DATE;
-CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_problem_flow_detail (
-  PROBLEM_NO NUMBER(12) NOT NULL,
-  FLOW_SUB_NO NUMBER(6) NOT NULL,
-  PRIMARY KEY (PROBLEM_NO, FLOW_SUB_NO)
-);
-ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS ARCHIVE_TIME DATE;
-ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS FLOW_CONTENT CLOB;
-CREATE TABLE IF NOT EXISTS zysysdict.hygiene_problem_dict (
-  PROBLEM_CODE VARCHAR2(20) PRIMARY KEY,
-  PROBLEM_NAME VARCHAR2(100)
-);
-ALTER TABLE zysysdict.hygiene_problem_dict ADD COLUMN IF NOT EXISTS PROBLEM_NAME VARCHAR2(100);
--- Prescriptions: the dispensing system's prescription items (zydisp.all_recipe_view, one row per
--- item, RECIPE_NO the prescription), with the prescription grid's columns; PHYSIC_FLAG 1 marks a
--- drug, 0 another charged item.
-CREATE TABLE IF NOT EXISTS zydisp.all_recipe_view (RECIPE_NO NUMBER(10), ROW_ID NUMBER(4), PRIMARY KEY (RECIPE_NO, ROW_ID));
-ALTER TABLE zydisp.all_recipe_view ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(10), ADD COLUMN IF NOT EXISTS APPLY_TIME DATE,
-  ADD COLUMN IF NOT EXISTS DIAGNOSE_NAME VARCHAR2(100),
-  ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10),
-  ADD COLUMN IF NOT EXISTS VISIT_NO NUMBER(12),
-  ADD COLUMN IF NOT EXISTS APPLY_OPERATOR NUMBER(10),
-  ADD COLUMN IF NOT EXISTS PHYSIC_FLAG NUMBER(1) DEFAULT 1,
-  ADD COLUMN IF NOT EXISTS CLASS_NAME VARCHAR2(50),
-  ADD COLUMN IF NOT EXISTS ITEM_CODE NUMBER(12),
-  ADD COLUMN IF NOT EXISTS ITEM_NAME VARCHAR2(100),
-  ADD COLUMN IF NOT EXISTS ITEM_SPEC VARCHAR2(50),
-  ADD COLUMN IF NOT EXISTS ITEM_PRICE NUMBER(12,4),
-  ADD COLUMN IF NOT EXISTS ITEM_QUANTITY NUMBER(12,2),
-  ADD COLUMN IF NOT EXISTS ITEM_UNIT VARCHAR2(20),
-  ADD COLUMN IF NOT EXISTS COST NUMBER(12,2),
-  ADD COLUMN IF NOT EXISTS CHARGE NUMBER(12,2),
-  ADD COLUMN IF NOT EXISTS SUBJECT_CLASS VARCHAR2(50),
-  ADD COLUMN IF NOT EXISTS PHYSIC_DOSE NUMBER(12,3),
-  ADD COLUMN IF NOT EXISTS PHYSIC_DOSE_UNIT VARCHAR2(20),
-  ADD COLUMN IF NOT EXISTS FREQUENCY VARCHAR2(20),
-  ADD COLUMN IF NOT EXISTS DAY_COUNT NUMBER(4),
-  ADD COLUMN IF NOT EXISTS "USAGE" VARCHAR2(50),
-  ADD COLUMN IF NOT EXISTS PHYSIC_AMOUNT NUMBER(12,3),
-  ADD COLUMN IF NOT EXISTS PHYSIC_AMOUNT_UNIT VARCHAR2(20),
-  ADD COLUMN IF NOT EXISTS APPLY_QUANTITY NUMBER(12,2),
-  ADD COLUMN IF NOT EXISTS HERB_USE_METHOD VARCHAR2(50),
-  ADD COLUMN IF NOT EXISTS HERB_FRY_TYPE VARCHAR2(50),
-  ADD COLUMN IF NOT EXISTS HERB_FRY_METHOD VARCHAR2(50),
-  ADD COLUMN IF NOT EXISTS REMARK VARCHAR2(200),
-  ADD COLUMN IF NOT EXISTS MASTER_REMARK VARCHAR2(200);
--- Problem editors' layouts: loose XAML per problem code (GetProblemContextXAML, GetFlowContentXAML);
--- each input control's Tag carries <createXML>Y</createXML>, so that HygieneCommon writes its value
--- to the content XML under the control's name and reads it back. Seeded for the chronic codes the
--- upload maps to ICD-10 codes; ~ stands for that Tag.
-CREATE TABLE IF NOT EXISTS zysysdict.hygiene_problem_xaml_dict (
-  PROBLEM_CODE VARCHAR2(20) PRIMARY KEY,
-  CONTEXT_XAML CLOB,
-  FLOW_XAML CLOB
-);
-SET @tag = 'Tag="&lt;root&gt;&lt;createXML&gt;Y&lt;/createXML&gt;&lt;/root&gt;"';
-SET @head = '<UserControl xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation" xmlns:x="http://schemas.microsoft.com/winfx/2006/xaml" xmlns:toolkit="clr-namespace:Beltezo.Client.Toolkit;assembly=Beltezo.Client.Toolkit"><Grid><Grid.ColumnDefinitions><ColumnDefinition Width="120"/><ColumnDefinition/></Grid.ColumnDefinitions><Grid.RowDefinitions>'
-  || REPEAT('<RowDefinition Height="30"/>', 16) || '</Grid.RowDefinitions>';
-SET @master = '<TextBlock Text="病史"/><TextBox x:Name="MEDICAL_RECORD" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="1" Text="合并症"/><TextBox x:Name="SYMPTOM_UNION" Grid.Row="1" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="2" Text="来源"/><TextBox x:Name="SOURCE" Grid.Row="2" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="3" Text="进展"/><TextBox x:Name="EVOLVE" Grid.Row="3" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="4" Text="症状"/><TextBox x:Name="SYMPTOM" Grid.Row="4" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="5" Text="治疗指导"/><TextBox x:Name="CURE_COACH" Grid.Row="5" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="6" Text="ICPC"/><TextBox x:Name="ICPC" Grid.Row="6" Grid.Column="1" ~/>'
-  || '<CheckBox x:Name="SOLVE" Grid.Row="7" Content="已解决" ~/><toolkit:MyDatePicker x:Name="SOLVE_DATE" Grid.Row="7" Grid.Column="1" ~/>'
-  || '<CheckBox x:Name="DEATH" Grid.Row="8" Content="死亡" ~/><toolkit:MyDatePicker x:Name="DEATH_DATE" Grid.Row="8" Grid.Column="1" ~/>';
-SET @flow = '<TextBlock Text="身高(cm)"/><TextBox x:Name="HEIGHT" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="1" Text="体重(kg)"/><TextBox x:Name="WEIGHT" Grid.Row="1" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="2" Text="体重指数"/><TextBox x:Name="WEIGHT_EXPONENT" Grid.Row="2" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="3" Text="血压(mmHg)"/><TextBox x:Name="BLOOD_PRESSURE_FIRST" Grid.Row="3" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="4" Text="/"/><TextBox x:Name="BLOOD_PRESSURE_SECOND" Grid.Row="4" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="5" Text="心率"/><TextBox x:Name="HEART_RATE" Grid.Row="5" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="6" Text="心律"/><TextBox x:Name="HEART_RHYTHM" Grid.Row="6" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="7" Text="症状"/><TextBox x:Name="SYMPTON" Grid.Row="7" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="8" Text="治疗措施"/><TextBox x:Name="CURE_MEANS" Grid.Row="8" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="9" Text="健康指导"/><TextBox x:Name="HEALTH_COACH" Grid.Row="9" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="10" Text="转诊"/><TextBox x:Name="TURN" Grid.Row="10" Grid.Column="1" ~/>';
-SET @heart = '<TextBlock Grid.Row="11" Text="心脏"/><TextBox x:Name="HEART" Grid.Row="11" Grid.Column="1" ~/>'
-  || '<TextBlock Grid.Row="12" Text="肺部"/><TextBox x:Name="LUNG" Grid.Row="12" Grid.Column="1" ~/>';
-INSERT IGNORE INTO zysysdict.hygiene_problem_xaml_dict
-SELECT CODE, REPLACE(@head || @master || MX || '</Grid></UserControl>', '~', @tag),
-       REPLACE(@head || @flow || FX || '</Grid></UserControl>', '~', @tag)
-FROM (
-  SELECT 'MBGXY' CODE,
-    '<TextBlock Grid.Row="9" Text="相关疾病"/><TextBox x:Name="RELATION_DISEASE" Grid.Row="9" Grid.Column="1" ~/>'
-    || '<TextBlock Grid.Row="10" Text="常用药物"/><TextBox x:Name="REGULAR_DRUG" Grid.Row="10" Grid.Column="1" ~/>' MX,
-    '<TextBlock Grid.Row="11" Text="心音"/><TextBox x:Name="HEART_HEARD" Grid.Row="11" Grid.Column="1" ~/>'
-    || '<TextBlock Grid.Row="12" Text="眼底"/><TextBox x:Name="EYEGROUND" Grid.Row="12" Grid.Column="1" ~/>' FX FROM DUAL
-  UNION ALL SELECT 'MBTNB', '',
-    '<TextBlock Grid.Row="11" Text="空腹血糖(mmol/L)"/><TextBox x:Name="BS_FPG" Grid.Row="11" Grid.Column="1" ~/>'
-    || '<TextBlock Grid.Row="12" Text="餐后2小时血糖"/><TextBox x:Name="BLOOD_SUGAR_EMPTY_TOWHOUSER" Grid.Row="12" Grid.Column="1" ~/>'
-    || '<TextBlock Grid.Row="13" Text="眼底"/><TextBox x:Name="EYEGROUND" Grid.Row="13" Grid.Column="1" ~/>' FROM DUAL
-  UNION ALL SELECT 'MBNXG', '',
-    '<TextBlock Grid.Row="11" Text="精神状态"/><TextBox x:Name="MIND_STATUS" Grid.Row="11" Grid.Column="1" ~/>'
-    || '<TextBlock Grid.Row="12" Text="自理能力"/><TextBox x:Name="SELF_DEPENDENCE" Grid.Row="12" Grid.Column="1" ~/>'
-    || '<TextBlock Grid.Row="13" Text="神经系统"/><TextBox x:Name="NERVE" Grid.Row="13" Grid.Column="1" ~/>'
-    || '<TextBlock Grid.Row="14" Text="肌力"/><TextBox x:Name="MUSCLE" Grid.Row="14" Grid.Column="1" ~/>' FROM DUAL
-  UNION ALL SELECT 'MBMZF', '', @heart FROM DUAL
-  UNION ALL SELECT 'MBGXB', '', @heart FROM DUAL
-  UNION ALL SELECT 'MBEZL',
-    '<TextBlock Grid.Row="9" Text="治疗方法"/><TextBox x:Name="CURE_MEANS" Grid.Row="9" Grid.Column="1" ~/>',
-    @heart || '<TextBlock Grid.Row="13" Text="肝脏"/><TextBox x:Name="LIVER" Grid.Row="13" Grid.Column="1" ~/>'
-    || '<TextBlock Grid.Row="14" Text="脾脏"/><TextBox x:Name="SPLEEN" Grid.Row="14" Grid.Column="1" ~/>'
-    || '<TextBlock Grid.Row="15" Text="淋巴结"/><TextBox x:Name="LYMPH" Grid.Row="15" Grid.Column="1" ~/>' FROM DUAL
-) S;
-INSERT IGNORE INTO zysysdict.hygiene_problem_dict (PROBLEM_CODE, PROBLEM_NAME) VALUES ('MBGXY', '高血压'), ('MBTNB', '糖尿病'),
-  ('MBNXG', '脑血管病'), ('MBMZF', '慢性阻塞性肺病'), ('MBGXB', '冠心病'), ('MBEZL', '恶性肿瘤');
 -- uploads to the district platform (ArchiveUpload): the resident tables the upload reads, the upload
 -- log, and the registry of the citizen-health stand-in (stubs/Beltezo.BLL.Extern). Each table is
 -- created with its key, then its columns are added, so that the order of the sections does not matter.
@@ -977,3 +807,172 @@ ALTER TABLE zysysdict.diagnose_dict ADD COLUMN IF NOT EXISTS DIAGNOSE_NAME VARCH
 INSERT IGNORE INTO zysysdict.diagnose_dict (DIAGNOSE_CODE, DIAGNOSE_NAME, SPELL_CODE) VALUES ('I10', '原发性高血压', 'YFXGXY'),
   ('E11', '2型糖尿病', '2XTNB'), ('I25', '慢性缺血性心脏病', 'MXQXXXZB'), ('I63', '脑梗死', 'NGS'),
   ('J44', '慢性阻塞性肺疾病', 'MXZSXFJB'), ('F20', '精神分裂症', 'JSFLZ');
+
+-- Part 002's services, 2: follow-ups, health checks, assessments, problems, prescriptions
+-- (ServiceHygieneFollowUp.cs). The resident (name, identity number, zone, organisation) is read
+-- from the archive; B and C of the screens' SQL fragments are both that archive.
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_archive_record (
+  ARCHIVE_ID NUMBER(12) PRIMARY KEY,
+  SICK_ID NUMBER(12)
+);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ARCHIVE_CODE VARCHAR2(20);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS SICK_NAME VARCHAR2(50);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS IDENTITY_CARD_NO VARCHAR2(20);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS ZONE_CODE VARCHAR2(20);
+ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS BIRTHDAY DATE;
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_followup_record (
+  FOLLOWUP_NO NUMBER(12) PRIMARY KEY
+);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_CLASS NUMBER(4);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_WAY NUMBER(4);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_NEXTTIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_DOCTOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_STATUS NUMBER(4);
+ALTER TABLE zyhygiene.hygiene_sick_followup_record ADD COLUMN IF NOT EXISTS MODIFY_TIME DATE;
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_mental_followup_record (
+  FOLLOWUP_NO NUMBER(12) PRIMARY KEY
+);
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_NEXTTIME DATE;
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_DOCTOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_mental_followup_record ADD COLUMN IF NOT EXISTS FOLLOWUP_STATUS NUMBER(4);
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_medical_record (
+  MEDICAL_NO NUMBER(12) PRIMARY KEY
+);
+ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
+ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MEDICAL_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MEDICAL_OPERATOR VARCHAR2(50);
+ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MEDICAL_CONTENT CLOB;
+ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS CREATE_OPERATOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS CREATE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MODIFY_OPERATOR NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS MODIFY_TIME DATE;
+CREATE SEQUENCE IF NOT EXISTS zyhygiene.SICK_DOCUMENT_NO_SEQ;
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_assess_record (ASSESS_NO NUMBER(10) PRIMARY KEY);
+ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS ASSESS_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS ASSESS_OPERATOR VARCHAR2(50);
+ALTER TABLE zyhygiene.hygiene_sick_assess_record ADD COLUMN IF NOT EXISTS ASSESS_CONTENT CLOB;
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_problem_master (
+  PROBLEM_NO NUMBER(12) PRIMARY KEY
+);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(12);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS PROBLEM_CODE VARCHAR2(20);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS DIAGNOSE_CODE VARCHAR2(20);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS DIAGNOSE_NAME VARCHAR2(100);
+ALTER TABLE zyhygiene.hygiene_problem_master ADD COLUMN IF NOT EXISTS ARCHIVE_TIME DATE;
+CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_problem_flow_detail (
+  PROBLEM_NO NUMBER(12) NOT NULL,
+  FLOW_SUB_NO NUMBER(6) NOT NULL,
+  PRIMARY KEY (PROBLEM_NO, FLOW_SUB_NO)
+);
+ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS ARCHIVE_TIME DATE;
+ALTER TABLE zyhygiene.hygiene_problem_flow_detail ADD COLUMN IF NOT EXISTS FLOW_CONTENT CLOB;
+CREATE TABLE IF NOT EXISTS zysysdict.hygiene_problem_dict (
+  PROBLEM_CODE VARCHAR2(20) PRIMARY KEY,
+  PROBLEM_NAME VARCHAR2(100)
+);
+ALTER TABLE zysysdict.hygiene_problem_dict ADD COLUMN IF NOT EXISTS PROBLEM_NAME VARCHAR2(100);
+-- Prescriptions: the dispensing system's prescription items (zydisp.all_recipe_view, one row per
+-- item, RECIPE_NO the prescription), with the prescription grid's columns; PHYSIC_FLAG 1 marks a
+-- drug, 0 another charged item.
+CREATE TABLE IF NOT EXISTS zydisp.all_recipe_view (RECIPE_NO NUMBER(10), ROW_ID NUMBER(4), PRIMARY KEY (RECIPE_NO, ROW_ID));
+ALTER TABLE zydisp.all_recipe_view ADD COLUMN IF NOT EXISTS SICK_ID NUMBER(10), ADD COLUMN IF NOT EXISTS APPLY_TIME DATE,
+  ADD COLUMN IF NOT EXISTS DIAGNOSE_NAME VARCHAR2(100),
+  ADD COLUMN IF NOT EXISTS ORG_ID NUMBER(10),
+  ADD COLUMN IF NOT EXISTS VISIT_NO NUMBER(12),
+  ADD COLUMN IF NOT EXISTS APPLY_OPERATOR NUMBER(10),
+  ADD COLUMN IF NOT EXISTS PHYSIC_FLAG NUMBER(1) DEFAULT 1,
+  ADD COLUMN IF NOT EXISTS CLASS_NAME VARCHAR2(50),
+  ADD COLUMN IF NOT EXISTS ITEM_CODE NUMBER(12),
+  ADD COLUMN IF NOT EXISTS ITEM_NAME VARCHAR2(100),
+  ADD COLUMN IF NOT EXISTS ITEM_SPEC VARCHAR2(50),
+  ADD COLUMN IF NOT EXISTS ITEM_PRICE NUMBER(12,4),
+  ADD COLUMN IF NOT EXISTS ITEM_QUANTITY NUMBER(12,2),
+  ADD COLUMN IF NOT EXISTS ITEM_UNIT VARCHAR2(20),
+  ADD COLUMN IF NOT EXISTS COST NUMBER(12,2),
+  ADD COLUMN IF NOT EXISTS CHARGE NUMBER(12,2),
+  ADD COLUMN IF NOT EXISTS SUBJECT_CLASS VARCHAR2(50),
+  ADD COLUMN IF NOT EXISTS PHYSIC_DOSE NUMBER(12,3),
+  ADD COLUMN IF NOT EXISTS PHYSIC_DOSE_UNIT VARCHAR2(20),
+  ADD COLUMN IF NOT EXISTS FREQUENCY VARCHAR2(20),
+  ADD COLUMN IF NOT EXISTS DAY_COUNT NUMBER(4),
+  ADD COLUMN IF NOT EXISTS "USAGE" VARCHAR2(50),
+  ADD COLUMN IF NOT EXISTS PHYSIC_AMOUNT NUMBER(12,3),
+  ADD COLUMN IF NOT EXISTS PHYSIC_AMOUNT_UNIT VARCHAR2(20),
+  ADD COLUMN IF NOT EXISTS APPLY_QUANTITY NUMBER(12,2),
+  ADD COLUMN IF NOT EXISTS HERB_USE_METHOD VARCHAR2(50),
+  ADD COLUMN IF NOT EXISTS HERB_FRY_TYPE VARCHAR2(50),
+  ADD COLUMN IF NOT EXISTS HERB_FRY_METHOD VARCHAR2(50),
+  ADD COLUMN IF NOT EXISTS REMARK VARCHAR2(200),
+  ADD COLUMN IF NOT EXISTS MASTER_REMARK VARCHAR2(200);
+-- Problem editors' layouts: loose XAML per problem code (GetProblemContextXAML, GetFlowContentXAML);
+-- each input control's Tag carries <createXML>Y</createXML>, so that HygieneCommon writes its value
+-- to the content XML under the control's name and reads it back. Seeded for the chronic codes the
+-- upload maps to ICD-10 codes; ~ stands for that Tag.
+CREATE TABLE IF NOT EXISTS zysysdict.hygiene_problem_xaml_dict (
+  PROBLEM_CODE VARCHAR2(20) PRIMARY KEY,
+  CONTEXT_XAML CLOB,
+  FLOW_XAML CLOB
+);
+SET @tag = 'Tag="&lt;root&gt;&lt;createXML&gt;Y&lt;/createXML&gt;&lt;/root&gt;"';
+SET @head = '<UserControl xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation" xmlns:x="http://schemas.microsoft.com/winfx/2006/xaml" xmlns:toolkit="clr-namespace:Beltezo.Client.Toolkit;assembly=Beltezo.Client.Toolkit"><Grid><Grid.ColumnDefinitions><ColumnDefinition Width="120"/><ColumnDefinition/></Grid.ColumnDefinitions><Grid.RowDefinitions>'
+  || REPEAT('<RowDefinition Height="30"/>', 16) || '</Grid.RowDefinitions>';
+SET @master = '<TextBlock Text="病史"/><TextBox x:Name="MEDICAL_RECORD" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="1" Text="合并症"/><TextBox x:Name="SYMPTOM_UNION" Grid.Row="1" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="2" Text="来源"/><TextBox x:Name="SOURCE" Grid.Row="2" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="3" Text="进展"/><TextBox x:Name="EVOLVE" Grid.Row="3" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="4" Text="症状"/><TextBox x:Name="SYMPTOM" Grid.Row="4" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="5" Text="治疗指导"/><TextBox x:Name="CURE_COACH" Grid.Row="5" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="6" Text="ICPC"/><TextBox x:Name="ICPC" Grid.Row="6" Grid.Column="1" ~/>'
+  || '<CheckBox x:Name="SOLVE" Grid.Row="7" Content="已解决" ~/><toolkit:MyDatePicker x:Name="SOLVE_DATE" Grid.Row="7" Grid.Column="1" ~/>'
+  || '<CheckBox x:Name="DEATH" Grid.Row="8" Content="死亡" ~/><toolkit:MyDatePicker x:Name="DEATH_DATE" Grid.Row="8" Grid.Column="1" ~/>';
+SET @flow = '<TextBlock Text="身高(cm)"/><TextBox x:Name="HEIGHT" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="1" Text="体重(kg)"/><TextBox x:Name="WEIGHT" Grid.Row="1" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="2" Text="体重指数"/><TextBox x:Name="WEIGHT_EXPONENT" Grid.Row="2" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="3" Text="血压(mmHg)"/><TextBox x:Name="BLOOD_PRESSURE_FIRST" Grid.Row="3" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="4" Text="/"/><TextBox x:Name="BLOOD_PRESSURE_SECOND" Grid.Row="4" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="5" Text="心率"/><TextBox x:Name="HEART_RATE" Grid.Row="5" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="6" Text="心律"/><TextBox x:Name="HEART_RHYTHM" Grid.Row="6" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="7" Text="症状"/><TextBox x:Name="SYMPTON" Grid.Row="7" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="8" Text="治疗措施"/><TextBox x:Name="CURE_MEANS" Grid.Row="8" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="9" Text="健康指导"/><TextBox x:Name="HEALTH_COACH" Grid.Row="9" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="10" Text="转诊"/><TextBox x:Name="TURN" Grid.Row="10" Grid.Column="1" ~/>';
+SET @heart = '<TextBlock Grid.Row="11" Text="心脏"/><TextBox x:Name="HEART" Grid.Row="11" Grid.Column="1" ~/>'
+  || '<TextBlock Grid.Row="12" Text="肺部"/><TextBox x:Name="LUNG" Grid.Row="12" Grid.Column="1" ~/>';
+INSERT IGNORE INTO zysysdict.hygiene_problem_xaml_dict
+SELECT CODE, REPLACE(@head || @master || MX || '</Grid></UserControl>', '~', @tag),
+       REPLACE(@head || @flow || FX || '</Grid></UserControl>', '~', @tag)
+FROM (
+  SELECT 'MBGXY' CODE,
+    '<TextBlock Grid.Row="9" Text="相关疾病"/><TextBox x:Name="RELATION_DISEASE" Grid.Row="9" Grid.Column="1" ~/>'
+    || '<TextBlock Grid.Row="10" Text="常用药物"/><TextBox x:Name="REGULAR_DRUG" Grid.Row="10" Grid.Column="1" ~/>' MX,
+    '<TextBlock Grid.Row="11" Text="心音"/><TextBox x:Name="HEART_HEARD" Grid.Row="11" Grid.Column="1" ~/>'
+    || '<TextBlock Grid.Row="12" Text="眼底"/><TextBox x:Name="EYEGROUND" Grid.Row="12" Grid.Column="1" ~/>' FX FROM DUAL
+  UNION ALL SELECT 'MBTNB', '',
+    '<TextBlock Grid.Row="11" Text="空腹血糖(mmol/L)"/><TextBox x:Name="BS_FPG" Grid.Row="11" Grid.Column="1" ~/>'
+    || '<TextBlock Grid.Row="12" Text="餐后2小时血糖"/><TextBox x:Name="BLOOD_SUGAR_EMPTY_TOWHOUSER" Grid.Row="12" Grid.Column="1" ~/>'
+    || '<TextBlock Grid.Row="13" Text="眼底"/><TextBox x:Name="EYEGROUND" Grid.Row="13" Grid.Column="1" ~/>' FROM DUAL
+  UNION ALL SELECT 'MBNXG', '',
+    '<TextBlock Grid.Row="11" Text="精神状态"/><TextBox x:Name="MIND_STATUS" Grid.Row="11" Grid.Column="1" ~/>'
+    || '<TextBlock Grid.Row="12" Text="自理能力"/><TextBox x:Name="SELF_DEPENDENCE" Grid.Row="12" Grid.Column="1" ~/>'
+    || '<TextBlock Grid.Row="13" Text="神经系统"/><TextBox x:Name="NERVE" Grid.Row="13" Grid.Column="1" ~/>'
+    || '<TextBlock Grid.Row="14" Text="肌力"/><TextBox x:Name="MUSCLE" Grid.Row="14" Grid.Column="1" ~/>' FROM DUAL
+  UNION ALL SELECT 'MBMZF', '', @heart FROM DUAL
+  UNION ALL SELECT 'MBGXB', '', @heart FROM DUAL
+  UNION ALL SELECT 'MBEZL',
+    '<TextBlock Grid.Row="9" Text="治疗方法"/><TextBox x:Name="CURE_MEANS" Grid.Row="9" Grid.Column="1" ~/>',
+    @heart || '<TextBlock Grid.Row="13" Text="肝脏"/><TextBox x:Name="LIVER" Grid.Row="13" Grid.Column="1" ~/>'
+    || '<TextBlock Grid.Row="14" Text="脾脏"/><TextBox x:Name="SPLEEN" Grid.Row="14" Grid.Column="1" ~/>'
+    || '<TextBlock Grid.Row="15" Text="淋巴结"/><TextBox x:Name="LYMPH" Grid.Row="15" Grid.Column="1" ~/>' FROM DUAL
+) S;

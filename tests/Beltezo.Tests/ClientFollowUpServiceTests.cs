@@ -3,9 +3,11 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Beltezo.BLL.Archive.Services;
 using Beltezo.BLL.Archive;
+using Beltezo.FrameWork.ContainerFactory;
 using Beltezo.FrameWork.Database;
+using Beltezo.Solsabex.Contract;
+using Microsoft.Practices.Unity;
 using Beltezo.Stubs;
 using Xunit;
 
@@ -19,7 +21,7 @@ namespace Beltezo.Tests
     {
         private const long Org = 919;
         private static readonly DB Db = new DB();
-        private readonly ServiceHygiene _service = new ServiceHygiene();
+        private readonly IServiceHygiene _service = ContainerFactory.GetContainer().Resolve<IServiceHygiene>();
 
         public ClientFollowUpServiceTests()
         {

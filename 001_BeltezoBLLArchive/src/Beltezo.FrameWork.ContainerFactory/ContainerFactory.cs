@@ -16,6 +16,7 @@ namespace Beltezo.FrameWork.ContainerFactory
             container.RegisterType<Beltezo.IBLL.TrustHis.Sick.ISickRegister, Beltezo.BLL.TrustHis.Sick.SickRegister>();
             container.RegisterType<Beltezo.Solsabex.Contract.IServiceSick, Beltezo.BLL.Archive.Services.ServiceSick>();
             container.RegisterType<Beltezo.Solsabex.Contract.IServiceUtility, Beltezo.BLL.Archive.Services.ServiceUtility>();
+            container.RegisterType<Beltezo.Solsabex.Contract.IServiceHygiene, Beltezo.BLL.Archive.Services.ServiceHygiene>();
             return container;
         }
 

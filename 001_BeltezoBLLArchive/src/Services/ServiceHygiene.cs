@@ -16,7 +16,7 @@ namespace Beltezo.BLL.Archive.Services
     /// <summary>
     ///     客户端健康档案服务——居民档案（列表、档案管理、档案编辑、身份核对）
     /// </summary>
-    public partial class ServiceHygiene : ServiceBase
+    public partial class ServiceHygiene : ServiceBase, Beltezo.Solsabex.Contract.IServiceHygiene
     {
         /// <summary>列表的列：先是列表网格的列，再是行里读取的列。</summary>
         private const string ArchiveListColumns =
