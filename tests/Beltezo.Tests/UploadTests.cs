@@ -108,7 +108,7 @@ public class UploadTests : IDisposable
     {
         long sick = Resident(_org, "赵一", "C" + _org), no = NewId();
         Db.Execute("INSERT INTO zyhygiene.hygiene_sick_medical_record (MEDICAL_NO, SICK_ID, ORG_ID, MEDICAL_TIME, ASYMPTOMATIC, HEALTH_PROBLEM_1)"
-            + " VALUES (:m, :s, :o, SYSDATE - 1, 1, 'MBTNB')", "m", no, "s", sick, "o", _org);
+            + " VALUES (:m, :s, :o, SYSDATE - INTERVAL 1 DAY, 1, 'MBTNB')", "m", no, "s", sick, "o", _org);
         string error = null;
 
         Assert.Equal(0, new ServiceUploadArchive().ResetUpLoadSickMedicalAll(ref error));
