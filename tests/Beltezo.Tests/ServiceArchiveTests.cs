@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Beltezo.Tests
 {
-    /// <summary>ServiceArchive (compiled once ArchiveUpload and ArchiveUploadAll are in the build).</summary>
+    /// <summary>ServiceArchive.</summary>
     public partial class ArchiveTests
     {
         private static ServiceArchive Service => new ServiceArchive();
