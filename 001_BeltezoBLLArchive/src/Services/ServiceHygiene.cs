@@ -54,118 +54,61 @@ namespace Beltezo.BLL.Archive.Services
         /// </summary>
         public DataSet GetSickArchiveListRecord(string inputXml, ref string outputXml)
         {
-            var ds = new DataSet();
-            var output = new XElement("output");
-            var result = new XElement("root", new XElement("success", "true"), new XElement("error"), output);
-            try
+            return HygieneQuery.Answer(inputXml, ref outputXml, q =>
             {
-                var root = XDocument.Parse(inputXml).Root;
-                var input = root.Element("input");
-                var args = new List<object>();
-                var where = ArchiveListCondition(root, input, args);
-                var rowSize = Value(input, "row_size").To<int>();
-                if (rowSize <= 0) rowSize = 14;
-                var pageIndex = Math.Max(Value(input, "page_index").To<int>(), 1);
-                var rowIndex = Value(input, "row_index").To<int>();
-
-                var rowsCount = _db.Select<int>("SELECT COUNT(*) FROM zyhygiene.v_hygiene_sick_archive_list a" + where, args.ToArray());
-                var rowSickID = Value(input, "row_sick_id");
-                if (rowSickID.Length > 0)
-                {
-                    // 定位到指定病人所在的页与行
-                    var keys = _db.Select("SELECT a.SICK_ID FROM zyhygiene.v_hygiene_sick_archive_list a" + where + " ORDER BY a.ARCHIVE_CODE DESC, a.SICK_ID", args.ToArray());
-                    for (var i = 0; i < keys.Rows.Count; i++)
-                    {
-                        if (keys.Rows[i][0].To<long>() != rowSickID.To<long>()) continue;
-                        pageIndex = i / rowSize + 1;
-                        rowIndex = i % rowSize;
-                        break;
-                    }
-                }
-                args.AddRange(new object[] { "skip", (pageIndex - 1) * rowSize, "take", rowSize });
-                var dt = _db.Select("SELECT " + ArchiveListColumns + " FROM zyhygiene.v_hygiene_sick_archive_list a" + where
-                    + " ORDER BY a.ARCHIVE_CODE DESC, a.SICK_ID LIMIT :skip, :take", args.ToArray());
-                ds.Tables.Add(dt);
-
-                output.Add(new XElement("tol_rows", rowsCount), new XElement("tol_pages", (rowsCount + rowSize - 1) / rowSize),
-                    new XElement("row_index", Math.Max(rowIndex, 0)), new XElement("page_index", pageIndex));
-            }
-            catch (Exception ex)
-            {
-                result.Element("success").Value = "false";
-                result.Element("error").Value = ex.Message;
-            }
-            outputXml = result.ToString(SaveOptions.DisableFormatting);
-            return ds;
-        }
-
-        private static string Value(XElement input, string name)
-        {
-            return (input?.Element(name)?.Value ?? string.Empty).Trim();
+                ArchiveListCondition(q);
+                return q.Page(ArchiveListColumns, "zyhygiene.v_hygiene_sick_archive_list a", "a.ARCHIVE_CODE DESC, a.SICK_ID", "a.SICK_ID", q["row_sick_id"]);
+            });
         }
 
         /// <summary>
         ///     列表条件：机构/区域范围；有病人时按病人；有编号、姓名、残疾证号或身份证号时按其任一；否则按其余条件
         /// </summary>
-        private static string ArchiveListCondition(XElement root, XElement input, List<object> args)
+        private static void ArchiveListCondition(HygieneQuery q)
         {
-            var sql = new StringBuilder(" WHERE 1 = 1");
-            Action<string, string, object> add = (condition, name, value) =>
-            {
-                sql.Append(condition);
-                args.Add(name);
-                args.Add(value);
-            };
-            Func<string, string> v = name => Value(input, name);
-
-            var orgID = Value(root, "org_id").To<long>();
-            add(" AND (a.ORG_ID = :org_id", "org_id", orgID);
-            if (Utility.GetParameterValue(orgID, "hygiene_archive_manage_mode") == "1" && v("default_zone_code").Length > 0)
-                add(" OR a.ZONE_CODE LIKE :default_zone", "default_zone", v("default_zone_code") + "%");
-            sql.Append(")");
+            Func<string, string> v = name => q[name];
+            if (Utility.GetParameterValue(q.LoginOrg, "hygiene_archive_manage_mode") == "1" && v("default_zone_code").Length > 0)
+                q.And("(a.ORG_ID = :org_id OR a.ZONE_CODE LIKE :default_zone)", "org_id", q.LoginOrg, "default_zone", v("default_zone_code") + "%");
+            else
+                q.And("a.ORG_ID = :org_id", "org_id", q.LoginOrg);
 
             if (v("sick_id").To<long>() > 0)
             {
-                add(" AND (a.SICK_ID = :sick_id", "sick_id", v("sick_id").To<long>());
                 if (v("id_no").Length > 0)
-                {
-                    add(" OR (a.SICK_NAME = :sick_name", "sick_name", v("sick_name"));
-                    add(" AND a.IDENTITY_CARD_NO = :id_no)", "id_no", v("id_no"));
-                }
-                sql.Append(")");
+                    q.And("(a.SICK_ID = :sick_id OR (a.SICK_NAME = :sick_name AND a.IDENTITY_CARD_NO = :id_no))",
+                        "sick_id", v("sick_id").To<long>(), "sick_name", v("sick_name"), "id_no", v("id_no"));
+                else
+                    q.And("a.SICK_ID = :sick_id", "sick_id", v("sick_id").To<long>());
             }
             else if (v("archive_code").Length > 0 || v("sick_name").Length > 0 || v("disability_no").Length > 0 || v("id_no").Length > 0)
             {
-                sql.Append(" AND (1 = 2");
-                if (v("archive_code").Length > 0) add(" OR a.ARCHIVE_CODE = :archive_code", "archive_code", v("archive_code"));
-                if (v("sick_name").Length > 0) add(" OR a.SICK_NAME = :sick_name", "sick_name", v("sick_name"));
-                if (v("disability_no").Length > 0) add(" OR a.DISABILITY_NO = :disability_no", "disability_no", v("disability_no"));
-                if (v("id_no").Length > 0) add(" OR a.IDENTITY_CARD_NO = :id_no", "id_no", v("id_no"));
-                sql.Append(")");
+                var any = new StringBuilder("(1 = 2");
+                var args = new List<object>();
+                foreach (var column in new[] { "archive_code", "sick_name", "disability_no", "id_no" })
+                {
+                    if (v(column).Length == 0) continue;
+                    any.Append(" OR a." + (column == "id_no" ? "IDENTITY_CARD_NO" : column.ToUpper()) + " = :" + column);
+                    args.Add(column);
+                    args.Add(v(column));
+                }
+                q.And(any + ")", args.ToArray());
             }
             else
             {
-                if (v("start_date").Length > 0)
-                {
-                    add(" AND a.ARCHIVE_TIME >= :start_date", "start_date", DateTime.Parse(v("start_date")).Date);
-                    add(" AND a.ARCHIVE_TIME < :end_date", "end_date", DateTime.Parse(v("end_date")).Date.AddDays(1));
-                }
-                if (v("start_date2").Length > 0)
-                {
-                    add(" AND a.CREATE_TIME >= :start_date2", "start_date2", DateTime.Parse(v("start_date2")).Date);
-                    add(" AND a.CREATE_TIME < :end_date2", "end_date2", DateTime.Parse(v("end_date2")).Date.AddDays(1));
-                }
-                if (v("sick_addr").Length > 0) add(" AND a.SICK_ADDRESS LIKE :sick_addr", "sick_addr", "%" + v("sick_addr") + "%");
-                if (v("build_name").Length > 0) add(" AND a.ARCHIVE_OPERATOR_NAME = :build_name", "build_name", v("build_name"));
-                if (v("start_age").Length > 0) add(" AND a.AGE >= :start_age", "start_age", v("start_age").To<int>());
-                if (v("end_age").Length > 0) add(" AND a.AGE <= :end_age", "end_age", v("end_age").To<int>());
-                if (v("prom_code").Length > 0)
-                    add(" AND EXISTS (SELECT 1 FROM zyhygiene.hygiene_problem_master b WHERE b.SICK_ID = a.SICK_ID AND b.PROBLEM_CODE = :prom_code)", "prom_code", v("prom_code"));
-                if (v("is_disability") == "1") sql.Append(" AND a.IS_DISABILITY_FLAG = 1");
-                if (v("full_info").Length > 0) add(" AND a.INFO_FLAG = :full_info", "full_info", v("full_info").To<int>());
-                if (v("full_medical").Length > 0) add(" AND a.MEDICAL_FLAG = :full_medical", "full_medical", v("full_medical").To<int>());
-                if (v("follow_time").Length > 0) add(" AND a.FOLLOW_COUNT <= :follow_time", "follow_time", v("follow_time").To<int>());
-                if (v("mental_time").Length > 0) add(" AND a.MENTAL_COUNT <= :mental_time", "mental_time", v("mental_time").To<int>());
+                q.AndDate("start_date", "a.ARCHIVE_TIME >= :start_date", 0);
+                if (v("start_date").Length > 0) q.AndDate("end_date", "a.ARCHIVE_TIME < :end_date", 1);
+                q.AndDate("start_date2", "a.CREATE_TIME >= :start_date2", 0);
+                if (v("start_date2").Length > 0) q.AndDate("end_date2", "a.CREATE_TIME < :end_date2", 1);
+                if (v("sick_addr").Length > 0) q.And("a.SICK_ADDRESS LIKE :sick_addr", "sick_addr", "%" + v("sick_addr") + "%");
+                q.AndIf("build_name", "a.ARCHIVE_OPERATOR_NAME = :build_name");
+                q.AndIf("start_age", "a.AGE >= :start_age");
+                q.AndIf("end_age", "a.AGE <= :end_age");
+                q.AndIf("prom_code", "EXISTS (SELECT 1 FROM zyhygiene.hygiene_problem_master b WHERE b.SICK_ID = a.SICK_ID AND b.PROBLEM_CODE = :prom_code)");
+                if (v("is_disability") == "1") q.And("a.IS_DISABILITY_FLAG = 1");
+                q.AndIf("full_info", "a.INFO_FLAG = :full_info");
+                q.AndIf("full_medical", "a.MEDICAL_FLAG = :full_medical");
+                q.AndIf("follow_time", "a.FOLLOW_COUNT <= :follow_time");
+                q.AndIf("mental_time", "a.MENTAL_COUNT <= :mental_time");
 
                 // 档案状态：1 非正常，2 死亡，3 正常，4 危险
                 var status = string.Empty;
@@ -173,12 +116,11 @@ namespace Beltezo.BLL.Archive.Services
                 if (v("status_dead") == "1") status += "2,";
                 if (v("status_normal") == "1") status += "3,";
                 if (v("status_danger") == "1") status += "4,";
-                if (status.Length > 0) sql.Append(" AND (a.ARCHIVE_STATUS IS NULL OR a.ARCHIVE_STATUS IN (" + status + "0))");
+                if (status.Length > 0) q.And("(a.ARCHIVE_STATUS IS NULL OR a.ARCHIVE_STATUS IN (" + status + "0))");
 
                 var zone = v("zone_code").Length > 0 ? v("zone_code") : v("country_code");
-                if (zone.Length > 0) add(" AND a.ZONE_CODE LIKE :zone_code", "zone_code", zone + "%");
+                if (zone.Length > 0) q.And("a.ZONE_CODE LIKE :zone_code", "zone_code", zone + "%");
             }
-            return sql.ToString();
         }
 
         /// <summary>

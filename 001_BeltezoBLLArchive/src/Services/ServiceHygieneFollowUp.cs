@@ -389,7 +389,7 @@ namespace Beltezo.BLL.Archive.Services
 
         /// <summary>
         /// 一页数据（页号超出时为末页），并在输出中给出总行数、总页数、页号和行号；
-        /// keyColumn 的值为 key 的行在页号或行号为 -1 时决定页号和行号
+        /// 给出 key 时，keyColumn 的值为 key 的行决定页号和行号
         /// </summary>
         public DataSet Page(string columns, string from, string order, string keyColumn = null, string key = null)
         {
@@ -398,7 +398,7 @@ namespace Beltezo.BLL.Archive.Services
             int size = this["row_size"].To<int>() > 0 ? this["row_size"].To<int>() : 14;
             int pageIndex = this["page_index"].To<int>(), rowIndex = this["row_index"].To<int>();
             int rows = Db.Select<int>("SELECT COUNT(*)" + source, args);
-            if (key.IsNotNull() && (pageIndex == -1 || rowIndex == -1))
+            if (key.IsNotNull())
             {
                 long position = Db.Select<long>("SELECT RN FROM (SELECT " + keyColumn + " ROW_KEY, ROW_NUMBER() OVER (ORDER BY " + order + ") RN" + source
                     + ") T WHERE ROW_KEY = :row_key", new List<object>(_args) { "row_key", key }.ToArray());
