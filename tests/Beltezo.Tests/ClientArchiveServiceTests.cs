@@ -58,6 +58,9 @@ namespace Beltezo.Tests
             row["IDENTITY_CARD_NO"] = idNo;
             row["CREATE_TIME"] = DateTime.Now;
             row["CREATE_OPERATOR"] = Staff;
+            row["ARCHIVE_CONTENT"] = new XElement("ROOT", new XElement("SEX_MAN", "0"), new XElement("SEX_WOMAN", "1"), new XElement("BIRTHDAY", "1990-03-07"),
+                new XElement("HOME_PHONE", "13800000000"), new XElement("HOME_ADDRESS", "建邺路1号"), new XElement("NATIONAL", "汉族", new XAttribute("CODE", "1")),
+                new XElement("MARRIAGE_UNMARRIED", "0"), new XElement("MARRIAGE_MARRIED", "1")).ToString();
             table.Rows.Add(row);
             return _hygiene.SaveHealthArchive("BaseArchive", table);
         }
@@ -76,7 +79,17 @@ namespace Beltezo.Tests
             Assert.Equal(17, archive["ARCHIVE_CODE"].ToString().Length);
             Assert.StartsWith("3201050101", archive["ARCHIVE_CODE"].ToString());
             Assert.Equal(0, ds.Tables["zydisp.all_recipe_view"].Rows.Count);
-            Assert.Equal("王新", ContainerFactory.GetContainer().Resolve<IServiceSick>().GetSickInfo(Org, sickID).Tables[0].Rows[0]["SICK_NAME"]);
+            var sickInfo = ContainerFactory.GetContainer().Resolve<IServiceSick>();
+            var registered = sickInfo.GetSickInfo(Org, sickID).Tables[0].Rows[0];
+            Assert.Equal(("王新", 2m, new DateTime(1990, 3, 7), "13800000000", "建邺路1号", 1m, 20m), (registered["SICK_NAME"], registered["SICK_SEX"], registered["BIRTHDAY"],
+                registered["SICK_PHONE"], registered["SICK_ADDRESS"], registered["NATION"], registered["MARITAL_STATE"]));
+
+            // an edit of the existing archive writes the registration again
+            var table = _hygiene.GetArchiveBySick(sickID, Staff).Tables["zyhygiene.hygiene_sick_archive_record"];
+            table.Rows[0]["ARCHIVE_CONTENT"] = table.Rows[0]["ARCHIVE_CONTENT"].ToString().Replace("13800000000", "025-1234").Replace("<SEX_MAN>0", "<SEX_MAN>1");
+            Assert.Equal(sickID, _hygiene.SaveHealthArchive("BaseArchive", table));
+            registered = sickInfo.GetSickInfo(Org, sickID).Tables[0].Rows[0];
+            Assert.Equal(("025-1234", 1m), (registered["SICK_PHONE"], registered["SICK_SEX"]));
         }
 
         [Fact]

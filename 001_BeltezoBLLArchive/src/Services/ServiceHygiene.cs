@@ -199,29 +199,54 @@ namespace Beltezo.BLL.Archive.Services
                     if (row.RowState == DataRowState.Deleted || row.RowState == DataRowState.Unchanged) continue;
                     if (row.RowState == DataRowState.Added)
                     {
-                        if (formName == "BaseArchive" && row["SICK_ID"].To<long>() <= 0) row["SICK_ID"] = Register(row);
                         if (key != null && row[key[0]].To<long>() <= 0) row[key[0]] = Utility.GetSequenceNo(key[1]);
                     }
-                    if (formName == "BaseArchive") result = row["SICK_ID"].To<long>();
+                    if (formName == "BaseArchive") result = (long)(row["SICK_ID"] = Register(row));
                     else if (key != null) result = row[key[0]].To<long>();
                 }
                 return (int)result;
             });
         }
 
-        /// <summary>新居民的登记信息，返回新的病人ID。</summary>
+        /// <summary>基本档案的居民信息写入登记（新居民新建登记），返回病人ID。</summary>
         private static long Register(DataRow archive)
         {
             var orgID = archive["ORG_ID"].To<long>();
+            var sickID = archive["SICK_ID"].To<long>();
             var register = ContainerFactory.GetContainer().Resolve<ISickRegister>();
-            var dt = register.GetSickRegisterInfo(orgID, 0);
-            var row = dt.NewRow();
-            row["SICK_STATUS"] = 1;
-            row["RATE_TYPE"] = 1;
+            var dt = register.GetSickRegisterInfo(orgID, sickID);
+            if (dt.Rows.Count == 0)
+            {
+                var added = dt.NewRow();
+                added["SICK_STATUS"] = 1;
+                added["RATE_TYPE"] = 1;
+                dt.Rows.Add(added);
+            }
+            var row = dt.Rows[0];
             row["SICK_NAME"] = archive["SICK_NAME"];
             row["IDENTITY_CARD_NO"] = archive["IDENTITY_CARD_NO"];
-            dt.Rows.Add(row);
-            long sickID = 0;
+            var content = archive["ARCHIVE_CONTENT"].ToString();
+            if (content.Length > 0)
+            {
+                // 档案界面的控件：单选按钮为 1/0，日期为 yyyy-MM-dd，编码框的编码在 CODE 属性
+                var form = XElement.Parse(content);
+                Func<string, string> value = name => (string)form.Element(name) ?? string.Empty;
+                if (value("SEX_MAN") == "1") row["SICK_SEX"] = 1;
+                else if (value("SEX_WOMAN") == "1") row["SICK_SEX"] = 2;
+                if (form.Element("BIRTHDAY") != null) row["BIRTHDAY"] = value("BIRTHDAY").Length > 0 ? (object)DateTime.Parse(value("BIRTHDAY")) : DBNull.Value;
+                foreach (var field in new[] { "INSUR_CARD_NO", "SICK_WORK_COMPANY", "HOME_PHONE:SICK_PHONE", "HOME_ADDRESS:SICK_ADDRESS" })
+                {
+                    var names = field.Split(':');
+                    if (form.Element(names[0]) != null) row[names[names.Length - 1]] = value(names[0]);
+                }
+                var nation = form.Element("NATIONAL");
+                if (nation != null) row["NATION"] = ((string)nation.Attribute("CODE")).IsNull() ? DBNull.Value : (object)(string)nation.Attribute("CODE");
+                var marital = new[] { "UNMARRIED:10", "MARRIED:20", "WIDOWED:30", "DIVORCE:40", "SEPARATION:90" };
+                foreach (var state in marital)
+                {
+                    if (value("MARRIAGE_" + state.Split(':')[0]) == "1") row["MARITAL_STATE"] = state.Split(':')[1];
+                }
+            }
             register.SaveRegisterInfo(orgID, dt, 0, archive["CREATE_OPERATOR"].To<int>(), ref sickID);
             return sickID;
         }
