@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Beltezo.BLL.Archive;
+using Beltezo.BLL.Common;
 using Beltezo.FrameWork.ContainerFactory;
 using Beltezo.FrameWork.Database;
 using Beltezo.Solsabex.Contract;
@@ -116,6 +117,7 @@ namespace Beltezo.Tests
             };
             Assert.Equal(new[] { "919300/919003" }, warned(""));
             Assert.Equal(new[] { "919304/919004" }, warned("4"));
+            Assert.Equal("精神病", DictCache.GetDictNameValue("FOLLOWUP_CLASS_DICT", "4"));   // the screen's class picker
 
             // The screen's own SQL fragment, appended as given.
             string sqlAdd = " and A.followup_nexttime >= to_date('" + DateTime.Today.ToString("yyyy-MM-dd HH:mm:ss") + "','yyyy-mm-dd hh24:mi:ss')"
@@ -229,7 +231,9 @@ namespace Beltezo.Tests
             Assert.Equal(medicalNo, _service.UpdateHealthCheckRecord(1002, table));
             Assert.Equal("李护士/1001", Db.Select("SELECT MEDICAL_OPERATOR || '/' || CREATE_OPERATOR FROM zyhygiene.hygiene_sick_medical_record WHERE SICK_ID = 919009").Rows[0][0]);
 
+            Assert.False(_service.DeleteHealthCheckRecord(1, medicalNo));
             Assert.True(_service.DeleteHealthCheckRecord(Org, medicalNo));
+            Assert.False(_service.DeleteHealthCheckRecord(Org, medicalNo));
             Assert.Equal(0, Db.Select<int>("SELECT COUNT(*) FROM zyhygiene.hygiene_sick_medical_record WHERE SICK_ID = 919009"));
         }
 
@@ -265,7 +269,7 @@ namespace Beltezo.Tests
         }
 
         [Fact]
-        public void ResidentTickedInTheUploadLogAndHealthChecksAreUploadedAgain()
+        public void ResidentTickedInTheUploadLogAndResidentsWhoseLastUploadFailedAreUploadedAgain()
         {
             string key = Path.GetTempFileName();
             File.WriteAllBytes(key, Guid.NewGuid().ToByteArray());
@@ -288,14 +292,11 @@ namespace Beltezo.Tests
                 for (int i = 0; i < 100 && Db.Select<int>("SELECT COUNT(*) FROM zyhygiene.hygiene_upload_log WHERE SICK_ID = 919010") < 2; i++) System.Threading.Thread.Sleep(100);
                 Assert.Equal(2, district.Received.Count(c => c.Method == "HealthDocProcessByXML_Back" && c.Document.Root.Element("person").Element("ssid").Value == "C919010"));
 
-                DataTable table = Db.GetTable("zyhygiene.hygiene_sick_medical_record", "SICK_ID = 919010");
-                table.Rows.Add(table.NewRow());
-                table.Rows[0]["ORG_ID"] = Org;
-                table.Rows[0]["SICK_ID"] = 919010;
-                table.Rows[0]["MEDICAL_TIME"] = DateTime.Today;
-                int medicalNo = _service.UpdateHealthCheckRecord(1001, table);
+                // Re-upload all: the residents whose latest archive upload failed.
+                Db.Execute("INSERT INTO zyhygiene.hygiene_upload_log (LOG_ID, SICK_ID, UPLOAD_TYPE, UPLOAD_STATUS) VALUES (zyhygiene.HYGIENE_UPLOAD_LOG_SEQ.NEXTVAL, 919010, 1, 0)");
                 Assert.True(_service.ResetUpLoadSickArchiveAll());
-                Assert.Contains(district.Received, c => c.Method == "HealthMedicalProcess" && c.Args["medicalNo"] == medicalNo.ToString());
+                for (int i = 0; i < 100 && district.Received.Count(c => c.Method == "HealthDocProcessByXML_Back") < 3; i++) System.Threading.Thread.Sleep(100);
+                Assert.Equal(3, district.Received.Count(c => c.Method == "HealthDocProcessByXML_Back" && c.Document.Root.Element("person").Element("ssid").Value == "C919010"));
             }
             File.Delete(key);
         }

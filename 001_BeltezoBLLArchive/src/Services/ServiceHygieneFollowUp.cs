@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OracleClient;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using Beltezo.BLL.Common.Utility;
@@ -205,6 +206,8 @@ namespace Beltezo.BLL.Archive.Services
         /// <summary>删除一份体检</summary>
         public bool DeleteHealthCheckRecord(double orgID, double medicalNO)
         {
+            if (_db.Select<int>("SELECT COUNT(*) FROM zyhygiene.hygiene_sick_medical_record WHERE ORG_ID = :org_id AND MEDICAL_NO = :medical_no",
+                "org_id", (long)orgID, "medical_no", (long)medicalNO) == 0) return false;
             new ServiceArchive().DeleteMedicalArchiveInfo((long)medicalNO);
             return true;
         }
@@ -314,12 +317,13 @@ namespace Beltezo.BLL.Archive.Services
             return new ServiceArchive().UploadArchive(sickIdList) == 0;
         }
 
-        /// <summary>全部补传：重新上传所有未成功上传的体检记录</summary>
+        /// <summary>全部补传：重新上传最近一次档案上传失败的居民的档案</summary>
         public bool ResetUpLoadSickArchiveAll()
         {
-            string errorMsg = string.Empty;
-            if (new ServiceUploadArchive().ResetUpLoadSickMedicalAll(ref errorMsg) != 0) throw new BeltezoException(errorMsg);
-            return true;
+            var failed = _db.Select("SELECT l.SICK_ID FROM zyhygiene.hygiene_upload_log l WHERE l.UPLOAD_TYPE = 1 AND l.UPLOAD_STATUS = 0"
+                + " AND l.LOG_ID = (SELECT MAX(x.LOG_ID) FROM zyhygiene.hygiene_upload_log x WHERE x.SICK_ID = l.SICK_ID AND x.UPLOAD_TYPE = 1)");
+            var sickIdList = string.Join(",", failed.Rows.Cast<DataRow>().Select(r => r["SICK_ID"].ToString()));
+            return sickIdList.Length == 0 || ResetUpLoadSickArchive(sickIdList);
         }
 
         #endregion
