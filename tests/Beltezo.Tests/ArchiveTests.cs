@@ -113,7 +113,7 @@ namespace Beltezo.Tests
         public void AutoCreateArchiveOnceForARegistrationWithNameAndIdentityNumber()
         {
             long full = Utility.GetSequenceNo("SICK_ID_SEQ"), noId = Utility.GetSequenceNo("SICK_ID_SEQ");
-            Db.Execute("INSERT INTO zysick.sick_info_record (SICK_ID, SICK_NAME, IDENTITY_CARD_NO) VALUES (:a, '自动', :no), (:b, '无证', NULL)",
+            Db.Execute("INSERT INTO zysick.sick_info_record (SICK_ID, SICK_NAME, IDENTITY_CARD_NO, SICK_SEX, BIRTHDAY, SICK_VILLAGE) VALUES (:a, '自动', :no, 2, DATE '1950-06-01', '3201050101'), (:b, '无证', NULL, NULL, NULL, NULL)",
                 "a", full, "no", "32" + Unique(), "b", noId);
             Archive archive = new Archive();
             Assert.Equal(0, archive.AutoCreateArchive(1, full, 1001));
@@ -122,6 +122,9 @@ namespace Beltezo.Tests
             Assert.Equal(-1, archive.AutoCreateArchive(1, -5, 1001));
             Func<long, int> archives = id => Db.Select<int>("SELECT COUNT(*) FROM zyhygiene.hygiene_sick_archive_record WHERE SICK_ID = :id", "id", id);
             Assert.Equal((1, 0), (archives(full), archives(noId)));
+            // the archive takes its time and the registration's sex, birthday and village (as zone)
+            DataRow made = Db.Select("SELECT ARCHIVE_TIME, SICK_SEX, BIRTHDAY, ZONE_CODE FROM zyhygiene.hygiene_sick_archive_record WHERE SICK_ID = :id", "id", full).Rows[0];
+            Assert.Equal((DateTime.Today, 2m, new DateTime(1950, 6, 1), "3201050101"), (made["ARCHIVE_TIME"].To<DateTime>().Date, made["SICK_SEX"], made["BIRTHDAY"], made["ZONE_CODE"]));
         }
 
         [Fact]
@@ -184,7 +187,8 @@ namespace Beltezo.Tests
         public void VisitListByMaintenanceTypeInPages()
         {
             long org = Random.Shared.Next(100_000, 999_999);
-            (long withArchive, _) = NewArchive(1, "就诊" + Unique(), "32" + Unique());
+            string name = "就诊" + Unique();
+            (long withArchive, _) = NewArchive(1, name, "32" + Unique());
             (long followed, _) = NewArchive(1, "随访" + Unique(), "32" + Unique());
             long without = Utility.GetSequenceNo("SICK_ID_SEQ");
             Db.Execute("INSERT INTO zysick.sick_info_record (SICK_ID, SICK_NAME) VALUES (:id, '未建档')", "id", without);
@@ -200,6 +204,13 @@ namespace Beltezo.Tests
             Assert.Equal(2, total);
             Assert.Equal(new[] { withArchive, followed }, list(1, 0).OrderBy(x => x));
             Assert.Equal(new[] { followed }, list(2, 10));
+
+            // the resident's basic archive form for outside callers, saved or prefilled from the registration
+            bool isExists = false;
+            Assert.Equal(name, XDocument.Parse(service.GetSickArchiveXmlDoc(1, withArchive, 1001, 0, ref isExists)).Root.Element("SICK_NAME").Value);
+            Assert.True(isExists);
+            Assert.Equal("未建档", XDocument.Parse(service.GetSickArchiveXmlDoc(1, without, 1001, 0, ref isExists)).Root.Element("SICK_NAME").Value);
+            Assert.False(isExists);
         }
     }
 }

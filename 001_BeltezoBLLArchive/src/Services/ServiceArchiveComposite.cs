@@ -48,9 +48,10 @@ namespace Beltezo.BLL.Archive.Services
         /// <returns></returns>
         public string GetSickArchiveXmlDoc(long orgId, long sickId, int staffCode, long wcId, ref bool isExists)
         {
-            // Always returns null and leaves isExists unchanged, so callers must handle a null
-            // document.
-            return null;
+            var service = new ServiceArchive();
+            var archiveId = service.GetSickArchiveKey(sickId);
+            isExists = archiveId > 0;
+            return service.GetSickArchiveXmlDoc(orgId, sickId, archiveId, 0, staffCode);
         }
     }
 }
