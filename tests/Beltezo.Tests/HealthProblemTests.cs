@@ -136,8 +136,10 @@ public class HealthProblemTests
 
         DataRow root = _service.GetHealthProblemTreePList("Root_" + sick).Rows.Cast<DataRow>().Single();
         Assert.Equal("Problem_" + problem + " 高血压", root["id"] + " " + root["text"]);
+        Assert.Equal((false, "1"), (root["leaf"], root["level"]));   // every level in the archive tree's column types
         Assert.Equal(new[] { "Soap_" + problem, "Flow_" + problem }, _service.GetHealthProblemTreePList((string)root["id"]).Rows.Cast<DataRow>().Select(r => (string)r["id"]));
-        Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd"), _service.GetHealthProblemTreePList("Soap_" + problem).Rows[0]["text"]);
+        DataRow soap = _service.GetHealthProblemTreePList("Soap_" + problem).Rows[0];
+        Assert.Equal((DateTime.Today.ToString("yyyy-MM-dd"), true, "3"), (soap["text"], soap["leaf"], soap["level"]));
         Assert.Equal(2, _service.GetHealthProblemTreePList("Flow_" + problem).Rows.Count);
         Assert.Equal(0, _service.GetHealthProblemTreePList("Root_0").Rows.Count);
     }

@@ -60,7 +60,8 @@ namespace Beltezo.DAL.Archive
             return dt;
         }
 
-        private static DataTable TreeTable()
+        /// <summary>The tree's columns: expanded and leaf are booleans, the others text.</summary>
+        internal static DataTable TreeTable()
         {
             DataTable dt = new DataTable();
             foreach (string name in new[] { "id", "level", "code", "expanded", "text", "leaf", "type", "upperid" })

@@ -59,9 +59,9 @@ namespace Beltezo.DAL.Archive
         /// <summary>Tree nodes under "Root_&lt;sick id&gt;": the patient's health problems.</summary>
         public DataTable GetProblemTypeTreeNodeData(long phID, string id)
         {
-            return Select("SELECT 'Problem_' || A.PROBLEM_NO AS \"id\", 1 AS \"level\", A.PROBLEM_NO AS \"code\", 0 AS \"expanded\", NVL(D.PROBLEM_NAME, A.PROBLEM_CODE) AS \"text\", 0 AS \"leaf\", 'Problem' AS \"type\", :id AS \"upperid\""
+            return Tree(Select("SELECT 'Problem_' || A.PROBLEM_NO AS \"id\", 1 AS \"level\", A.PROBLEM_NO AS \"code\", 0 AS \"expanded\", NVL(D.PROBLEM_NAME, A.PROBLEM_CODE) AS \"text\", 0 AS \"leaf\", 'Problem' AS \"type\", :id AS \"upperid\""
                 + " FROM zyhygiene.hygiene_problem_master A LEFT JOIN zysysdict.hygiene_problem_dict D ON D.PROBLEM_CODE = A.PROBLEM_CODE WHERE A.SICK_ID = :ph_id ORDER BY A.PROBLEM_NO",
-                "id", id, "ph_id", phID);
+                "id", id, "ph_id", phID));
         }
 
         /// <summary>Tree nodes under "Soap_&lt;problem no&gt;": the problem's SOAP records.</summary>
@@ -78,9 +78,18 @@ namespace Beltezo.DAL.Archive
 
         private DataTable DetailNodes(string table, string subNo, string type, long key, string id)
         {
-            return Select("SELECT '" + type + "_' || PROBLEM_NO || '_' || " + subNo + " AS \"id\", 3 AS \"level\", " + subNo + " AS \"code\", 0 AS \"expanded\", TO_CHAR(ARCHIVE_TIME, 'YYYY-MM-DD') AS \"text\", 1 AS \"leaf\", '" + type + "' AS \"type\", :id AS \"upperid\""
+            return Tree(Select("SELECT '" + type + "_' || PROBLEM_NO || '_' || " + subNo + " AS \"id\", 3 AS \"level\", " + subNo + " AS \"code\", 0 AS \"expanded\", TO_CHAR(ARCHIVE_TIME, 'YYYY-MM-DD') AS \"text\", 1 AS \"leaf\", '" + type + "' AS \"type\", :id AS \"upperid\""
                 + " FROM zyhygiene." + table + " WHERE PROBLEM_NO = :problem_no ORDER BY " + subNo,
-                "id", id, "problem_no", key);
+                "id", id, "problem_no", key));
+        }
+
+        /// <summary>The nodes in the archive tree's columns, expanded and leaf (0/1) as booleans.</summary>
+        private static DataTable Tree(DataTable nodes)
+        {
+            DataTable dt = ArchiveCommonDAL.TreeTable();
+            foreach (DataRow row in nodes.Rows)
+                dt.Rows.Add(row["id"], row["level"], row["code"], row["expanded"].To<int>() == 1, row["text"], row["leaf"].To<int>() == 1, row["type"], row["upperid"]);
+            return dt;
         }
     }
 }
