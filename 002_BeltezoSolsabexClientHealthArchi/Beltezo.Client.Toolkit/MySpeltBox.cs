@@ -68,6 +68,17 @@ namespace Beltezo.Client.Toolkit
             set { _filter = value ?? string.Empty; }
         }
 
+        /// <summary>CodeValue as a dependency property, so it can be bound (two-way by default) to a row's column.</summary>
+        public static readonly DependencyProperty CodeValueProperty = DependencyProperty.Register("CodeValue", typeof(string), typeof(MySpeltBox),
+            new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnCodeValueChanged));
+
+        private static void OnCodeValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            MySpeltBox box = (MySpeltBox)d;
+            string code = (string)e.NewValue ?? string.Empty;
+            if (code != box._code) box.SetCode(code, true);
+        }
+
         public string CodeValue
         {
             get { return _code; }
@@ -129,6 +140,9 @@ namespace Beltezo.Client.Toolkit
         {
             string old = _code;
             _code = code;
+            // Keeps the property (and so a bound column) in step; from OnCodeValueChanged it is already
+            // equal, and a null (a DBNull column) counts as the empty code, so opening a row writes nothing.
+            if (((string)GetValue(CodeValueProperty) ?? string.Empty) != code) SetCurrentValue(CodeValueProperty, code);
             if (show)
             {
                 DataRowView row = Find(code);
