@@ -93,6 +93,19 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         private void Init()
         {
             _DsProblem = new DataSet();
+            // The four problem boxes' dictionaries, as SetSickArchive reads them; the code and level
+            // boxes are narrowed by PROBLEM_CLASS and BELONG_PROBLEM as class and code change.
+            DataSet dictList = new DataSet();
+            CommonFunction cfunction = new CommonFunction();
+            cfunction.SetDictListInfo("HYGIENE_PROBLEM_CLASS_DICT", "1", ref dictList);
+            cfunction.SetDictListInfo("HYGIENE_PROBLEM_DICT", "1", ref dictList);
+            cfunction.SetDictListInfo("HYGIENE_PROBLEM_TYPE_DICT", "1", ref dictList);
+            cfunction.SetDictListInfo("HYGIENE_PROBLEM_LEVEL_DICT", "1", ref dictList);
+            _DsProblem = ClientCache.GetDictToDataSet(GlobalClass.LoginOrgID, dictList);
+            spelt_problem_class.InitDataSource(_DsProblem.Tables["HYGIENE_PROBLEM_CLASS_DICT"]);
+            spelt_problem_code.InitDataSource(_DsProblem.Tables["HYGIENE_PROBLEM_DICT"]);
+            spelt_problem_type.InitDataSource(_DsProblem.Tables["HYGIENE_PROBLEM_TYPE_DICT"]);
+            spelt_problem_level.InitDataSource(_DsProblem.Tables["HYGIENE_PROBLEM_LEVEL_DICT"]);
         }
 
 
