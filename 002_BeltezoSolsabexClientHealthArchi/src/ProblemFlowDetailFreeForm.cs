@@ -167,8 +167,6 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             // The XML is read before DataContext is set so the bindings and the free-form content
             // are loaded from the same row.
             string strXMLValue = dr["FLOW_CONTENT"].ToString();
-
-            this.DataContext = dr;
           
             SetXMLValue(strXMLValue);
             
@@ -182,6 +180,10 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 dr["create_time"] = DateTime.Now;
                 dr["create_operator"] = GlobalClass.LoginStaffCode;
             }
+
+            // Set after the defaults: a DataRow tells its bindings of no change, so the header
+            // reads the row once, here.
+            this.DataContext = dr;
         }
 
         #region IArchiveContrl 成员
