@@ -63,6 +63,13 @@ namespace Beltezo.DAL.Archive
                 + string.Join(", ", ids.Select((id, i) => ":s" + i)) + ")", args);
         }
 
+        /// <summary>The residents whose latest archive upload (UPLOAD_TYPE 1) failed.</summary>
+        public DataTable GetArchiveUploadFailedRecord()
+        {
+            return Select("SELECT l.SICK_ID FROM zyhygiene.hygiene_upload_log l WHERE l.UPLOAD_TYPE = 1 AND l.UPLOAD_STATUS = 0"
+                + " AND l.LOG_ID = (SELECT MAX(x.LOG_ID) FROM zyhygiene.hygiene_upload_log x WHERE x.SICK_ID = l.SICK_ID AND x.UPLOAD_TYPE = 1)");
+        }
+
         /// <summary>The health-check records not uploaded with success since they were last written.</summary>
         public DataTable GetMedicalUploadRecord()
         {

@@ -47,6 +47,20 @@ namespace Beltezo.BLL.Archive.Services
             new[] { "zyhygiene.hygiene_sick_assess_record", null },
         };
 
+        /// <summary>基本档案界面的文本控件及其登记列。</summary>
+        private static readonly string[][] RegisterTextFields =
+        {
+            new[] { "INSUR_CARD_NO", "INSUR_CARD_NO" }, new[] { "SICK_WORK_COMPANY", "SICK_WORK_COMPANY" },
+            new[] { "HOME_PHONE", "SICK_PHONE" }, new[] { "HOME_ADDRESS", "SICK_ADDRESS" },
+        };
+
+        /// <summary>婚姻状况单选按钮及其 MARITAL_STATE 编码（SetBaseInfo 读取的编码）。</summary>
+        private static readonly string[][] MaritalStates =
+        {
+            new[] { "MARRIAGE_UNMARRIED", "10" }, new[] { "MARRIAGE_MARRIED", "20" }, new[] { "MARRIAGE_WIDOWED", "30" },
+            new[] { "MARRIAGE_DIVORCE", "40" }, new[] { "MARRIAGE_SEPARATION", "90" },
+        };
+
         private DB _db = new DB();
 
         /// <summary>
@@ -234,17 +248,15 @@ namespace Beltezo.BLL.Archive.Services
                 if (value("SEX_MAN") == "1") row["SICK_SEX"] = 1;
                 else if (value("SEX_WOMAN") == "1") row["SICK_SEX"] = 2;
                 if (form.Element("BIRTHDAY") != null) row["BIRTHDAY"] = value("BIRTHDAY").Length > 0 ? (object)DateTime.Parse(value("BIRTHDAY")) : DBNull.Value;
-                foreach (var field in new[] { "INSUR_CARD_NO", "SICK_WORK_COMPANY", "HOME_PHONE:SICK_PHONE", "HOME_ADDRESS:SICK_ADDRESS" })
+                foreach (var field in RegisterTextFields)
                 {
-                    var names = field.Split(':');
-                    if (form.Element(names[0]) != null) row[names[names.Length - 1]] = value(names[0]);
+                    if (form.Element(field[0]) != null) row[field[1]] = value(field[0]);
                 }
                 var nation = form.Element("NATIONAL");
                 if (nation != null) row["NATION"] = ((string)nation.Attribute("CODE")).IsNull() ? DBNull.Value : (object)(string)nation.Attribute("CODE");
-                var marital = new[] { "UNMARRIED:10", "MARRIED:20", "WIDOWED:30", "DIVORCE:40", "SEPARATION:90" };
-                foreach (var state in marital)
+                foreach (var state in MaritalStates)
                 {
-                    if (value("MARRIAGE_" + state.Split(':')[0]) == "1") row["MARITAL_STATE"] = state.Split(':')[1];
+                    if (value(state[0]) == "1") row["MARITAL_STATE"] = state[1];
                 }
             }
             register.SaveRegisterInfo(orgID, dt, 0, archive["CREATE_OPERATOR"].To<int>(), ref sickID);

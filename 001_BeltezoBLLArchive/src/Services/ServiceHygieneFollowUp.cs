@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using Beltezo.BLL.Common.Utility;
+using Beltezo.DAL.Archive;
 using Beltezo.FrameWork.Database;
 
 namespace Beltezo.BLL.Archive.Services
@@ -320,8 +321,7 @@ namespace Beltezo.BLL.Archive.Services
         /// <summary>全部补传：重新上传最近一次档案上传失败的居民的档案</summary>
         public bool ResetUpLoadSickArchiveAll()
         {
-            var failed = _db.Select("SELECT l.SICK_ID FROM zyhygiene.hygiene_upload_log l WHERE l.UPLOAD_TYPE = 1 AND l.UPLOAD_STATUS = 0"
-                + " AND l.LOG_ID = (SELECT MAX(x.LOG_ID) FROM zyhygiene.hygiene_upload_log x WHERE x.SICK_ID = l.SICK_ID AND x.UPLOAD_TYPE = 1)");
+            var failed = new ArchiveUploadDAL().GetArchiveUploadFailedRecord();
             var sickIdList = string.Join(",", failed.Rows.Cast<DataRow>().Select(r => r["SICK_ID"].ToString()));
             return sickIdList.Length == 0 || ResetUpLoadSickArchive(sickIdList);
         }
