@@ -311,7 +311,7 @@ namespace Beltezo.BLL.Archive
                     DataTable dt = dalBase.Select("select * from zyhygiene.hygiene_sick_archive_record_c where sick_id=" + sick_id);
                     if (dt != null && dt.Rows.Count > 0)
                     {
-                        DataRow viewRow = dt.Rows[0];
+                        DataRow viewRow = XmlEscaped(dt.Rows[0]);
 
                         //建卡机构
                         if (viewRow["ORG_COMPLETE"].IsNotNull())
@@ -760,7 +760,7 @@ namespace Beltezo.BLL.Archive
                             DataTable dtProblemFlow = SelectLatestProblemFlow(problem_no);
                             if (dtProblemFlow.Rows.Count > 0)
                             {
-                                viewRow = dtProblemFlow.Rows[0];
+                                viewRow = XmlEscaped(dtProblemFlow.Rows[0]);
 
                                 txtXML = txtXML + "<healthproblemflow>";
                                 //舒张压
@@ -839,6 +839,13 @@ namespace Beltezo.BLL.Archive
             }
         }
         /// <summary>
+        /// 行的副本，文本值已按 XML 转义，供拼接上传 XML
+        /// </summary>
+        private static DataRow XmlEscaped(DataRow row)
+        {
+            return row.Table.Clone().Rows.Add(row.ItemArray.Select(v => v is string text ? System.Security.SecurityElement.Escape(text) : v).ToArray());
+        }
+        /// <summary>
         /// 按问题编号获取最新随访明细
         /// </summary>
         /// <param name="problemNo"></param>
@@ -848,7 +855,7 @@ namespace Beltezo.BLL.Archive
             using (OracleConnection conn = OracleConnect.Connect())
             using (OracleCommand cmd = conn.CreateCommand())
             {
-                cmd.CommandText = "SELECT * FROM ZYHYGIENE.HYGIENE_PROBLEM_FLOW_DETAIL_C T WHERE ROWNUM=1 AND T.PROBLEM_NO=:problem_no ORDER BY T.ARCHIVE_TIME DESC";
+                cmd.CommandText = "SELECT * FROM (SELECT * FROM ZYHYGIENE.HYGIENE_PROBLEM_FLOW_DETAIL_C T WHERE T.PROBLEM_NO=:problem_no ORDER BY T.ARCHIVE_TIME DESC) WHERE ROWNUM=1";
                 cmd.Parameters.AddWithValue("problem_no", problemNo);
                 DataTable dt = new DataTable();
                 using (OracleDataAdapter da = new OracleDataAdapter(cmd))
@@ -1006,7 +1013,7 @@ namespace Beltezo.BLL.Archive
                     }
 
                     string xmlUpload = Common.Utility.Utility.GetSysParameterValue(_org_id, "upload_health_Hygiene");
-                    if (xmlUpload.Trim().Length > 0)
+                    if (msg.Length == 0 && xmlUpload.Trim().Length > 0)//登记失败时不上传
                     {
                          XmlDocument pXmlDoc = new XmlDocument();
                         pXmlDoc.XmlResolver = null;
@@ -1034,7 +1041,7 @@ namespace Beltezo.BLL.Archive
                                         sb.AppendFormat("<MEDICAL_OPERATOR VALUE=\"{0}\">{0}</MEDICAL_OPERATOR>", _medicalOperator);
                                         sb.AppendLine("<MEDICAL_TIME>" + _medicalDate.ToString() + "</MEDICAL_TIME>");
 
-                                        DataRow rw = _drMedical_C;
+                                        DataRow rw = XmlEscaped(_drMedical_C);
                                         int valsell = -1;
                                         string displayStr = string.Empty;
 
@@ -1230,13 +1237,13 @@ namespace Beltezo.BLL.Archive
                                         sb.AppendLine("      <饮酒种类>");
                                         if (rw["DRINK_WHITE_SPIRITS"].IsNotNull() && rw["DRINK_WHITE_SPIRITS"].To<int>() == 1)
                                             sb.AppendLine("        <饮酒种类_白酒 VALUE=\"1\">1白酒</饮酒种类_白酒>");
-                                        if (rw["DRINK_WHITE_SPIRITS"].IsNotNull() && rw["DRINK_WHITE_SPIRITS"].To<int>() == 1)
+                                        if (rw["DRINK_BEER"].IsNotNull() && rw["DRINK_BEER"].To<int>() == 1)
                                             sb.AppendLine("        <饮酒种类_啤酒 VALUE=\"1\">2啤酒</饮酒种类_啤酒>");
-                                        if (rw["DRINK_WHITE_SPIRITS"].IsNotNull() && rw["DRINK_WHITE_SPIRITS"].To<int>() == 1)
+                                        if (rw["DRINK_RED_WINE"].IsNotNull() && rw["DRINK_RED_WINE"].To<int>() == 1)
                                             sb.AppendLine("        <饮酒种类_红酒 VALUE=\"1\">3红酒</饮酒种类_红酒>");
-                                        if (rw["DRINK_WHITE_SPIRITS"].IsNotNull() && rw["DRINK_WHITE_SPIRITS"].To<int>() == 1)
+                                        if (rw["DRINK_YELLOW_WINE"].IsNotNull() && rw["DRINK_YELLOW_WINE"].To<int>() == 1)
                                             sb.AppendLine("        <饮酒种类_黄酒 VALUE=\"1\">4黄酒</饮酒种类_黄酒>");
-                                        if (rw["DRINK_WHITE_SPIRITS"].IsNotNull() && rw["DRINK_WHITE_SPIRITS"].To<int>() == 1)
+                                        if (rw["DRINK_OTHERS"].IsNotNull() && rw["DRINK_OTHERS"].To<int>() == 1)
                                             sb.AppendLine("        <饮酒种类_其他 VALUE=\"1\">5其他</饮酒种类_其他>");
                                         if (rw["DRINK_OTHERS_STR"].IsNotNull())
                                         {
@@ -1250,7 +1257,7 @@ namespace Beltezo.BLL.Archive
                                         {
                                             valsell = rw["OCC_EXPOSURE"].To<int>();
                                             if (valsell == 1)
-                                                sb.AppendLine("      <职业暴露情况_有 VALUE=\"2\">2有</职业暴露情况_有>");
+                                                sb.AppendLine("      <职业暴露情况_无 VALUE=\"1\">1无</职业暴露情况_无>");
                                             else if (valsell == 2)
                                             {
                                                 sb.AppendLine("      <职业暴露情况_有 VALUE=\"2\">2有</职业暴露情况_有>");
@@ -1470,7 +1477,7 @@ namespace Beltezo.BLL.Archive
                                         if (rw["LYMPH_NODE"].IsNotNull())
                                         {
                                             valsell = rw["LYMPH_NODE"].To<int>();
-                                            sb.AppendLine("        <淋巴结_其他 VALUE=\"1\">3腋窝</淋巴结_其他>");
+                                            sb.AppendLine("        <淋巴结_其他 VALUE=\"1\">4其他</淋巴结_其他>");
                                             if (rw["LYMPH_NODE_OTHERS"].IsNotNull()) sb.AppendLine("        <淋巴结_其他内容>" + rw["LYMPH_NODE_OTHERS"].ToString() + "</淋巴结_其他内容>");
                                         }
                                         sb.AppendLine("      </淋巴结>");
@@ -1501,7 +1508,7 @@ namespace Beltezo.BLL.Archive
                                             }
                                             sb.AppendLine("      </呼吸音>");
                                         }
-                                        if (rw["LUNG_BREATH_SOUND"].IsNotNull())
+                                        if (rw["LUNG_RHONCHUS"].IsNotNull())
                                         {
                                             sb.AppendLine("      <罗音>");
                                             valsell = rw["LUNG_RHONCHUS"].To<int>();
@@ -1514,7 +1521,7 @@ namespace Beltezo.BLL.Archive
                                                     sb.AppendLine("      <罗音_干罗音 VALUE=\"2\">2干罗音</罗音_干罗音>");
                                                     break;
                                                 case 3:
-                                                    sb.AppendLine("      <罗音_湿罗音 VALUE=\"3\">3充血</罗音_湿罗音>");
+                                                    sb.AppendLine("      <罗音_湿罗音 VALUE=\"3\">3湿罗音</罗音_湿罗音>");
                                                     break;
                                                 case 4:
                                                     sb.AppendLine("      <罗音_其他 VALUE=\"4\">4其他</罗音_其他>");
@@ -1680,7 +1687,7 @@ namespace Beltezo.BLL.Archive
                                                     sb.AppendLine("      <肛门指诊_未及异常 VALUE=\"1\">1未及异常</肛门指诊_未及异常>");
                                                     break;
                                                 case 2:
-                                                    sb.AppendLine("      <肛门指诊_触痛 VALUE=\"2\">2干肛门指诊</肛门指诊_触痛>");
+                                                    sb.AppendLine("      <肛门指诊_触痛 VALUE=\"2\">2触痛</肛门指诊_触痛>");
                                                     break;
                                                 case 3:
                                                     sb.AppendLine("      <肛门指诊_包块 VALUE=\"3\">3包块</肛门指诊_包块>");
@@ -1905,16 +1912,16 @@ namespace Beltezo.BLL.Archive
                                             sb.AppendLine("    </B超>");
                                         }
 
-                                        if (rw["ELECTROCARDIOGRAM"].IsNotNull())
+                                        if (rw["CERVICAL_SMEAR"].IsNotNull())
                                         {
                                             sb.AppendLine("    <宫颈涂片>");
-                                            valsell = rw["ELECTROCARDIOGRAM"].To<int>();
+                                            valsell = rw["CERVICAL_SMEAR"].To<int>();
                                             if (valsell == 1)
                                                 sb.AppendLine("      <宫颈涂片_正常 VALUE=\"1\">1正常</宫颈涂片_正常>");
                                             else if (valsell == 2)
                                             {
                                                 sb.AppendLine("      <宫颈涂片_异常 VALUE=\"2\">2异常</宫颈涂片_异常>");
-                                                if (rw["ELECTROCARDIOGRAM_EXCEP"].IsNotNull()) sb.AppendLine("      <宫颈涂片异常内容>" + rw["ELECTROCARDIOGRAM_EXCEP"] + "</宫颈涂片异常内容>");
+                                                if (rw["CERVICAL_SMEAR_EXCEP"].IsNotNull()) sb.AppendLine("      <宫颈涂片异常内容>" + rw["CERVICAL_SMEAR_EXCEP"] + "</宫颈涂片异常内容>");
                                             }
                                             sb.AppendLine("    </宫颈涂片>");
                                         }
@@ -2266,7 +2273,7 @@ namespace Beltezo.BLL.Archive
                                         }
                                         if (rw["HAZARD_OTHERS"].IsNotNull())
                                         {
-                                            sb.AppendLine("      <危险因素控制_其他 VALUE=\"1\">6疫苗接种</危险因素控制_其他>");
+                                            sb.AppendLine("      <危险因素控制_其他 VALUE=\"1\">7其他</危险因素控制_其他>");
                                             sb.AppendLine("      <危险因素控制_其他内容>" + rw["HAZARD_OTHERS_STR"] + "</危险因素控制_其他内容>");
                                         }
                                         

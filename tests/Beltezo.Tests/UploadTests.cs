@@ -79,13 +79,13 @@ public class UploadTests : IDisposable
     {
         long sick = Resident(_org, "王二", "C" + _org), problem = NewId();
         Db.Execute("INSERT INTO zyhygiene.hygiene_problem_master (PROBLEM_NO, PROBLEM_CODE) VALUES (:p, 'MBGXY')", "p", problem);
-        Db.Execute("INSERT INTO zyhygiene.hygiene_problem_flow_detail (PROBLEM_NO, FLOW_SUB_NO, ARCHIVE_TIME, BLOOD_PRESSURE_FIRST, HEIGHT)"
-            + " VALUES (:p, 1, SYSDATE, 150, 172)", "p", problem);
+        Db.Execute("INSERT INTO zyhygiene.hygiene_problem_flow_detail (PROBLEM_NO, FLOW_SUB_NO, ARCHIVE_TIME, BLOOD_PRESSURE_FIRST, HEIGHT, SYMPTOM)"
+            + " VALUES (:p, 1, SYSDATE - INTERVAL 1 DAY, 140, 170, NULL), (:p, 2, SYSDATE, 150, 172, '头晕&乏力')", "p", problem);
 
         new ArchiveUpload(sick, _org, 1001, problem.ToString()).UpLoad();
 
-        XElement person = Person(sick);
-        Assert.Equal("I10 150 172", $"{person.Element("icd").Value} {person.Element("healthproblemflow").Element("bp_u").Value} {person.Element("height").Value}");
+        XElement person = Person(sick), flow = person.Element("healthproblemflow");
+        Assert.Equal("I10 150 172 头晕&乏力", $"{person.Element("icd").Value} {flow.Element("bp_u").Value} {person.Element("height").Value} {flow.Element("symptom").Value}");
     }
 
     [Fact]
@@ -107,8 +107,9 @@ public class UploadTests : IDisposable
     public void ResetUpLoadSickMedicalAll_SendsEachPendingHealthCheckOnce()
     {
         long sick = Resident(_org, "赵一", "C" + _org), no = NewId();
-        Db.Execute("INSERT INTO zyhygiene.hygiene_sick_medical_record (MEDICAL_NO, SICK_ID, ORG_ID, MEDICAL_TIME, ASYMPTOMATIC, HEALTH_PROBLEM_1)"
-            + " VALUES (:m, :s, :o, SYSDATE - INTERVAL 1 DAY, 1, 'MBTNB')", "m", no, "s", sick, "o", _org);
+        Db.Execute("INSERT INTO zyhygiene.hygiene_sick_medical_record (MEDICAL_NO, SICK_ID, ORG_ID, MEDICAL_TIME, ASYMPTOMATIC, HEALTH_PROBLEM_1,"
+            + " SYMPTOM_OTHER_STR, DRINK_WHITE_SPIRITS, OCC_EXPOSURE, ELECTROCARDIOGRAM) VALUES (:m, :s, :o, SYSDATE - INTERVAL 1 DAY, 1, 'MBTNB', '咳嗽<3天>&乏力', 1, 1, 1)",
+            "m", no, "s", sick, "o", _org);
         string error = null;
 
         Assert.Equal(0, new ServiceUploadArchive().ResetUpLoadSickMedicalAll(ref error));
@@ -117,7 +118,26 @@ public class UploadTests : IDisposable
         WCHISCall call = _service.Received.Single(c => c.Method == "HealthMedicalProcess" && c.Args["medicalNo"] == no.ToString());
         Assert.Equal("C" + _org + " H" + _org + " 管理员", $"{call.Args["ssid"]} {call.Args["orgCode"]} {call.Args["operatorName"]}");
         Assert.Equal("糖尿病 赵一", $"{call.Document.Root.Element("健康问题").Value} {call.Document.Root.Element("SICK_NAME").Value}");
+        Assert.Equal("咳嗽<3天>&乏力", call.Document.Descendants("症状_其他内容").Single().Value);
+        Assert.Equal(new[] { "饮酒种类_白酒" }, call.Document.Descendants("饮酒种类").Elements().Select(e => e.Name.LocalName));
+        Assert.Equal("1无", call.Document.Descendants("职业暴露情况_无").Single().Value);
+        Assert.Equal(new[] { "心电图" }, new[] { "心电图", "宫颈涂片" }.Where(n => call.Document.Descendants(n).Any()));
         Assert.Equal("2 1", $"{Log(sick).Single()["UPLOAD_TYPE"]} {Log(sick).Single()["UPLOAD_STATUS"]}");
+    }
+
+    [Fact]
+    public void UpLoadMedicalData_FailedCardRegistrationIsLoggedAndNothingIsSent()
+    {
+        long sick = Resident(_org, "赵二", null), no = NewId();
+        Db.Execute("INSERT INTO zyhygiene.hygiene_sick_medical_record (MEDICAL_NO, SICK_ID, ORG_ID, MEDICAL_TIME) VALUES (:m, :s, :o, SYSDATE)", "m", no, "s", sick, "o", _org);
+        // The card number the platform issues next is already taken, so the registration fails.
+        string taken = (Db.Select<long>("SELECT zyhygiene.CITIZEN_HEALTH_CARD_SEQ.NEXTVAL FROM DUAL") + 1).ToString("D10");
+        Db.Execute("INSERT INTO zyhygiene.citizen_health_card (SSID, ORG_ID) VALUES (:c, :o)", "c", taken, "o", _org);
+
+        new ArchiveUpload(Db.Select("SELECT * FROM zyhygiene.hygiene_sick_medical_record WHERE MEDICAL_NO = :m", "m", no).Rows[0]).UpLoadMedicalData();
+
+        Assert.DoesNotContain(_service.Received, c => c.Method == "HealthMedicalProcess");
+        Assert.Equal("2 0 error:", $"{Log(sick).Single()["UPLOAD_TYPE"]} {Log(sick).Single()["UPLOAD_STATUS"]} {Log(sick).Single()["UPLOAD_MSG"].ToString().Substring(0, 6)}");
     }
 
     [Fact]
