@@ -186,7 +186,7 @@ namespace Beltezo.BLL.Archive
                     if (sickProvince != null)
                     {
                         string provinceName = sickProvince.Attributes["NAME"].Value;
-                        if (provinceName[provinceName.Length - 1] == '省') //省去掉最后的级别，无模具模式拼音不显示省
+                        if (provinceName.EndsWith("省")) //省去掉最后的级别，无模具模式拼音不显示省
                         {
                             provinceName = provinceName.Remove(provinceName.Length - 1);
                         }
@@ -201,7 +201,7 @@ namespace Beltezo.BLL.Archive
                     if (sickCity != null)
                     {
                         string cityName = sickCity.Attributes["NAME"].Value;
-                        if (cityName[cityName.Length - 1] == '市') //市去掉最后的级别，无模具模式拼音不显示市
+                        if (cityName.EndsWith("市")) //市去掉最后的级别，无模具模式拼音不显示市
                         {
                             cityName = cityName.Remove(cityName.Length - 1);
                         }
@@ -216,7 +216,7 @@ namespace Beltezo.BLL.Archive
                     if (sickCounty != null)
                     {
                         string countyName = sickCounty.Attributes["NAME"].Value;
-                        if (countyName[countyName.Length - 1] == '区' || countyName[countyName.Length - 1] == '县') 
+                        if (countyName.EndsWith("区") || countyName.EndsWith("县")) 
                             //区和县去掉最后的级别，无模具模式拼音不显示区和县
                         {
                             countyName = countyName.Remove(countyName.Length - 1);
@@ -231,7 +231,7 @@ namespace Beltezo.BLL.Archive
                     if (sickCountry != null)
                     {
                         string countryName = sickCountry.InnerText;
-                        if (countryName[countryName.Length - 1] == '乡') //乡去掉最后的级别，无模具模式拼音不显示乡
+                        if (countryName.EndsWith("乡")) //乡去掉最后的级别，无模具模式拼音不显示乡
                         {
                             countryName = countryName.Remove(countryName.Length - 1);
                         }
@@ -525,7 +525,7 @@ namespace Beltezo.BLL.Archive
             DataTable dtFormInfo = formCommonDAL.GetFormInfoDict(orgID,formName);
             if (dtFormInfo.Rows.Count == 0)
             {
-                return 0;
+                throw new Exception("表单[" + formName + "]没有配置！");
             }
 
             long formCode = dtFormInfo.Rows[0]["form_code"].To<long>();
@@ -614,7 +614,7 @@ namespace Beltezo.BLL.Archive
                     }
                     else
                     {
-                        if (drNew.Table.Columns.IndexOf(ctrlName) > 0)
+                        if (drNew.Table.Columns.IndexOf(ctrlName) >= 0)
                         {
                             drNew[ctrlName] = nodeValue;
                         }
@@ -638,7 +638,7 @@ namespace Beltezo.BLL.Archive
 
 
             //修改病人基础信息
-            if (dtFormInfo.Rows[0]["update_sick_info"]==null||dtFormInfo.Rows[0]["update_sick_info"].ToString()=="1")
+            if (dtFormInfo.Rows[0]["update_sick_info"].IsNull()||dtFormInfo.Rows[0]["update_sick_info"].ToString()=="1")
             {
                 UpdateSickBasicInfo(sickID, xmlContent, saveOperator);
             }

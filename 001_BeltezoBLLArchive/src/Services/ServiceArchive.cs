@@ -244,9 +244,7 @@ namespace Beltezo.BLL.Archive.Services
                         regionParentTree3 = DictCache.GetDictNameValue("ZONE_DICT", zoneCode);
                         zoneCode = zoneCode.Substring(0, 6);
                     }
-                    // A 6-digit code whose last two digits are "00" skips the whole block, so
-                    // county, city and province names are left out and only the finer levels stay.
-                    if (zoneCode.Length == 6 && zoneCode.Substring(4, 2) != "00")
+                    if (zoneCode.Length == 6)
                     {
                         if (zoneCode.Substring(4, 2) != "00")
                         {
