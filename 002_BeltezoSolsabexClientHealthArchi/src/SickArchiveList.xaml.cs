@@ -238,7 +238,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                         }
                         else
                         {
-                            selectRow = grdList.SelectedIndex;
+                            selectRow = dt.Rows.IndexOf((grdList.SelectedItem as DataRowView).Row);
                             for (int i = 0; i < dt.Rows[0].ItemArray.Length; i++)
                             {
                                 dt.Rows[selectRow][i] = ds.Tables[0].Rows[0][i];
