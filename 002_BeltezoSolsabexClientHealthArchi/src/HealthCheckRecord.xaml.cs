@@ -275,7 +275,11 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             int result = -1;
             try
             {
-                this.BeforeSaveCheck();
+                if (this.BeforeSaveCheck() < 0)
+                {
+                    return -1;
+                }
+
                 if (this.GetHealthCheckRecord())
                 {
                     // The whole table of the row is sent. A positive result is taken as the
