@@ -49,10 +49,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             if (dsUser.Tables["zyhygiene.hygiene_problem_flow_detail"].Rows.Count > 0 && dsUser.Tables["zyhygiene.hygiene_problem_flow_detail"].Rows[0]["FLOW_CONTENT"].IsNotNull())
             {
                 string strFLOW_CONTENT = dsUser.Tables["zyhygiene.hygiene_problem_flow_detail"].Rows[0]["FLOW_CONTENT"].ToString();
-                // The FIRST reading goes to 舒张压 and the SECOND to 收缩压, in the order the boxes
-                // appear on the form.
-                this.舒张压.Text = GetXmlNode(strFLOW_CONTENT, "<BLOOD_PRESSURE_FIRST>");
-                this.收缩压.Text = GetXmlNode(strFLOW_CONTENT, "<BLOOD_PRESSURE_SECOND>");
+                // The FIRST (systolic) reading goes to 收缩压 and the SECOND (diastolic) to 舒张压.
+                this.收缩压.Text = GetXmlNode(strFLOW_CONTENT, "<BLOOD_PRESSURE_FIRST>");
+                this.舒张压.Text = GetXmlNode(strFLOW_CONTENT, "<BLOOD_PRESSURE_SECOND>");
                 this.空腹血糖值.Text = GetXmlNode(strFLOW_CONTENT, "<BS_FPG>");
             }            
             //取提交后的药物，有胰岛素显示在胰岛素栏位，没有显示在药物名称1，2，3的第一个，没有则显示3个

@@ -67,10 +67,10 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 && ds.Tables["zyhygiene.hygiene_problem_flow_detail"].Rows[0]["FLOW_CONTENT"].IsNotNull())
             {
                 string xmlStr = ds.Tables["zyhygiene.hygiene_problem_flow_detail"].Rows[0]["FLOW_CONTENT"].ToString();
-                // The first stored pressure value goes into the left-hand box and the second into
-                // the right-hand one, matching the "a / b mmHg" layout.
-                this.舒张压.Text = GetXmlNode(xmlStr, "<BLOOD_PRESSURE_FIRST>");
-                this.收缩压.Text = GetXmlNode(xmlStr, "<BLOOD_PRESSURE_SECOND>");
+                // The first stored pressure value (systolic) goes into 收缩压 and the second
+                // (diastolic) into 舒张压.
+                this.收缩压.Text = GetXmlNode(xmlStr, "<BLOOD_PRESSURE_FIRST>");
+                this.舒张压.Text = GetXmlNode(xmlStr, "<BLOOD_PRESSURE_SECOND>");
             }
 
             if (ds.Tables[0].Rows.Count > 0)
