@@ -460,10 +460,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             string sickName = ((MyTextBox)this.CFC.GetFormControl("SICK_NAME")).Text.Trim();
             string identityCardNo = ((MyTextBox)this.CFC.GetFormControl("IDENTITY_CARD_NO")).Text.Trim();
 
-            // When the ID is neither 18 nor 15 characters long, the birthday falls back to about
-            // 30 years before now (30 × 365 days). That value is still written into the BIRTHDAY
-            // control below.
-            DateTime birthday = DateTime.Now.Subtract(new TimeSpan(30 * 365, 0, 0, 0));
+            // When the ID is neither 18 nor 15 characters long, it gives no birth date, so the
+            // birthday already in the BIRTHDAY control is written back unchanged below.
+            DateTime? birthday = ((MyDatePicker)this.CFC.GetFormControl("BIRTHDAY")).SelectedDate;
 
             if (identityCardNo.Length == NEW_ID)
             {
@@ -501,8 +500,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             ((MyDatePicker)this.CFC.GetFormControl("BIRTHDAY")).SelectedDate = birthday;
 
 
-            // Without both a name and an ID there is nothing to look up, so the check passes. The
-            // birthday has already been overwritten by this point.
+            // Without both a name and an ID there is nothing to look up, so the check passes. A
+            // standard-length ID has already set the birthday by this point.
             if (sickName.IsNull() || identityCardNo.IsNull()) return 0;
 
             double oldSickID = 0;
