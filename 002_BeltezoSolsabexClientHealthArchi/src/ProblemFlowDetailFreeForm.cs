@@ -206,11 +206,11 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
             if (_drArchive.RowState == DataRowState.Added)
             {
-                // The sub number equals the count of rows in the table with the same problem_no,
-                // which includes this added row, so the first entry for a problem gets 1 and the
-                // third gets 3. The filter puts the value in unquoted, so it only works for a
-                // numeric problem_no.
-                _drArchive["FLOW_SUB_NO"] = _drArchive.Table.Select("problem_no =" + _drArchive["problem_no"]).Length;
+                // The sub number is one more than the highest sub number among the rows in the
+                // table with the same problem_no, so the first entry for a problem gets 1 and an
+                // entry added after a deletion never repeats a number still in use. The filter puts
+                // the value in unquoted, so it only works for a numeric problem_no.
+                _drArchive["FLOW_SUB_NO"] = _drArchive.Table.Compute("MAX(FLOW_SUB_NO)", "problem_no =" + _drArchive["problem_no"]).To<int>() + 1;
                 _drArchive["CREATE_OPERATOR"] = GlobalClass.LoginStaffCode;
                 _drArchive["CREATE_TIME"] = DateTime.Now;
             }

@@ -207,11 +207,10 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
             if (_drArchive.RowState == DataRowState.Added)
             {
-                // SOAP_SUB_NO is the count of rows in the same table sharing this problem_no, and
-                // that count includes this added row, so the first note for a problem gets 1, the
-                // second 2. Deleted rows are left out of Select by default, so a gap after a
-                // deletion can repeat a number.
-                _drArchive["SOAP_SUB_NO"] = _drArchive.Table.Select("problem_no =" + _drArchive["problem_no"]).Length;
+                // SOAP_SUB_NO is one more than the highest sub number among the rows in the same
+                // table sharing this problem_no, so the first note for a problem gets 1 and a note
+                // added after a deletion never repeats a number still in use.
+                _drArchive["SOAP_SUB_NO"] = _drArchive.Table.Compute("MAX(SOAP_SUB_NO)", "problem_no =" + _drArchive["problem_no"]).To<int>() + 1;
                 _drArchive["CREATE_OPERATOR"] = GlobalClass.LoginStaffCode;
                 _drArchive["CREATE_TIME"] = DateTime.Now;
             }
