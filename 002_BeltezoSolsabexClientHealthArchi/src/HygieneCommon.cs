@@ -427,7 +427,16 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             if (arrNodeName.Length == 1)
             {
                 xmlElement = xmlDoc.CreateElement(nodeName);
-                xmlElement.InnerText = value;
+                // A ticked box's value goes into an attribute, as with a parent path, so load
+                // recognises it as ticked.
+                if (isSelectBox)
+                {
+                    xmlElement.SetAttribute("value", value);
+                }
+                else
+                {
+                    xmlElement.InnerText = value;
+                }
                 node.AppendChild(xmlElement);
                 return;
             }
