@@ -824,6 +824,11 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     controls = from ct in grid.Children.Cast<object>() where ct is Control select ct;
                     var rbControls = from ct in controls.Cast<Control>() where ct is System.Windows.Controls.RadioButton select ct;
                     EmptyControl(rbControls);
+
+                    //MyDatePicker控件
+                    controls = from ct in grid.Children.Cast<object>() where ct is Control select ct;
+                    var dpControls = from ct in controls.Cast<Control>() where ct is MyDatePicker select ct;
+                    EmptyControl(dpControls);
                 }
                 catch
                 {
@@ -862,6 +867,11 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     controls = from ct in dockPanel.Children.Cast<Object>() where ct is Control select ct;
                     var rbControls = from ct in controls.Cast<Control>() where ct is System.Windows.Controls.RadioButton select ct;
                     EmptyControl(rbControls);
+
+                    //MyDatePicker控件
+                    controls = from ct in dockPanel.Children.Cast<Object>() where ct is Control select ct;
+                    var dpControls = from ct in controls.Cast<Control>() where ct is MyDatePicker select ct;
+                    EmptyControl(dpControls);
                 }
                 catch
                 {
