@@ -171,11 +171,17 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 }
 
                 //删除数据
-                ServiceProxy<IServiceHygiene, bool>.Create(x => x.DeleteHealthCheckRecord(orgID, medicalNO));
-                Message.Info("删除健康体检信息成功！");
-                // Reloading the current page keeps the same totals. After the last row on a page
-                // is deleted, that page can come back empty.
-                this.ucQueryPage_OnCurentPageChanged(null, null);
+                if (ServiceProxy<IServiceHygiene, bool>.Create(x => x.DeleteHealthCheckRecord(orgID, medicalNO)))
+                {
+                    Message.Info("删除健康体检信息成功！");
+                    // Reloading the current page keeps the same totals. After the last row on a page
+                    // is deleted, that page can come back empty.
+                    this.ucQueryPage_OnCurentPageChanged(null, null);
+                }
+                else
+                {
+                    Message.Error("删除健康体检信息失败！");
+                }
             }
             else
             {

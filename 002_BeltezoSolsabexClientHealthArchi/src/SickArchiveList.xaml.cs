@@ -724,12 +724,17 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 double orgID = ((DataRowView)grdList.SelectedItem)["org_id"].To<double>();
                 double sickID = ((DataRowView)grdList.SelectedItem)["sick_id"].To<double>();
 
-                ServiceProxy<IServiceHygiene, bool>.Create(x =>
-                    x.DeleteSickArchiveRecord(orgID, sickID));
+                if (ServiceProxy<IServiceHygiene, bool>.Create(x =>
+                    x.DeleteSickArchiveRecord(orgID, sickID)))
+                {
+                    Message.Info("删除档案信息成功！");
 
-                Message.Info("删除档案信息成功！");
-
-                QueryArchive(true, ucQueryPage.CurrentPage, 0);
+                    QueryArchive(true, ucQueryPage.CurrentPage, 0);
+                }
+                else
+                {
+                    Message.Error("删除档案信息失败！");
+                }
             }
             else
             {
