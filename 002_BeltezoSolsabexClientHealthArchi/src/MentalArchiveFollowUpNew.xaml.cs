@@ -46,7 +46,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive {
             string xmlData = this.cfc.GetControlXMLData();
 
             // 将界面数据检查是否完整，如果不完整，
-            if (this.cfc.CheckNull() < 0) {
+            // Without a row (Init was given null) there is nothing to save the form into.
+            if (this.cfc.CheckNull() < 0 || this._drArchive == null) {
                 return -1;
             }
 
@@ -154,7 +155,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive {
         /// </summary>
         /// <returns></returns>
         public int DeleteArchive() {
-            if (Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == 1) {
+            // Without a row (Init was given null) there is nothing to delete.
+            if (this._drArchive != null && Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == 1) {
                 // The row is only marked deleted here; the table with that change goes to the
                 // delete call before AcceptChanges drops the row.
                 this._drArchive.Delete();
