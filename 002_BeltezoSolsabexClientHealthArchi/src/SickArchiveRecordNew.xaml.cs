@@ -78,8 +78,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             if (MessageBox.Show("您确定要取消修改吗？", "取消提示！", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
             {
                 // RejectChanges puts the row back to its last accepted values before the form is
-                // filled again from it.
-                _drArchive.RejectChanges();
+                // filled again from it. A row never accepted has no such values, and rejecting it
+                // would take it out of its table, so it is kept as it is.
+                if (_drArchive.RowState != DataRowState.Added) _drArchive.RejectChanges();
                 SetSickArchive(_drArchive);
                 // With no current sick ID, control defaults are applied again after the reload.
                 if (GlobalClass.SickID.IsNull() || GlobalClass.SickID == 0) CFC.SetControlDefaultValue();
