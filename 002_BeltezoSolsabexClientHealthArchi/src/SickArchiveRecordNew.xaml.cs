@@ -214,8 +214,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             if (strArchiveContent.Trim().Length > 0)
             {
                 // The stored XML is loaded first, and SetBaseInfo then overwrites the identity
-                // fields with the person record. The person table is therefore the source for
-                // name, sex, birthday, ID and contact details.
+                // fields with the person record, when the row has one. The person table is
+                // therefore the source for name, sex, birthday, ID and contact details.
                 this.CFC.SetControlXMLData(strArchiveContent);
                 
                 if(((MyDatePicker)this.CFC.GetFormControl("BIRTHDAY")).SelectedDate.IsNotNull())
@@ -228,7 +228,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     _dtBirthday = DateTime.Now;
                 }
 
-                SetBaseInfo(dsSickInfo.Tables[0].Rows[0]);
+                if (sickID > 0) SetBaseInfo(dsSickInfo.Tables[0].Rows[0]);
 
                 return;
             }
