@@ -71,10 +71,13 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         {
             DataSet dataSet;
             string outputXml = string.Empty;
+            // The grid is cleared first, so a failed lookup leaves it empty rather than showing the
+            // previous record's prescription.
+            this.dgRecipeQueryInfo.ItemsSource = null;
             dataSet = ServiceProxy<IServiceHygiene, DataSet>.Create(x => x.GetRecipeDetailByMasterNo(recipeNo, ref outputXml));
 
-            // The service reports status through outputXml; when it is empty, the grid keeps what
-            // it showed before.
+            // The service reports status through outputXml; when it is empty, the grid stays
+            // empty.
             if (outputXml.Length == 0) { return; }
             MyXMLEdit xmlDocument = new MyXMLEdit();
             xmlDocument.SetXMLDoc(outputXml);
