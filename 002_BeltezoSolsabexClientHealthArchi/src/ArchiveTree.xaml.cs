@@ -288,7 +288,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     tviMentalArchive.Visibility = Visibility.Visible;
                     if (isNew)
                     {
-                        tviMedicalArchive.IsSelected = true;
+                        tviMentalArchive.IsSelected = true;
                     }
                     if (ds.Tables["zyhygiene.hygiene_mental_followup_record"].Rows.Count > 0)
                     {
