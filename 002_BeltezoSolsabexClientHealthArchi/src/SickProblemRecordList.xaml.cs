@@ -198,10 +198,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             {
                 grdList.ItemsSource = _lstProblems.Tables[0].AsDataView();
                
-                // The count label and pager are reset only for a new search that returned rows.
-                // Page changes keep the pager's state, and an empty new search leaves the old
-                // count showing.
-                if (newSearch && _lstProblems.Tables[0].Rows.Count > 0)
+                // The count label and pager are reset on every new search, including one that
+                // returned no rows. Page changes keep the pager's state.
+                if (newSearch)
                 {
                     lblCount.Content = _rowsCount.To<string>();
                     ucQueryPage.Init(_rowsCount,
