@@ -84,9 +84,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             if (this._sickID != sickID)
             {
                 this._sickID = sickID;
-                // This goes through the page-changed handler, so it keeps the pager's current page
-                // and sends no new_search. The totals are not recomputed for the new patient.
-                this.ucQueryPage_OnCurentPageChanged(null, null);
+                // A new patient is a new search from page 1, so the totals and the pager are
+                // recomputed for that patient.
+                this.RetrieveData(1, true);
             }
         }
         private void btnNew_Click(object sender, RoutedEventArgs e)
