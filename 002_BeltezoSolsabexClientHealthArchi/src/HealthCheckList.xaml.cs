@@ -42,11 +42,13 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             InitDataSource();
 
             dtcheckup_time.StartDate = System.DateTime.Today.AddMonths(-1);
+            btnSearch.Click += new RoutedEventHandler(btnSearch_Click);
+            ucQueryPage.OnCurentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            grdList.PreviewMouseDoubleClick += grdList_PreviewMouseDoubleClick;
 
-            // The no-argument constructor waits for a search click, while this one loads the
-            // current page immediately. It also wires no search, double-click or page-change
-            // handlers, so with this constructor the pager does not drive reloads.
-            this.ucQueryPage_OnCurentPageChanged(null, null);
+            // The no-argument constructor waits for a search click, while this one runs the first
+            // search immediately, so the pager and row count start from it.
+            this.RetrieveData(1, true);
 
             if (!isShowSearch)
             {
