@@ -196,6 +196,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         /// </summary>
         private void txtDiag_CodeValueChangedEvent(object sender, MySpeltTextBox.CodeValueChangedEventArgs e)
         {
+            // A cleared class is not the mental class either.
+            _MentalFlag = false;
             if (this.txtDiag.NameValue != null)
             {
                 if (this.txtDiag.NameValue.Length > 0)
