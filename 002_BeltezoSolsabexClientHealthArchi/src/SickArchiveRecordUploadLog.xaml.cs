@@ -176,6 +176,10 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     {
                         labMsg.Content = "所有居民档案补传执行完毕！";
                     }
+                    else
+                    {
+                        labMsg.Content = "补传时出错！";
+                    }
                     #endregion
                 }
                 else {
@@ -197,6 +201,10 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 	                {
                         labMsg.Content = "补上传执行完毕！";
 	                }
+                    else
+                    {
+                        labMsg.Content = "补传时出错！";
+                    }
                     #endregion
                 }
             }
