@@ -442,7 +442,6 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
             else
             {
-                string rootStr = "root";
                 string subRootStr = string.Empty;
 
                 // All parts but the last are parents. Each one is searched for anywhere in the
@@ -453,19 +452,16 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     // Clears SelectNode's result slot so this search cannot return the previous
                     // parent.
                     selectNode = null;
+                    XmlNode parentNode = node;
                     node = SelectNode(xmlDoc.SelectSingleNode("root"), subRootStr);
                     if (node == null)
                     {
-                        // When a parent is missing, it is created under the path built so far. For
-                        // "A,B,x" with neither present, A goes under root and B under root/A.
-                        node = xmlDoc.SelectSingleNode(rootStr);
+                        // When a parent is missing, it is created under the previous parent, found
+                        // or created, or under root for the first. For "A,B,x" with neither
+                        // present, A goes under root and B under root/A.
                         xmlElement = xmlDoc.CreateElement(subRootStr);
-                        node.AppendChild(xmlElement);
-                        node = xmlDoc.SelectSingleNode(rootStr + "/" + subRootStr);
+                        node = parentNode.AppendChild(xmlElement);
                     }
-                    // rootStr tracks the path of created parents. When a parent was found
-                    // elsewhere instead, this path no longer points at that node.
-                    rootStr = rootStr + "/" + subRootStr;
                 }
 
                 xmlElement = xmlDoc.CreateElement(arrNodeName[arrNodeName.Length - 1]);
