@@ -280,7 +280,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         {
             this.GetSickArchiveRecord();
             this.GetHealthCheckRecord();
-            this.GetFollowUpInfoNew();
+            // Only creates the follow-up editor; an existing one keeps the class a caller set.
+            if (_FollowUpInfoNew == null) this.GetFollowUpInfoNew();
         }
     }
 }
