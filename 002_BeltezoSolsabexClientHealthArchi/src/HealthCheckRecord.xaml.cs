@@ -314,9 +314,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             {
                 //// 打印
                 System.Windows.Controls.PrintDialog printDialog = new System.Windows.Controls.PrintDialog();
-                // The grid is shifted to leave a page margin while printing. It is put back only
-                // when printing goes ahead, so a cancelled dialog leaves the shifted margin in
-                // place.
+                // The grid is shifted to leave a page margin while printing. It is put back
+                // whether printing goes ahead or the dialog is cancelled.
                 this.gridContent.Margin = new System.Windows.Thickness(25, 20, 0, 0);
 
                 bool? objResult = printDialog.ShowDialog();
@@ -324,8 +323,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 {
                     printDialog.PageRangeSelection = PageRangeSelection.AllPages;
                     printDialog.PrintVisual(this.gridContent, "打印居民健康体检");
-                    this.gridContent.Margin = new System.Windows.Thickness(0, 0, 0, 0);
                 }
+                this.gridContent.Margin = new System.Windows.Thickness(0, 0, 0, 0);
             }
         }
 
