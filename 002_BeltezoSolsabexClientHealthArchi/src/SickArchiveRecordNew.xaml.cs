@@ -29,7 +29,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         public double _sickID = 0;
         private bool _loaded = false;
 
-        private DateTime _dtBirthday = new DateTime();
+        private DateTime? _dtBirthday = new DateTime();
         private DataRow _drArchive;
 
 
@@ -302,8 +302,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 ((MyRadioButton)this.CFC.GetFormControl("SEX_WOMAN")).IsChecked = true;
             }
 
-            _dtBirthday = dr["BIRTHDAY"].To<DateTime>();
-            ((MyDatePicker)this.CFC.GetFormControl("BIRTHDAY")).SelectedDate = dr["BIRTHDAY"].To<DateTime>();
+            // A person with no birthday leaves the box empty rather than showing 0001-01-01.
+            _dtBirthday = dr["BIRTHDAY"].To<DateTime?>();
+            ((MyDatePicker)this.CFC.GetFormControl("BIRTHDAY")).SelectedDate = dr["BIRTHDAY"].To<DateTime?>();
 
             //身份证号
             ((MyTextBox)this.CFC.GetFormControl("IDENTITY_CARD_NO")).Text = dr["IDENTITY_CARD_NO"].ToString();
