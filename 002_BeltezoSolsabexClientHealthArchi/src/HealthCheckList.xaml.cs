@@ -42,11 +42,13 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             InitDataSource();
 
             dtcheckup_time.StartDate = System.DateTime.Today.AddMonths(-1);
+            btnSearch.Click += new RoutedEventHandler(btnSearch_Click);
+            ucQueryPage.OnCurentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            grdList.PreviewMouseDoubleClick += grdList_PreviewMouseDoubleClick;
 
-            // The no-argument constructor waits for a search click, while this one loads the
-            // current page immediately. It also wires no search, double-click or page-change
-            // handlers, so with this constructor the pager does not drive reloads.
-            this.ucQueryPage_OnCurentPageChanged(null, null);
+            // The no-argument constructor waits for a search click, while this one runs the first
+            // search immediately, so the pager and row count start from it.
+            this.RetrieveData(1, true);
 
             if (!isShowSearch)
             {
@@ -84,9 +86,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             if (this._sickID != sickID)
             {
                 this._sickID = sickID;
-                // This goes through the page-changed handler, so it keeps the pager's current page
-                // and sends no new_search. The totals are not recomputed for the new patient.
-                this.ucQueryPage_OnCurentPageChanged(null, null);
+                // A new patient is a new search from page 1, so the totals and the pager are
+                // recomputed for that patient.
+                this.RetrieveData(1, true);
             }
         }
         private void btnNew_Click(object sender, RoutedEventArgs e)
@@ -171,11 +173,17 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 }
 
                 //删除数据
-                ServiceProxy<IServiceHygiene, bool>.Create(x => x.DeleteHealthCheckRecord(orgID, medicalNO));
-                Message.Info("删除健康体检信息成功！");
-                // Reloading the current page keeps the same totals. After the last row on a page
-                // is deleted, that page can come back empty.
-                this.ucQueryPage_OnCurentPageChanged(null, null);
+                if (ServiceProxy<IServiceHygiene, bool>.Create(x => x.DeleteHealthCheckRecord(orgID, medicalNO)))
+                {
+                    Message.Info("删除健康体检信息成功！");
+                    // Reloading the current page keeps the same totals. After the last row on a page
+                    // is deleted, that page can come back empty.
+                    this.ucQueryPage_OnCurentPageChanged(null, null);
+                }
+                else
+                {
+                    Message.Error("删除健康体检信息失败！");
+                }
             }
             else
             {

@@ -427,13 +427,21 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             if (arrNodeName.Length == 1)
             {
                 xmlElement = xmlDoc.CreateElement(nodeName);
-                xmlElement.InnerText = value;
+                // A ticked box's value goes into an attribute, as with a parent path, so load
+                // recognises it as ticked.
+                if (isSelectBox)
+                {
+                    xmlElement.SetAttribute("value", value);
+                }
+                else
+                {
+                    xmlElement.InnerText = value;
+                }
                 node.AppendChild(xmlElement);
                 return;
             }
             else
             {
-                string rootStr = "root";
                 string subRootStr = string.Empty;
 
                 // All parts but the last are parents. Each one is searched for anywhere in the
@@ -444,19 +452,16 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     // Clears SelectNode's result slot so this search cannot return the previous
                     // parent.
                     selectNode = null;
+                    XmlNode parentNode = node;
                     node = SelectNode(xmlDoc.SelectSingleNode("root"), subRootStr);
                     if (node == null)
                     {
-                        // When a parent is missing, it is created under the path built so far. For
-                        // "A,B,x" with neither present, A goes under root and B under root/A.
-                        node = xmlDoc.SelectSingleNode(rootStr);
+                        // When a parent is missing, it is created under the previous parent, found
+                        // or created, or under root for the first. For "A,B,x" with neither
+                        // present, A goes under root and B under root/A.
                         xmlElement = xmlDoc.CreateElement(subRootStr);
-                        node.AppendChild(xmlElement);
-                        node = xmlDoc.SelectSingleNode(rootStr + "/" + subRootStr);
+                        node = parentNode.AppendChild(xmlElement);
                     }
-                    // rootStr tracks the path of created parents. When a parent was found
-                    // elsewhere instead, this path no longer points at that node.
-                    rootStr = rootStr + "/" + subRootStr;
                 }
 
                 xmlElement = xmlDoc.CreateElement(arrNodeName[arrNodeName.Length - 1]);
@@ -815,6 +820,11 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     controls = from ct in grid.Children.Cast<object>() where ct is Control select ct;
                     var rbControls = from ct in controls.Cast<Control>() where ct is System.Windows.Controls.RadioButton select ct;
                     EmptyControl(rbControls);
+
+                    //MyDatePicker控件
+                    controls = from ct in grid.Children.Cast<object>() where ct is Control select ct;
+                    var dpControls = from ct in controls.Cast<Control>() where ct is MyDatePicker select ct;
+                    EmptyControl(dpControls);
                 }
                 catch
                 {
@@ -853,6 +863,11 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     controls = from ct in dockPanel.Children.Cast<Object>() where ct is Control select ct;
                     var rbControls = from ct in controls.Cast<Control>() where ct is System.Windows.Controls.RadioButton select ct;
                     EmptyControl(rbControls);
+
+                    //MyDatePicker控件
+                    controls = from ct in dockPanel.Children.Cast<Object>() where ct is Control select ct;
+                    var dpControls = from ct in controls.Cast<Control>() where ct is MyDatePicker select ct;
+                    EmptyControl(dpControls);
                 }
                 catch
                 {

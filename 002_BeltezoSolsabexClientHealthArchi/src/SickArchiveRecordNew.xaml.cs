@@ -29,7 +29,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         public double _sickID = 0;
         private bool _loaded = false;
 
-        private DateTime _dtBirthday = new DateTime();
+        private DateTime? _dtBirthday = new DateTime();
         private DataRow _drArchive;
 
 
@@ -78,8 +78,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             if (MessageBox.Show("您确定要取消修改吗？", "取消提示！", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
             {
                 // RejectChanges puts the row back to its last accepted values before the form is
-                // filled again from it.
-                _drArchive.RejectChanges();
+                // filled again from it. A row never accepted has no such values, and rejecting it
+                // would take it out of its table, so it is kept as it is.
+                if (_drArchive.RowState != DataRowState.Added) _drArchive.RejectChanges();
                 SetSickArchive(_drArchive);
                 // With no current sick ID, control defaults are applied again after the reload.
                 if (GlobalClass.SickID.IsNull() || GlobalClass.SickID == 0) CFC.SetControlDefaultValue();
@@ -213,8 +214,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             if (strArchiveContent.Trim().Length > 0)
             {
                 // The stored XML is loaded first, and SetBaseInfo then overwrites the identity
-                // fields with the person record. The person table is therefore the source for
-                // name, sex, birthday, ID and contact details.
+                // fields with the person record, when the row has one. The person table is
+                // therefore the source for name, sex, birthday, ID and contact details.
                 this.CFC.SetControlXMLData(strArchiveContent);
                 
                 if(((MyDatePicker)this.CFC.GetFormControl("BIRTHDAY")).SelectedDate.IsNotNull())
@@ -227,7 +228,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     _dtBirthday = DateTime.Now;
                 }
 
-                SetBaseInfo(dsSickInfo.Tables[0].Rows[0]);
+                if (sickID > 0) SetBaseInfo(dsSickInfo.Tables[0].Rows[0]);
 
                 return;
             }
@@ -301,8 +302,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 ((MyRadioButton)this.CFC.GetFormControl("SEX_WOMAN")).IsChecked = true;
             }
 
-            _dtBirthday = dr["BIRTHDAY"].To<DateTime>();
-            ((MyDatePicker)this.CFC.GetFormControl("BIRTHDAY")).SelectedDate = dr["BIRTHDAY"].To<DateTime>();
+            // A person with no birthday leaves the box empty rather than showing 0001-01-01.
+            _dtBirthday = dr["BIRTHDAY"].To<DateTime?>();
+            ((MyDatePicker)this.CFC.GetFormControl("BIRTHDAY")).SelectedDate = dr["BIRTHDAY"].To<DateTime?>();
 
             //身份证号
             ((MyTextBox)this.CFC.GetFormControl("IDENTITY_CARD_NO")).Text = dr["IDENTITY_CARD_NO"].ToString();
@@ -460,10 +462,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             string sickName = ((MyTextBox)this.CFC.GetFormControl("SICK_NAME")).Text.Trim();
             string identityCardNo = ((MyTextBox)this.CFC.GetFormControl("IDENTITY_CARD_NO")).Text.Trim();
 
-            // When the ID is neither 18 nor 15 characters long, the birthday falls back to about
-            // 30 years before now (30 × 365 days). That value is still written into the BIRTHDAY
-            // control below.
-            DateTime birthday = DateTime.Now.Subtract(new TimeSpan(30 * 365, 0, 0, 0));
+            // When the ID is neither 18 nor 15 characters long, it gives no birth date, so the
+            // birthday already in the BIRTHDAY control is written back unchanged below.
+            DateTime? birthday = ((MyDatePicker)this.CFC.GetFormControl("BIRTHDAY")).SelectedDate;
 
             if (identityCardNo.Length == NEW_ID)
             {
@@ -501,8 +502,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             ((MyDatePicker)this.CFC.GetFormControl("BIRTHDAY")).SelectedDate = birthday;
 
 
-            // Without both a name and an ID there is nothing to look up, so the check passes. The
-            // birthday has already been overwritten by this point.
+            // Without both a name and an ID there is nothing to look up, so the check passes. A
+            // standard-length ID has already set the birthday by this point.
             if (sickName.IsNull() || identityCardNo.IsNull()) return 0;
 
             double oldSickID = 0;
