@@ -749,7 +749,7 @@ namespace Beltezo.BLL.Archive
                         //根据表单设置，去掉时分秒时区
                         if (dtData.Rows[0][i].GetType().FullName == ("System.DateTime"))
                         {
-                            string dateFromat=string.Empty;
+                            string dateFormat=string.Empty;
                             DataRow[] dr = dtFromConfig.Select("CONFIG_CTRL_NAME = '" + dtData.Columns[i].ColumnName + "'");
                             if (dr.Length <= 0)
                             {
@@ -761,14 +761,14 @@ namespace Beltezo.BLL.Archive
                                 //获取日期格式
                                 if (dr[0]["DIAPLAY_FORMART"].IsNull())
                                 {
-                                    dateFromat = "yyyy-MM-dd";
+                                    dateFormat = "yyyy-MM-dd";
                                 }
                                 else
                                 {
-                                    dateFromat = dr[0]["DIAPLAY_FORMART"].ToString();
+                                    dateFormat = dr[0]["DIAPLAY_FORMART"].ToString();
                                 }
                                 
-                                node.InnerText = dtData.Rows[0][i].To<DateTime>().ToString(dateFromat);
+                                node.InnerText = dtData.Rows[0][i].To<DateTime>().ToString(dateFormat);
                             }
                         }
                         else
@@ -885,7 +885,7 @@ namespace Beltezo.BLL.Archive
                 }
                 if (keyValue.IsNotNull())
                 {
-                    keyValue = ReplaceOpertorInfo(keyValue, orgID, deptCode, staffCode);
+                    keyValue = ReplaceOperatorInfo(keyValue, orgID, deptCode, staffCode);
                     xmlDoc.Element("ROOT").SetElementValue(keyName, keyValue);
                     if (dictName.IsNotNull())
                     {
@@ -928,7 +928,7 @@ namespace Beltezo.BLL.Archive
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        private string ReplaceOpertorInfo(string value, long orgid,long deptCode,long staffCode)
+        private string ReplaceOperatorInfo(string value, long orgid,long deptCode,long staffCode)
         {
             //不含占位符就不替换
             if (value.IndexOf('{') < 0)
