@@ -40,7 +40,7 @@ namespace Beltezo.BLL.Archive
                 {
                     CreateDBTransaction(connection, tran);
 
-                    int result = SaveSickFormInfo(orgID, sickID, formName, xmlContent, saveOperator, ref id);
+                    SaveSickFormInfo(orgID, sickID, formName, xmlContent, saveOperator, ref id);
 
                     tran.Commit();
                 }
@@ -843,9 +843,7 @@ namespace Beltezo.BLL.Archive
                 
                 root.AppendChild(node);
             }
-            string resultXml = xmlDoc.InnerXml;
-
-            return resultXml;
+            return xmlDoc.InnerXml;
         }
 
         /// <summary>
@@ -917,7 +915,7 @@ namespace Beltezo.BLL.Archive
 
             foreach (var field in fields)
             {
-                nodeValue = System.Convert.ToString(field.Value);
+                nodeValue = field.Value;
             }
 
             return 0;
