@@ -96,9 +96,9 @@ namespace Beltezo.BLL.Archive
             {
                 Common.ServiceCommon.Utility utility = new Common.ServiceCommon.Utility();
 
-                string fromXsl = utility.GetBillXsl(orgID, billName);
+                string formXsl = utility.GetBillXsl(orgID, billName);
                 string formXmlDoc = GetSickFormXmlDoc(orgID, id, 0, formName, "");
-                printHtml = utility.GetXslToHtml(fromXsl, formXmlDoc);
+                printHtml = utility.GetXslToHtml(formXsl, formXmlDoc);
             }
             catch (Exception ex)
             {
@@ -126,7 +126,7 @@ namespace Beltezo.BLL.Archive
                 Dictionary<string, string> con = JsonConvert.DeserializeObject<Dictionary<string, string>>(condition);
                 Common.ServiceCommon.Utility utility = new Common.ServiceCommon.Utility();
 
-                string fromXsl = utility.GetBillXsl(orgID, billName);
+                string formXsl = utility.GetBillXsl(orgID, billName);
                 DataTable dtSource = utility.GetBillData(orgID, billName, con);
                 // 返回多行时按数据集生成XML
                 if(dtSource.Rows.Count > 1)
@@ -134,7 +134,7 @@ namespace Beltezo.BLL.Archive
                     DataSet ds =new DataSet();
                     dtSource.TableName ="SQL";
                     ds.Tables.Add(dtSource);
-                    printHtml = utility.GetXslToHtml(fromXsl,ds.GetXml());
+                    printHtml = utility.GetXslToHtml(formXsl,ds.GetXml());
                 }
                 else
                 {
@@ -149,7 +149,7 @@ namespace Beltezo.BLL.Archive
                         node.InnerText = columnValue;
                         rootNode.AppendChild(node);
                     }
-                    printHtml = utility.GetXslToHtml(fromXsl, resultDoc.InnerXml);
+                    printHtml = utility.GetXslToHtml(formXsl, resultDoc.InnerXml);
                 }
             }
             catch (Exception ex)
@@ -170,7 +170,7 @@ namespace Beltezo.BLL.Archive
             {
                 Common.ServiceCommon.Utility utility = new Common.ServiceCommon.Utility();
 
-                string fromXsl = utility.GetBillXsl(orgID, billName);
+                string formXsl = utility.GetBillXsl(orgID, billName);
                 string formXmlDoc = GetSickFormXmlDoc(orgID, id, 0, formName, "");
                 formXmlDoc = formXmlDoc.Replace("[85,216,132,221]", "𥖄");
 
@@ -312,7 +312,7 @@ namespace Beltezo.BLL.Archive
                     }
                 }
                 
-                printHtml = utility.GetXslToHtml(fromXsl, xmlDocument.InnerXml);
+                printHtml = utility.GetXslToHtml(formXsl, xmlDocument.InnerXml);
             }
             catch (Exception ex)
             {
@@ -1111,8 +1111,8 @@ namespace Beltezo.BLL.Archive
             {
                 Common.ServiceCommon.Utility utility = new Common.ServiceCommon.Utility();
 
-                string fromXsl = utility.GetBillXsl(orgID, billName);
-                printHtml = utility.GetXslToHtml(fromXsl, xml);
+                string formXsl = utility.GetBillXsl(orgID, billName);
+                printHtml = utility.GetXslToHtml(formXsl, xml);
             }
             catch (Exception ex)
             {
