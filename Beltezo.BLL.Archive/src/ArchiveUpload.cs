@@ -362,74 +362,74 @@ namespace Beltezo.BLL.Archive
                         //体重
                         txtXML += "<weight/>";
                         //婚姻状态
-                        string strTmep = string.Empty;
-                        strTmep = dtSickInfo.Rows[0]["MARITAL_STATE"].ToString().Trim();
-                        if (strTmep.Trim().Length > 0) strTmep = strTmep.Substring(0, 1);
-                        if (strTmep == "5") strTmep = "9";
-                        txtXML = txtXML + "<marry_flg>" + strTmep + "</marry_flg>";
+                        string strTemp = string.Empty;
+                        strTemp = dtSickInfo.Rows[0]["MARITAL_STATE"].ToString().Trim();
+                        if (strTemp.Trim().Length > 0) strTemp = strTemp.Substring(0, 1);
+                        if (strTemp == "5") strTemp = "9";
+                        txtXML = txtXML + "<marry_flg>" + strTemp + "</marry_flg>";
                         //文化程度
                         if (viewRow["EDUCATION"] != null && viewRow["EDUCATION"].ToString().Length > 0)
                         {
-                            strTmep = viewRow["EDUCATION"].ToString();
+                            strTemp = viewRow["EDUCATION"].ToString();
                         }
-                        switch (strTmep)
+                        switch (strTemp)
                         {
                             case "1":
-                                strTmep = "90";//大学
+                                strTemp = "90";//大学
                                 break;
                             case "2":
-                                strTmep = "80";//高中
+                                strTemp = "80";//高中
                                 break;
                             case "3":
-                                strTmep = "70";//初中
+                                strTemp = "70";//初中
                                 break;
                             case "4":
-                                strTmep = "60";//小学
+                                strTemp = "60";//小学
                                 break;
                             case "5":
-                                strTmep = "40";//大专
+                                strTemp = "40";//大专
                                 break;
                             case "6":
-                                strTmep = "20";//其他
+                                strTemp = "20";//其他
                                 break;
                             default:
-                                strTmep = "99";//文盲及半文盲
+                                strTemp = "99";//文盲及半文盲
                                 break;
                         }
-                        txtXML = txtXML + "<culture_grade>" + strTmep + "</culture_grade>";
+                        txtXML = txtXML + "<culture_grade>" + strTemp + "</culture_grade>";
                         //职业
                         if (viewRow["OCCUPATION"].IsNotNull())
                         {
-                            strTmep = viewRow["OCCUPATION"].ToString();
+                            strTemp = viewRow["OCCUPATION"].ToString();
                         }
-                        switch (strTmep)
+                        switch (strTemp)
                         {
                             case "1":
-                                strTmep = "01";//国家公务员
+                                strTemp = "01";//国家公务员
                                 break;
                             case "2":
-                                strTmep = "09";//其他专业技术人员
+                                strTemp = "09";//其他专业技术人员
                                 break;
                             case "3":
-                                strTmep = "08";//职员
+                                strTemp = "08";//职员
                                 break;
                             case "4":
-                                strTmep = "02";//专业技术人员
+                                strTemp = "02";//专业技术人员
                                 break;
                             case "5":
-                                strTmep = "99";//其他
+                                strTemp = "99";//其他
                                 break;
                             case "7":
-                                strTmep = "08";//商业、服务业
+                                strTemp = "08";//商业、服务业
                                 break;
                             case "8":
-                                strTmep = "11";//离退休人员
+                                strTemp = "11";//离退休人员
                                 break;
                             default:
-                                strTmep = "99";//社会公共管理机构负责人
+                                strTemp = "99";//社会公共管理机构负责人
                                 break;
                         }
-                        txtXML = txtXML + "<work>" + strTmep + "</work>";
+                        txtXML = txtXML + "<work>" + strTemp + "</work>";
 
                         string fee_paytype = "01";//医疗费用支付方式(01城镇职工基本医疗保险,02城乡(+新型农村合作医疗保险)+城镇居民医疗保险,03公费医疗,04商业医疗保险,05全公费,06全自费)
                         //医疗费用支付方式
@@ -456,171 +456,171 @@ namespace Beltezo.BLL.Archive
                         txtXML += "<smoke_status>99</smoke_status>";
                         //父亲疾病史名称
                         //母亲疾病史名称
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
 
                         bool pIsChange = false;
-                        strTmep = getFamilySickNames(viewRow, "FATHER");
-                        if (strTmep.Length > 0)
+                        strTemp = getFamilySickNames(viewRow, "FATHER");
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
                             txtXML += "<family_ill>1</family_ill>";
-                            txtXML = txtXML + "<family_ill_father>" + strTmep + "</family_ill_father>";
+                            txtXML = txtXML + "<family_ill_father>" + strTemp + "</family_ill_father>";
                             pIsChange = true;
                         }
 
-                        strTmep = getFamilySickNames(viewRow, "MOTHER");
-                        if (strTmep.Length > 0)
+                        strTemp = getFamilySickNames(viewRow, "MOTHER");
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
                             if (!pIsChange) txtXML += "<family_ill>1</family_ill>";
-                            txtXML = txtXML + "<family_ill_mother>" + strTmep + "</family_ill_mother>";
+                            txtXML = txtXML + "<family_ill_mother>" + strTemp + "</family_ill_mother>";
                         }
                         ///////////////////////////////////////////////////////////////////////////////
                         //过敏史
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
                         if (viewRow["ALLERGIC_PENICILLIN"].IsNotNull())
                         {
-                            strTmep += "青霉素,";
+                            strTemp += "青霉素,";
                         }
                         if (viewRow["ALLERGIC_SULFANILAMIDE"].IsNotNull())
                         {
-                            strTmep += "磺胺,";
+                            strTemp += "磺胺,";
                         }
                         if (viewRow["ALLERGIC_STREPTOMYCIN"].IsNotNull())
                         {
-                            strTmep += "链霉素,";
+                            strTemp += "链霉素,";
                         }
-                        if (strTmep.Length > 0)
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
-                            txtXML = txtXML + "<ALLERGIC>" + strTmep + "</ALLERGIC>";
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
+                            txtXML = txtXML + "<ALLERGIC>" + strTemp + "</ALLERGIC>";
                         }
                         //既往史
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
                         if (viewRow["PAST_HYPERTENSION"].IsNotNull())
                         {
-                            strTmep += "高血压:" + viewRow["PAST_HYPERTENSION_DATE"].ToString() + ",";
+                            strTemp += "高血压:" + viewRow["PAST_HYPERTENSION_DATE"].ToString() + ",";
                         }
                         if (viewRow["PAST_DIABETES"].IsNotNull())
                         {
-                            strTmep += "糖尿病:" + viewRow["PAST_DIABETES_DATE"].ToString() + ",";
+                            strTemp += "糖尿病:" + viewRow["PAST_DIABETES_DATE"].ToString() + ",";
                         }
                         if (viewRow["PAST_CORONARY"].IsNotNull())
                         {
-                            strTmep += "冠心病:" + viewRow["PAST_CORONARY_DATE"].ToString() + ",";
+                            strTemp += "冠心病:" + viewRow["PAST_CORONARY_DATE"].ToString() + ",";
                         }
                         if (viewRow["PAST_SCHIZOPHRENIA"].IsNotNull())
                         {
-                            strTmep += "严重精神疾病:" + viewRow["PAST_SCHIZOPHRENIA_DATE"].ToString() + ",";
+                            strTemp += "严重精神疾病:" + viewRow["PAST_SCHIZOPHRENIA_DATE"].ToString() + ",";
                         }
                         if (viewRow["PAST_MALIGNANT"].IsNotNull())
                         {
-                            strTmep += "恶性肿瘤:" + viewRow["PAST_MALIGNANT_DATE"].ToString() + ",";
+                            strTemp += "恶性肿瘤:" + viewRow["PAST_MALIGNANT_DATE"].ToString() + ",";
                         }
                         if (viewRow["PAST_APOPLEXY"].IsNotNull())
                         {
-                            strTmep += "脑卒中:" + viewRow["PAST_APOPLEXY_DATE"].ToString() + ",";
+                            strTemp += "脑卒中:" + viewRow["PAST_APOPLEXY_DATE"].ToString() + ",";
                         }
                         if (viewRow["PAST_COPD"].IsNotNull())
                         {
-                            strTmep += "慢性阻塞性肺疾病:" + viewRow["PAST_COPD_DATE"].ToString() + ",";
+                            strTemp += "慢性阻塞性肺疾病:" + viewRow["PAST_COPD_DATE"].ToString() + ",";
                         }
                         if (viewRow["PAST_TB"].IsNotNull())
                         {
-                            strTmep += "结核病:" + viewRow["PAST_TB_DATE"].ToString() + ",";
+                            strTemp += "结核病:" + viewRow["PAST_TB_DATE"].ToString() + ",";
                         }
                         if (viewRow["PAST_HEPATITIS"].IsNotNull())
                         {
-                            strTmep += "肝炎:" + viewRow["PAST_HEPATITIS_DATE"].ToString() + ",";
+                            strTemp += "肝炎:" + viewRow["PAST_HEPATITIS_DATE"].ToString() + ",";
                         }
                         if (viewRow["PAST_OFICIALA"].IsNotNull())
                         {
-                            strTmep += "其他法定传染病:" + viewRow["PAST_OFICIALA_DATE"].ToString() + ",";
+                            strTemp += "其他法定传染病:" + viewRow["PAST_OFICIALA_DATE"].ToString() + ",";
                         }
                         if (viewRow["OCCUPATIONAL_DISEASE"].IsNotNull())
                         {
-                            strTmep += "职业病:" + viewRow["OCCUPATIONAL_DISEASE_DATE"].ToString() + ",";
+                            strTemp += "职业病:" + viewRow["OCCUPATIONAL_DISEASE_DATE"].ToString() + ",";
                         }
-                        if (strTmep.Length > 0)
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
-                            txtXML = txtXML + "<past_ill>" + strTmep + "</past_ill>";
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
+                            txtXML = txtXML + "<past_ill>" + strTemp + "</past_ill>";
                         }
                         ////// 手术史
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
                         if (viewRow["SURGERY_NAME1"].IsNotNull())
                         {
-                            strTmep += viewRow["SURGERY_NAME1"].ToString() + ":" + viewRow["SURGERY_NAME1_DATE"] + ",";
+                            strTemp += viewRow["SURGERY_NAME1"].ToString() + ":" + viewRow["SURGERY_NAME1_DATE"] + ",";
                         }
                         if (viewRow["SURGERY_NAME2"].IsNotNull())
                         {
-                            strTmep += viewRow["SURGERY_NAME2"].ToString() + ":" + viewRow["SURGERY_NAME2_DATE"] + ",";
+                            strTemp += viewRow["SURGERY_NAME2"].ToString() + ":" + viewRow["SURGERY_NAME2_DATE"] + ",";
                         }
-                        if (strTmep.Length > 0)
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
-                            txtXML = txtXML + "<SURGERY>" + strTmep + "</SURGERY>";
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
+                            txtXML = txtXML + "<SURGERY>" + strTemp + "</SURGERY>";
                         }
                         ////// 外伤史
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
                         if (viewRow["TRAUMA_NAME1"].IsNotNull())
                         {
-                            strTmep += viewRow["TRAUMA_NAME1"].ToString() + ":" + viewRow["TRAUMA_NAME1_DATE"] + ",";
+                            strTemp += viewRow["TRAUMA_NAME1"].ToString() + ":" + viewRow["TRAUMA_NAME1_DATE"] + ",";
                         }
                         if (viewRow["TRAUMA_NAME2"].IsNotNull())
                         {
-                            strTmep += viewRow["TRAUMA_NAME2"].ToString() + ":" + viewRow["TRAUMA_NAME2_DATE"] + ",";
+                            strTemp += viewRow["TRAUMA_NAME2"].ToString() + ":" + viewRow["TRAUMA_NAME2_DATE"] + ",";
                         }
-                        if (strTmep.Length > 0)
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
-                            txtXML = txtXML + "<TRAUMA>" + strTmep + "</TRAUMA>";
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
+                            txtXML = txtXML + "<TRAUMA>" + strTemp + "</TRAUMA>";
                         }
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
                         ////VBC表      输血史
                         if (viewRow["TRANSFUSION_NAME1"].IsNotNull())
                         {
-                            strTmep += viewRow["TRANSFUSION_NAME1"].ToString() + ":" + viewRow["TRANSFUSION_NAME1_DATE"] + ",";
+                            strTemp += viewRow["TRANSFUSION_NAME1"].ToString() + ":" + viewRow["TRANSFUSION_NAME1_DATE"] + ",";
                         }
                         if (viewRow["TRANSFUSION_NAME2"].IsNotNull())
                         {
-                            strTmep += viewRow["TRANSFUSION_NAME2"].ToString() + ":" + viewRow["TRANSFUSION_NAME2_DATE"] + ",";
+                            strTemp += viewRow["TRANSFUSION_NAME2"].ToString() + ":" + viewRow["TRANSFUSION_NAME2_DATE"] + ",";
                         }
-                        if (strTmep.Length > 0)
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
-                            txtXML = txtXML + "<TRANSFUSION>" + strTmep + "</TRANSFUSION>";
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
+                            txtXML = txtXML + "<TRANSFUSION>" + strTemp + "</TRANSFUSION>";
                         }
                         //残疾情况                        
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
                         if (viewRow["DISABILITY_EYES"].IsNotNull())
                         {
-                            strTmep += "视力残疾,";
+                            strTemp += "视力残疾,";
                         }
                         if (viewRow["DISABILITY_EAR"].IsNotNull())
                         {
-                            strTmep += "听力残疾,";
+                            strTemp += "听力残疾,";
                         }
                         if (viewRow["DISABILITY_SPEECH"].IsNotNull())
                         {
-                            strTmep += "言语残疾,";
+                            strTemp += "言语残疾,";
                         }
                         if (viewRow["DISABILITY_LIMB"].IsNotNull())
                         {
-                            strTmep += "肢体残疾,";
+                            strTemp += "肢体残疾,";
                         }
                         if (viewRow["DISABILITY_INTELLECTUAL"].IsNotNull())
                         {
-                            strTmep += "智力残疾,";
+                            strTemp += "智力残疾,";
                         }
                         if (viewRow["DISABILITY_SPIRIT"].IsNotNull())
                         {
-                            strTmep += "精神残疾,";
+                            strTemp += "精神残疾,";
                         }
-                        if (strTmep.Length > 0)
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
-                            txtXML = txtXML + "<DISABILITY>" + strTmep + "</DISABILITY>";
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
+                            txtXML = txtXML + "<DISABILITY>" + strTemp + "</DISABILITY>";
                         }                        
                         if (viewRow["DISABILITY_NO"].IsNotNull())
                         {
@@ -628,131 +628,131 @@ namespace Beltezo.BLL.Archive
                         }
 
                         //////////////// 厨房排风设施
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
                         if (viewRow["EXHAUST_RANG_HOOD"].IsNotNull())
                         {
-                            strTmep += "油烟机,";
+                            strTemp += "油烟机,";
                         }
                         if (viewRow["EXHAUST_FAN"].IsNotNull())
                         {
-                            strTmep += "换气扇,";
+                            strTemp += "换气扇,";
                         }
                         if (viewRow["EXHAUST_CHIMNEY"].IsNotNull())
                         {
-                            strTmep += "烟囱,";
+                            strTemp += "烟囱,";
                         }
-                        if (strTmep.Length > 0)
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
-                            txtXML = txtXML + "<EXHAUST>" + strTmep + "</EXHAUST>";
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
+                            txtXML = txtXML + "<EXHAUST>" + strTemp + "</EXHAUST>";
                         }
                         ///////////////// 燃料类型
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
                         if (viewRow["FUELTYPE_LIQUEFIED_GAS"].IsNotNull())
                         {
-                            strTmep += "液化气,";
+                            strTemp += "液化气,";
                         }
                         if (viewRow["FUELTYPE_COAL"].IsNotNull())
                         {
-                            strTmep += "煤气,";
+                            strTemp += "煤气,";
                         }
                         if (viewRow["FUELTYPE_NATURAL_GAS"].IsNotNull())
                         {
-                            strTmep += "天然气,";
+                            strTemp += "天然气,";
                         }
                         if (viewRow["FUELTYPE_METHANE"].IsNotNull())
                         {
-                            strTmep += "沼气,";
+                            strTemp += "沼气,";
                         }
                         if (viewRow["FUELTYPE_FIREWOOD"].IsNotNull())
                         {
-                            strTmep += "柴火,";
+                            strTemp += "柴火,";
                         }
                         if (viewRow["FUELTYPE_ELSE"].IsNotNull())
                         {
-                            strTmep += "其他,";
+                            strTemp += "其他,";
                         }
-                        if (strTmep.Length > 0)
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
-                            txtXML = txtXML + "<FUELTYPE>" + strTmep + "</FUELTYPE>";
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
+                            txtXML = txtXML + "<FUELTYPE>" + strTemp + "</FUELTYPE>";
                         }
                         /////////////////// 饮水                        
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
                         if (viewRow["DRINKINGWATER_TAPWATER"].IsNotNull())
                         {
-                            strTmep += "自来水,";
+                            strTemp += "自来水,";
                         }
                         if (viewRow["DRINKINGWATER_PURIFIED"].IsNotNull())
                         {
-                            strTmep += "经净化过滤的水,";
+                            strTemp += "经净化过滤的水,";
                         }
                         if (viewRow["DRINKINGWATER_WELL"].IsNotNull())
                         {
-                            strTmep += "井水,";
+                            strTemp += "井水,";
                         }
                         if (viewRow["DRINKINGWATER_RIVER"].IsNotNull())
                         {
-                            strTmep += "河湖水,";
+                            strTemp += "河湖水,";
                         }
                         if (viewRow["DRINKINGWATER_POND"].IsNotNull())
                         {
-                            strTmep += "塘水,";
+                            strTemp += "塘水,";
                         }
                         if (viewRow["DRINKINGWATER_ELSE"].IsNotNull())
                         {
-                            strTmep += "其他,";
+                            strTemp += "其他,";
                         }
-                        if (strTmep.Length > 0)
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
-                            txtXML = txtXML + "<DRINKINGWATER>" + strTmep + "</DRINKINGWATER>";
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
+                            txtXML = txtXML + "<DRINKINGWATER>" + strTemp + "</DRINKINGWATER>";
                         }
                         //////////////// 厕所                                               
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
                         if (viewRow["TOILET_HEALTH"].IsNotNull())
                         {
-                            strTmep += "卫生厕所,";
+                            strTemp += "卫生厕所,";
                         }
                         if (viewRow["TOILET_MODE"].IsNotNull())
                         {
-                            strTmep += "一格或二格粪池式,";
+                            strTemp += "一格或二格粪池式,";
                         }
                         if (viewRow["TOILET_CLOSESTOOL"].IsNotNull())
                         {
-                            strTmep += "马桶,";
+                            strTemp += "马桶,";
                         }
                         if (viewRow["TOILET_CESSPIT"].IsNotNull())
                         {
-                            strTmep += "露天粪坑,";
+                            strTemp += "露天粪坑,";
                         }
                         if (viewRow["TOILET_SIMPLE"].IsNotNull())
                         {
-                            strTmep += "简易棚厕,";
+                            strTemp += "简易棚厕,";
                         }
-                        if (strTmep.Length > 0)
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
-                            txtXML = txtXML + "<TOILET>" + strTmep + "</TOILET>";
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
+                            txtXML = txtXML + "<TOILET>" + strTemp + "</TOILET>";
                         }
                         ////////////////////// 禽畜栏                        
-                        strTmep = string.Empty;
+                        strTemp = string.Empty;
                         if (viewRow["LIVESTOCKBAR_SINGLE"].IsNotNull())
                         {
-                            strTmep += "禽畜栏单设,";
+                            strTemp += "禽畜栏单设,";
                         }
                         if (viewRow["LIVESTOCKBAR_INDOOR"].IsNotNull())
                         {
-                            strTmep += "禽畜栏室内,";
+                            strTemp += "禽畜栏室内,";
                         }
                         if (viewRow["LIVESTOCKBAR_OUTDOOR"].IsNotNull())
                         {
-                            strTmep += "禽畜栏室外,";
+                            strTemp += "禽畜栏室外,";
                         }
-                        if (strTmep.Length > 0)
+                        if (strTemp.Length > 0)
                         {
-                            strTmep = strTmep.Substring(0, strTmep.Length - 1);
-                            txtXML = txtXML + "<LIVESTOCKBAR>" + strTmep + "</LIVESTOCKBAR>";
+                            strTemp = strTemp.Substring(0, strTemp.Length - 1);
+                            txtXML = txtXML + "<LIVESTOCKBAR>" + strTemp + "</LIVESTOCKBAR>";
                         }
                         // 血压等信息
                         if (icd.Length > 0)
