@@ -2300,13 +2300,13 @@ namespace Beltezo.BLL.Archive
                                         _medicalContent = sb.ToString();
                                        
                                         System.Xml.Linq.XDocument xmlDoc = System.Xml.Linq.XDocument.Parse(_medicalContent);
-                                        IEnumerable<System.Xml.Linq.XElement> address10 =
+                                        IEnumerable<System.Xml.Linq.XElement> sickNameNodes =
                                             from field in xmlDoc.Descendants("SICK_NAME")
                                             select field;
 
-                                        string uploadDate = string.Empty;
+                                        string uploadResult = string.Empty;
                                         bool isMatch = true;
-                                        foreach (System.Xml.Linq.XElement field in address10)
+                                        foreach (System.Xml.Linq.XElement field in sickNameNodes)
                                         {
                                             isMatch = false;
                                         }
@@ -2325,14 +2325,14 @@ namespace Beltezo.BLL.Archive
                                         }
                                          object[] inParams = new object[] { usercard, strOrgCode, _medicalDate, _medicalNo, System.Convert.ToBase64String(bytes), _medicalOperator };
                                         InvokeWebservice oInvoke = new InvokeWebservice(WebServiceURL, "WCHISService", "WCHISService");
-                                        uploadDate = oInvoke.GetWebserviceMethodData<string>("HealthMedicalProcess", inParams);
-                                        if (uploadDate.StartsWith("OK"))
+                                        uploadResult = oInvoke.GetWebserviceMethodData<string>("HealthMedicalProcess", inParams);
+                                        if (uploadResult.StartsWith("OK"))
                                         {
                                             msg = "ok";
                                         }
                                         else
                                         {
-                                            msg = uploadDate;
+                                            msg = uploadResult;
                                         }                                       
                                     }
                                 }
