@@ -33,10 +33,10 @@ namespace Beltezo.BLL.Archive
         {
             try
             {
-                ArchiveUploadDAL vdDAL = new ArchiveUploadDAL();
+                ArchiveUploadDAL uploadDAL = new ArchiveUploadDAL();
                 // Any exception ends the whole loop and is swallowed, so the patients after the
                 // failing one are not uploaded and nothing is reported.
-                DataTable table = vdDAL.GetArchiveUploadRecord(_sickList);
+                DataTable table = uploadDAL.GetArchiveUploadRecord(_sickList);
                 ArchiveUpload archiveUpload = new ArchiveUpload();
                 foreach (DataRow row in table.Rows)
                 {
