@@ -183,7 +183,7 @@ CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_chro_manage_record (
   MODIFY_TIME DATE
 );
 
--- client archive services (part 002: archive list, archive manager, base archive editor)
+-- client archive services (archive list, archive manager, base archive editor)
 CREATE TABLE IF NOT EXISTS zysick.sick_info_record (
   SICK_ID NUMBER(12) PRIMARY KEY,
   SICK_NAME VARCHAR2(50),
@@ -513,7 +513,7 @@ ALTER TABLE zyhygiene.hygiene_sick_archive_record ADD COLUMN IF NOT EXISTS (SICK
   DRINKINGWATER_RIVER NUMBER(1), DRINKINGWATER_POND NUMBER(1), DRINKINGWATER_ELSE NUMBER(1), TOILET_HEALTH NUMBER(1),
   TOILET_MODE NUMBER(1), TOILET_CLOSESTOOL NUMBER(1), TOILET_CESSPIT NUMBER(1), TOILET_SIMPLE NUMBER(1),
   LIVESTOCKBAR_SINGLE NUMBER(1), LIVESTOCKBAR_INDOOR NUMBER(1), LIVESTOCKBAR_OUTDOOR NUMBER(1));
--- The health-check record: its columns as the medical upload reads them (inventory C.8.3).
+-- The health-check record: its columns as the medical upload reads them.
 CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_medical_record (MEDICAL_NO NUMBER(12) PRIMARY KEY);
 ALTER TABLE zyhygiene.hygiene_sick_medical_record ADD COLUMN IF NOT EXISTS (SICK_ID NUMBER(12), ORG_ID NUMBER(10),
   MEDICAL_TIME DATE, MEDICAL_OPERATOR VARCHAR2(50), MODIFY_TIME DATE,
@@ -630,7 +630,7 @@ CREATE SEQUENCE IF NOT EXISTS zyhygiene.CITIZEN_HEALTH_CARD_SEQ;
 CREATE TABLE IF NOT EXISTS zyhygiene.citizen_health_card (SSID VARCHAR2(20) PRIMARY KEY, ORG_ID NUMBER(10),
   SICK_NAME VARCHAR2(50), IDENTITY_CARD_NO VARCHAR2(30), REGISTER_TIME DATE);
 
--- archive services (part 001: Archive, ServiceArchive, the record classes)
+-- archive services (Archive, ServiceArchive, the record classes)
 -- SICK_ID_SEQ: new residents (SickRegister); SICK_DOCUMENT_NO_SEQ: also the ARCHIVE_ID of archives made by AutoCreateArchive.
 CREATE SEQUENCE IF NOT EXISTS zyhygiene.SICK_ID_SEQ START WITH 1000000;
 CREATE SEQUENCE IF NOT EXISTS zyhygiene.SICK_DOCUMENT_NO_SEQ;
@@ -811,7 +811,7 @@ INSERT IGNORE INTO zysysdict.diagnose_dict (DIAGNOSE_CODE, DIAGNOSE_NAME, SPELL_
   ('E11', '2型糖尿病', '2XTNB'), ('I25', '慢性缺血性心脏病', 'MXQXXXZB'), ('I63', '脑梗死', 'NGS'),
   ('J44', '慢性阻塞性肺疾病', 'MXZSXFJB'), ('F20', '精神分裂症', 'JSFLZ');
 
--- Part 002's services, 2: follow-ups, health checks, assessments, problems, prescriptions
+-- client services: follow-ups, health checks, assessments, problems, prescriptions
 -- (ServiceHygieneFollowUp.cs). The resident (name, identity number, zone, organisation) is read
 -- from the archive; B and C of the screens' SQL fragments are both that archive.
 CREATE TABLE IF NOT EXISTS zyhygiene.hygiene_sick_archive_record (

@@ -18,7 +18,7 @@ CREATE OR REPLACE VIEW zysys.v_hygiene_sick_problem_record AS
 SELECT p.PROBLEM_NO, p.SICK_ID, p.ORG_ID, p.PROBLEM_CLASS, p.PROBLEM_CODE, p.HAPPEN_TIME, a.ARCHIVE_CODE, a.SICK_NAME,
   a.IDENTITY_CARD_NO, a.ZONE_CODE
 FROM zyhygiene.hygiene_problem_master p JOIN zyhygiene.hygiene_sick_archive_record a ON a.SICK_ID = p.SICK_ID;
--- uploads: the _c names of the given SQL are the same rows.
+-- uploads: the _c names in ArchiveUpload's SQL are the same rows.
 CREATE OR REPLACE VIEW zyhygiene.hygiene_sick_archive_record_c AS SELECT * FROM zyhygiene.hygiene_sick_archive_record;
 CREATE OR REPLACE VIEW zyhygiene.hygiene_problem_master_c AS SELECT * FROM zyhygiene.hygiene_problem_master;
 CREATE OR REPLACE VIEW zyhygiene.hygiene_problem_flow_detail_c AS SELECT * FROM zyhygiene.hygiene_problem_flow_detail;

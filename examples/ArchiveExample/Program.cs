@@ -1,4 +1,4 @@
-// Part 001 example: saves a new basic archive for a resident through ServiceArchive, reads it back,
+// Example: saves a new basic archive for a resident through ServiceArchive, reads it back,
 // and prints its archive code, its form XML, its tree and the archive list.
 using System;
 using System.Data;
