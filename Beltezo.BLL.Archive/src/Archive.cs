@@ -268,7 +268,7 @@ namespace Beltezo.BLL.Archive
                 // Pads with zeros between the zone code and the sequence number so the code is
                 // exactly 17 characters; for example, zone "1234567890" with sequence 42 gives
                 // "1234567890" + "00000" + "42".
-                archiveCode = zoneCode.ToString() + prefix.Substring(0, totalLen - archiveCode.Length) + flowNo.ToString();
+                archiveCode = zoneCode + prefix.Substring(0, totalLen - archiveCode.Length) + flowNo.ToString();
             }
             else
             {

@@ -66,7 +66,7 @@ namespace Beltezo.BLL.Archive
                 row["FOLLOWUP_NO"] = followupNo;
                 // Only new follow-ups get status 1; an update keeps the stored status unless
                 // dtData carries a FOLLOWUP_STATUS column.
-                row["FOLLOWUP_STATUS"] = 1;
+                row["FOLLOWUP_STATUS"] = (int)FollowupStatus.EditOverdue;
                 row["CREATE_OPERATOR"] = saveOperator;
                 row["CREATE_TIME"] = sysDate;
             }

@@ -89,7 +89,7 @@ namespace Beltezo.BLL.Archive
                 // matched by substring, so the terminator must stay in each search text.
                 if (XDocumentExten.GetXElementValue(xDoc, "root", "SYMPTON").IsNotNull())
                 {
-                    String symptom = XDocumentExten.GetXElementValue(xDoc, "root", "SYMPTON").ToString();
+                    String symptom = XDocumentExten.GetXElementValue(xDoc, "root", "SYMPTON");
                     if (symptom.IndexOf("无明显不适；") >= 0)
                     {
                         dt.Rows[0]["ASYMPTOMATIC"] = 1;
