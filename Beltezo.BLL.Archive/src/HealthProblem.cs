@@ -175,18 +175,18 @@ namespace Beltezo.BLL.Archive
             #endregion
 
             #region 处置
-            DataTable dtPhsyicScale = HealthProblemDAL.GetSickPhysicRecord(orgID, visitNo);
+            DataTable dtPhysicScale = HealthProblemDAL.GetSickPhysicRecord(orgID, visitNo);
             // Hypertension forms take the first four prescription rows, in the order returned,
             // into slots 1 to 4; extra rows are dropped.
             if (followUpClass == (int)FollowupClass.HighBloodPressure)
             {
-                for (int i = 0; i < 4 && i < dtPhsyicScale.Rows.Count; i++)
+                for (int i = 0; i < 4 && i < dtPhysicScale.Rows.Count; i++)
                 {
-                    dt.Rows[0]["PHYSIC_NAME" + (i + 1)] = dtPhsyicScale.Rows[i]["ITEM_NAME"];
-                    dt.Rows[0]["PHYSIC_DOSE" + (i + 1)] = dtPhsyicScale.Rows[i]["ITEM_QUANTITY"];
-                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1)] = dtPhsyicScale.Rows[i]["ITEM_UNIT"];
-                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1) + "_NAME"] = dtPhsyicScale.Rows[i]["ITEM_UNIT_NAME"];
-                    dt.Rows[0]["FREQUENCY" + (i + 1)] = dtPhsyicScale.Rows[i]["FREQUENCY"];
+                    dt.Rows[0]["PHYSIC_NAME" + (i + 1)] = dtPhysicScale.Rows[i]["ITEM_NAME"];
+                    dt.Rows[0]["PHYSIC_DOSE" + (i + 1)] = dtPhysicScale.Rows[i]["ITEM_QUANTITY"];
+                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1)] = dtPhysicScale.Rows[i]["ITEM_UNIT"];
+                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1) + "_NAME"] = dtPhysicScale.Rows[i]["ITEM_UNIT_NAME"];
+                    dt.Rows[0]["FREQUENCY" + (i + 1)] = dtPhysicScale.Rows[i]["FREQUENCY"];
                 }
             }
             else if (followUpClass == (int)FollowupClass.Diabetes)
@@ -194,24 +194,24 @@ namespace Beltezo.BLL.Archive
                 // Diabetes forms split the prescriptions: up to three non-insulin drugs fill slots
                 // 1 to 3, and up to three insulin drugs fill slots 4 to 6. For example, two oral
                 // drugs and one insulin fill slots 1, 2 and 4.
-                DataView dvPhsyicScale = dtPhsyicScale.AsDataView();
-                dvPhsyicScale.RowFilter = "INSULIN_FLAG = 0";
-                for (int i = 0; i < 3 && i < dvPhsyicScale.Count; i++)
+                DataView dvPhysicScale = dtPhysicScale.AsDataView();
+                dvPhysicScale.RowFilter = "INSULIN_FLAG = 0";
+                for (int i = 0; i < 3 && i < dvPhysicScale.Count; i++)
                 {
-                    dt.Rows[0]["PHYSIC_NAME" + (i + 1)] = dvPhsyicScale[i]["ITEM_NAME"];
-                    dt.Rows[0]["PHYSIC_DOSE" + (i + 1)] = dvPhsyicScale[i]["ITEM_QUANTITY"];
-                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1)] = dvPhsyicScale[i]["ITEM_UNIT"];
-                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1) + "_NAME"] = dvPhsyicScale[i]["ITEM_UNIT_NAME"];
-                    dt.Rows[0]["FREQUENCY" + (i + 1)] = dvPhsyicScale[i]["FREQUENCY"];
+                    dt.Rows[0]["PHYSIC_NAME" + (i + 1)] = dvPhysicScale[i]["ITEM_NAME"];
+                    dt.Rows[0]["PHYSIC_DOSE" + (i + 1)] = dvPhysicScale[i]["ITEM_QUANTITY"];
+                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1)] = dvPhysicScale[i]["ITEM_UNIT"];
+                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1) + "_NAME"] = dvPhysicScale[i]["ITEM_UNIT_NAME"];
+                    dt.Rows[0]["FREQUENCY" + (i + 1)] = dvPhysicScale[i]["FREQUENCY"];
                 }
-                dvPhsyicScale.RowFilter = "INSULIN_FLAG = 1";
-                for (int i = 0; i < 3 && i < dvPhsyicScale.Count; i++)
+                dvPhysicScale.RowFilter = "INSULIN_FLAG = 1";
+                for (int i = 0; i < 3 && i < dvPhysicScale.Count; i++)
                 {
-                    dt.Rows[0]["PHYSIC_NAME" + (i + 1 + 3)] = dvPhsyicScale[i]["ITEM_NAME"];
-                    dt.Rows[0]["PHYSIC_DOSE" + (i + 1 + 3)] = dvPhsyicScale[i]["ITEM_QUANTITY"];
-                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1 + 3)] = dvPhsyicScale[i]["ITEM_UNIT"];
-                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1 + 3) + "_NAME"] = dvPhsyicScale[i]["ITEM_UNIT_NAME"];
-                    dt.Rows[0]["FREQUENCY" + (i + 1 + 3)] = dvPhsyicScale[i]["FREQUENCY"];
+                    dt.Rows[0]["PHYSIC_NAME" + (i + 1 + 3)] = dvPhysicScale[i]["ITEM_NAME"];
+                    dt.Rows[0]["PHYSIC_DOSE" + (i + 1 + 3)] = dvPhysicScale[i]["ITEM_QUANTITY"];
+                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1 + 3)] = dvPhysicScale[i]["ITEM_UNIT"];
+                    dt.Rows[0]["PHYSIC_UNIT" + (i + 1 + 3) + "_NAME"] = dvPhysicScale[i]["ITEM_UNIT_NAME"];
+                    dt.Rows[0]["FREQUENCY" + (i + 1 + 3)] = dvPhysicScale[i]["FREQUENCY"];
                 }
             }
             #endregion
