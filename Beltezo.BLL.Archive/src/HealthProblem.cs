@@ -17,8 +17,8 @@ namespace Beltezo.BLL.Archive
         /// </summary>
         public int GetFollowUpDefaultValuesInFinishVisit(long orgID, long visitNo, long sickID, long staffCode, int followUpClass, ref DataTable dt)
         {
-            HealthProblemDAL HealthProblemDAL = new HealthProblemDAL();
-            dt = HealthProblemDAL.GetFollowUpBaseDefaultValue(orgID, sickID, staffCode, followUpClass);
+            HealthProblemDAL healthProblemDAL = new HealthProblemDAL();
+            dt = healthProblemDAL.GetFollowUpBaseDefaultValue(orgID, sickID, staffCode, followUpClass);
 
             // A positive FOLLOWUP_NO means a follow-up already exists, so its stored values are
             // returned untouched and none of the defaults below are applied.
@@ -34,7 +34,7 @@ namespace Beltezo.BLL.Archive
             dt.Rows[0]["FOLLOWUP_TIME"] = System.DateTime.Now;
             dt.Rows[0]["FOLLOWUP_NEXTTIME"] = System.DateTime.Now.AddMonths(3);
 
-            DataTable dtlastRecord = HealthProblemDAL.GetLastFollowUpRecord(sickID);
+            DataTable dtlastRecord = healthProblemDAL.GetLastFollowUpRecord(sickID);
             #region 初诊和复诊的问诊记录填充
             // Lifestyle and compliance fields are carried over from the patient's latest
             // follow-up; with no earlier record they stay as returned by the base query.
@@ -59,7 +59,7 @@ namespace Beltezo.BLL.Archive
                 dt.Rows[0]["STAPLE_FOOD_WEIGHT"] = dtlastRecord.Rows[0]["STAPLE_FOOD_WEIGHT"];
             }
 
-            string sickDiagnose = HealthProblemDAL.GetSickDiagnose(orgID, sickID, visitNo);
+            string sickDiagnose = healthProblemDAL.GetSickDiagnose(orgID, sickID, visitNo);
             // The diagnosis comes back as XML with a root element; each value is copied only when
             // present, so missing elements leave the default in place.
             if (sickDiagnose.IsNotNull())
@@ -175,7 +175,7 @@ namespace Beltezo.BLL.Archive
             #endregion
 
             #region 处置
-            DataTable dtPhysicScale = HealthProblemDAL.GetSickPhysicRecord(orgID, visitNo);
+            DataTable dtPhysicScale = healthProblemDAL.GetSickPhysicRecord(orgID, visitNo);
             // Hypertension forms take the first four prescription rows, in the order returned,
             // into slots 1 to 4; extra rows are dropped.
             if (followUpClass == (int)FollowupClass.HighBloodPressure)
@@ -230,7 +230,7 @@ namespace Beltezo.BLL.Archive
                 throw new BeltezoException("随访记录为空，请联系管理员！");
             }
 
-            HealthProblemDAL HealthProblemDAL = new HealthProblemDAL();
+            HealthProblemDAL healthProblemDAL = new HealthProblemDAL();
 
             long followUpNO = dtTemp.Rows[0]["FOLLOWUP_NO"].To<long>();
             
@@ -238,7 +238,7 @@ namespace Beltezo.BLL.Archive
 
             // A positive FOLLOWUP_NO edits that stored record, which must then exist in dt; zero
             // or less adds a new row with a fresh sequence number.
-            var dt = HealthProblemDAL.GetFollowUpRecord(orgID, followUpNO);
+            var dt = healthProblemDAL.GetFollowUpRecord(orgID, followUpNO);
 
             if (followUpNO > 0)
             {
@@ -298,7 +298,7 @@ namespace Beltezo.BLL.Archive
             }
             // The DAL writes the added or modified row back, so it must run after every column is
             // copied.
-            HealthProblemDAL.UpdateDataTable(dt);
+            healthProblemDAL.UpdateDataTable(dt);
 
             #endregion
             return 0;
