@@ -293,18 +293,18 @@ namespace Beltezo.BLL.Archive.Services
             {
                 // The transaction is opened before CreateDBTransaction so the DAL calls made
                 // inside run on this connection and transaction.
-                var dt = conn.BeginTransaction();
+                var trans = conn.BeginTransaction();
                 try
                 {
                     //创建数据库连接
-                    CreateDBTransaction(conn, dt);
+                    CreateDBTransaction(conn, trans);
 
                     var myDal = new Archive();
                     myDal.SaveSickArchiveXmlDoc(orgId, xml, deptCode, staffCode, ref sickId, ref archiveId);
 
                     // The upload runs only after the commit, so it never sees uncommitted data,
                     // and a failed save starts no upload.
-                    dt.Commit();
+                    trans.Commit();
 
                     //家医档案提交成功后，异步上传家医档案数据及住院、门诊、体检、免疫等数据
                     var upload = new ArchiveUpload(sickId, orgId, staffCode, "");
@@ -315,7 +315,7 @@ namespace Beltezo.BLL.Archive.Services
                 }
                 catch (Exception ex)
                 {
-                    dt.Rollback();
+                    trans.Rollback();
                     // Rethrowing with "throw ex" resets the stack trace to this method.
                     throw ex;
                 }
@@ -418,11 +418,11 @@ namespace Beltezo.BLL.Archive.Services
         {
             using (var conn = OracleConnect.Connect())
             {
-                var dt = conn.BeginTransaction();
+                var trans = conn.BeginTransaction();
                 try
                 {
                     //创建数据库连接
-                    CreateDBTransaction(conn, dt);
+                    CreateDBTransaction(conn, trans);
                     // Empty XML is rejected inside the transaction, so the catch block rolls the
                     // transaction back and rethrows.
                     if (xml.IsNull()) throw new Exception("传入的基本档案XML内容不能为空！");
@@ -435,11 +435,11 @@ namespace Beltezo.BLL.Archive.Services
                     var formName = "MedicalArchive"; //动态表单名称
                     _formHelper.SaveFormInfo(orgId, sickId, formName, strResult, staffCode, ref medicalNo);
 
-                    dt.Commit();
+                    trans.Commit();
                 }
                 catch (Exception ex)
                 {
-                    dt.Rollback();
+                    trans.Rollback();
                     throw ex;
                 }
             }
@@ -454,20 +454,20 @@ namespace Beltezo.BLL.Archive.Services
         {
             using (var conn = OracleConnect.Connect())
             {
-                var dt = conn.BeginTransaction();
+                var trans = conn.BeginTransaction();
                 try
                 {
                     //创建数据库连接
-                    CreateDBTransaction(conn, dt);
+                    CreateDBTransaction(conn, trans);
 
                     var medicalExtern = new Medical();
                     medicalExtern.DeleteRecord(medicalNo);
 
-                    dt.Commit();
+                    trans.Commit();
                 }
                 catch (Exception ex)
                 {
-                    dt.Rollback();
+                    trans.Rollback();
                     throw ex;
                 }
             }
@@ -502,20 +502,20 @@ namespace Beltezo.BLL.Archive.Services
         {
             using (var conn = OracleConnect.Connect())
             {
-                var dt = conn.BeginTransaction();
+                var trans = conn.BeginTransaction();
                 try
                 {
                     //创建数据库连接
-                    CreateDBTransaction(conn, dt);
+                    CreateDBTransaction(conn, trans);
 
                     var followupExtern = new ChroFollowup();
                     followupExtern.DeleteRecord(followupNo);
 
-                    dt.Commit();
+                    trans.Commit();
                 }
                 catch (Exception ex)
                 {
-                    dt.Rollback();
+                    trans.Rollback();
                     throw ex;
                 }
             }
@@ -533,23 +533,23 @@ namespace Beltezo.BLL.Archive.Services
         {
             using (var conn = OracleConnect.Connect())
             {
-                var dt = conn.BeginTransaction();
+                var trans = conn.BeginTransaction();
                 try
                 {
                     //创建数据库连接
-                    CreateDBTransaction(conn, dt);
+                    CreateDBTransaction(conn, trans);
 
                     var followupExtern = new ChroFollowup();
                     var result = followupExtern.SaveFollowupArchiveInfo(orgId, sickId, dtData, saveOperator);
 
                     // The key from the DAL is returned only after the commit succeeds.
-                    dt.Commit();
+                    trans.Commit();
 
                     return result;
                 }
                 catch (Exception ex)
                 {
-                    dt.Rollback();
+                    trans.Rollback();
                     throw ex;
                 }
             }
@@ -584,20 +584,20 @@ namespace Beltezo.BLL.Archive.Services
         {
             using (var conn = OracleConnect.Connect())
             {
-                var dt = conn.BeginTransaction();
+                var trans = conn.BeginTransaction();
                 try
                 {
                     //创建数据库连接
-                    CreateDBTransaction(conn, dt);
+                    CreateDBTransaction(conn, trans);
 
                     var mentalExtern = new Mental();
                     mentalExtern.DeleteRecord(followupNo);
 
-                    dt.Commit();
+                    trans.Commit();
                 }
                 catch (Exception ex)
                 {
-                    dt.Rollback();
+                    trans.Rollback();
                     throw ex;
                 }
             }
@@ -615,22 +615,22 @@ namespace Beltezo.BLL.Archive.Services
         {
             using (var conn = OracleConnect.Connect())
             {
-                var dt = conn.BeginTransaction();
+                var trans = conn.BeginTransaction();
                 try
                 {
                     //创建数据库连接
-                    CreateDBTransaction(conn, dt);
+                    CreateDBTransaction(conn, trans);
 
                     var mentalExtern = new Mental();
                     var result = mentalExtern.SaveMentalFollowupArchiveInfo(orgId, sickId, dtData, saveOperator);
 
-                    dt.Commit();
+                    trans.Commit();
 
                     return result;
                 }
                 catch (Exception ex)
                 {
-                    dt.Rollback();
+                    trans.Rollback();
                     throw ex;
                 }
             }
@@ -685,20 +685,20 @@ namespace Beltezo.BLL.Archive.Services
         {
             using (var conn = OracleConnect.Connect())
             {
-                var dt = conn.BeginTransaction();
+                var trans = conn.BeginTransaction();
                 try
                 {
                     //创建数据库连接
-                    CreateDBTransaction(conn, dt);
+                    CreateDBTransaction(conn, trans);
 
                     var assessExtern = new Assess();
                     assessExtern.DeleteRecord(assessNo);
 
-                    dt.Commit();
+                    trans.Commit();
                 }
                 catch (Exception ex)
                 {
-                    dt.Rollback();
+                    trans.Rollback();
                     throw ex;
                 }
             }
@@ -716,22 +716,22 @@ namespace Beltezo.BLL.Archive.Services
         {
             using (var conn = OracleConnect.Connect())
             {
-                var dt = conn.BeginTransaction();
+                var trans = conn.BeginTransaction();
                 try
                 {
                     //创建数据库连接
-                    CreateDBTransaction(conn, dt);
+                    CreateDBTransaction(conn, trans);
 
                     var assessExtern = new Assess();
                     var result = assessExtern.SaveAssessArchiveInfo(orgId, sickId, dtData, saveOperator);
 
-                    dt.Commit();
+                    trans.Commit();
 
                     return result;
                 }
                 catch (Exception ex)
                 {
-                    dt.Rollback();
+                    trans.Rollback();
                     throw ex;
                 }
             }

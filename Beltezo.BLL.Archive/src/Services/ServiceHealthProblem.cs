@@ -59,23 +59,23 @@ namespace Beltezo.BLL.Archive.Services
         {
             using (var conn = OracleConnect.Connect())
             {
-                var dt = conn.BeginTransaction();
+                var trans = conn.BeginTransaction();
                 try
                 {
                     //创建数据库连接
-                    CreateDBTransaction(conn, dt);
+                    CreateDBTransaction(conn, trans);
 
                     var myDal = new HealthProblem();
                     myDal.SaveFollowUp(orgID, sickID, staffCode, dtTemp);
 
-                    dt.Commit();
+                    trans.Commit();
                     return 0;
                 }
                 catch (Exception ex)
                 {
                     // Errors are reported through the return code and errorMsg after rollback, not
                     // rethrown.
-                    dt.Rollback();
+                    trans.Rollback();
                     errorMsg = ex.Message;
                     return -1;
                 }

@@ -19,11 +19,11 @@ namespace Beltezo.BLL.Archive.Services
         {
             using (var conn = OracleConnect.Connect())
             {
-                var dt = conn.BeginTransaction();
+                var trans = conn.BeginTransaction();
                 try
                 {
                     //创建数据库连接
-                    CreateDBTransaction(conn, dt);
+                    CreateDBTransaction(conn, trans);
 
                     var dal = new ArchiveUploadDAL();
                     // All pending outpatient upload records are re-sent one by one inside a single
@@ -35,13 +35,13 @@ namespace Beltezo.BLL.Archive.Services
                         upload.UpLoadMedicalData();
                     }
 
-                    dt.Commit();
+                    trans.Commit();
 
                     return 0;
                 }
                 catch (Exception ex)
                 {
-                    dt.Rollback();
+                    trans.Rollback();
                     errorMsg = ex.Message;
                     return -1;
                 }
