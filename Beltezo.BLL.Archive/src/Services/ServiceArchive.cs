@@ -299,8 +299,8 @@ namespace Beltezo.BLL.Archive.Services
                     //创建数据库连接
                     CreateDBTransaction(conn, trans);
 
-                    var myDal = new Archive();
-                    myDal.SaveSickArchiveXmlDoc(orgId, xml, deptCode, staffCode, ref sickId, ref archiveId);
+                    var archive = new Archive();
+                    archive.SaveSickArchiveXmlDoc(orgId, xml, deptCode, staffCode, ref sickId, ref archiveId);
 
                     // The upload runs only after the commit, so it never sees uncommitted data,
                     // and a failed save starts no upload.

@@ -33,10 +33,10 @@ namespace Beltezo.BLL.Archive.Services
         {
             try
             {
-                var myDal = new HealthProblem();
+                var healthProblem = new HealthProblem();
                 // Fills the caller's table through the ref parameter; returns 0 on success and -1
                 // with errorMsg on failure.
-                myDal.GetFollowUpDefaultValuesInFinishVisit(orgID, visitNo, sickID, staffCode, followUpClass, ref dt);
+                healthProblem.GetFollowUpDefaultValuesInFinishVisit(orgID, visitNo, sickID, staffCode, followUpClass, ref dt);
                 return 0;
             }
             catch (Exception ex)
@@ -65,8 +65,8 @@ namespace Beltezo.BLL.Archive.Services
                     //创建数据库连接
                     CreateDBTransaction(conn, trans);
 
-                    var myDal = new HealthProblem();
-                    myDal.SaveFollowUp(orgID, sickID, staffCode, dtTemp);
+                    var healthProblem = new HealthProblem();
+                    healthProblem.SaveFollowUp(orgID, sickID, staffCode, dtTemp);
 
                     trans.Commit();
                     return 0;
