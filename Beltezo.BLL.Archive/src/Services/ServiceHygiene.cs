@@ -149,7 +149,7 @@ namespace Beltezo.BLL.Archive.Services
         /// <summary>
         ///     健康档案列表（条件为列表查询的 XML），以带架构的 DataSet XML 串返回
         /// </summary>
-        public string GetArchiveList(string xmlCondition, bool isNewQuery, int pageIndex, int pageSize, ref int rowsCount, ref int pageTatol)
+        public string GetArchiveList(string xmlCondition, bool isNewQuery, int pageIndex, int pageSize, ref int rowsCount, ref int pageTotal)
         {
             var doc = XDocument.Parse(xmlCondition);
             var input = doc.Root.Element("input") ?? new XElement("input");
@@ -162,7 +162,7 @@ namespace Beltezo.BLL.Archive.Services
             var output = XDocument.Parse(outputXml).Root;
             if (output.Element("success").Value == "false") throw new BeltezoException(output.Element("error").Value);
             rowsCount = output.Element("output").Element("tol_rows").Value.To<int>();
-            pageTatol = output.Element("output").Element("tol_pages").Value.To<int>();
+            pageTotal = output.Element("output").Element("tol_pages").Value.To<int>();
             using (var writer = new StringWriter())
             {
                 ds.WriteXml(writer, XmlWriteMode.WriteSchema);
