@@ -61,7 +61,7 @@ namespace Beltezo.Client.Toolkit
             DataSource = table;
         }
 
-        /// <summary>A DataView row filter that limits the rows offered (and SelectFisrt); empty for all.</summary>
+        /// <summary>A DataView row filter that limits the rows offered (and SelectFirst); empty for all.</summary>
         public string FilterString
         {
             get { return _filter; }
@@ -115,7 +115,7 @@ namespace Beltezo.Client.Toolkit
         }
 
         /// <summary>Picks the first row the filter lets through, or clears when there is none.</summary>
-        public void SelectFisrt()
+        public void SelectFirst()
         {
             DataView rows = Rows(string.Empty);
             CodeValue = rows.Count > 0 ? rows[0]["CODE"].ToString() : null;

@@ -62,7 +62,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             spelt_problem_code.FilterString = "PROBLEM_CLASS ='" + (problemClass ?? string.Empty).Replace("'", "''") + "'";
             // Pick the first code automatically only while editing. When viewing, the code loaded
             // from the row is kept.
-            if (_IsValidEdit) spelt_problem_code.SelectFisrt();
+            if (_IsValidEdit) spelt_problem_code.SelectFirst();
         }
 
         void spelt_problem_code_CodeValueChangedEvent(object sender, Beltezo.Client.Toolkit.MySpeltBox.CodeValueChangedEventArgs e)
@@ -81,7 +81,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 // This is a synchronous server call on the UI thread, made on every code change.
                 xamlControl = ServiceProxy<IServiceHygiene, string>.Create(x => x.GetProblemContextXAML(problemCode));
             }
-            if (_IsValidEdit) spelt_problem_level.SelectFisrt();
+            if (_IsValidEdit) spelt_problem_level.SelectFirst();
             // The content form is always replaced, so values typed into the previous form are not
             // carried over.
             CreateContentControl(xamlControl);
@@ -217,7 +217,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             // Filter on the exact code, then select the first match, so that class becomes the
             // selected one.
             spelt_problem_class.FilterString = "code ='" + (problemClass ?? string.Empty).Replace("'", "''") + "'";
-            spelt_problem_class.SelectFisrt();
+            spelt_problem_class.SelectFirst();
         }
 
 
