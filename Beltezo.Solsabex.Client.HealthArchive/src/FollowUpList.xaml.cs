@@ -71,7 +71,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             DataSet dictInfoSet = new DataSet();
             CommonFunction commFunction = new CommonFunction();
             // Attached once here, because the pager drives every query after the first page.
-            ucQueryPage.OnCurentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
 
             commFunction.SetDictListInfo("FOLLOWUP_CLASS_DICT", "1", ref dictFormXml);
             commFunction.SetDictListInfo("STAFF_DICT", "1", ref dictFormXml);

@@ -48,7 +48,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             this.btnQuery.Click += new RoutedEventHandler(btnQuery_Click);
             this.btnEdit.Click += new RoutedEventHandler(btnEdit_Click);
             this.btnExpExcel.Click += new RoutedEventHandler(btnExpExcel_Click);
-            this.ucQueryPage.OnCurentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            this.ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
             // 取得控件数据源
             DataSet resultDataSet = new DataSet();
             DataSet allDictDataSet = new DataSet();

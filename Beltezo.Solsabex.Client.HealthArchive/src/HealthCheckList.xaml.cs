@@ -33,7 +33,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             btnSearch.Click += new RoutedEventHandler(btnSearch_Click);
 
             //注册查询控件换页响应事件
-            ucQueryPage.OnCurentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
             grdList.PreviewMouseDoubleClick += grdList_PreviewMouseDoubleClick;
         }
         public HealthCheckList(bool isShowSearch)
@@ -43,7 +43,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
             dtcheckup_time.StartDate = System.DateTime.Today.AddMonths(-1);
             btnSearch.Click += new RoutedEventHandler(btnSearch_Click);
-            ucQueryPage.OnCurentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
             grdList.PreviewMouseDoubleClick += grdList_PreviewMouseDoubleClick;
 
             // The no-argument constructor waits for a search click, while this one runs the first

@@ -47,7 +47,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             this.btnNew.Click += new RoutedEventHandler(btnNew_Click);
             this.btnEdit.Click += new RoutedEventHandler(btnEdit_Click);
             this.btnDelete.Click += new RoutedEventHandler(btnDelete_Click);
-            ucQueryPage.OnCurentPageChanged += new Common.QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            ucQueryPage.OnCurrentPageChanged += new Common.QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurrentPageChanged);
             chkCheckUpTime.Click += new RoutedEventHandler(chkCheckUpTime_Click);
             chkCreateTime.Click += new RoutedEventHandler(chkCreateTime_Click);
 
@@ -748,7 +748,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void ucQueryPage_OnCurentPageChanged(object sender, EventArgs e)
+        void ucQueryPage_OnCurrentPageChanged(object sender, EventArgs e)
         {
             QueryArchive(false, ucQueryPage.CurrentPage, 0);
         }

@@ -44,7 +44,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
             InitDataSource();
 
-            ucQueryPage.OnCurentPageChanged  +=  new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            ucQueryPage.OnCurrentPageChanged  +=  new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurrentPageChanged);
           
         }
 
@@ -159,7 +159,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
         }
 
-        private void ucQueryPage_OnCurentPageChanged(object sender, EventArgs e)
+        private void ucQueryPage_OnCurrentPageChanged(object sender, EventArgs e)
         {
             RetrieveData(false, ucQueryPage.CurrentPage);
         }

@@ -10,12 +10,12 @@ namespace Beltezo.Solsabex.Client.Common
     /// <summary>The base of the list screens that follow the selected patient.</summary>
     public class SickWorkUserControl : UserControl { }
 
-    /// <summary>A pager: pages count from 1; OnCurentPageChanged is raised when the user turns the page.</summary>
+    /// <summary>A pager: pages count from 1; OnCurrentPageChanged is raised when the user turns the page.</summary>
     public class QueryPageNew : UserControl
     {
         public delegate void ChangedEventHandler(object sender, EventArgs e);
 
-        public event ChangedEventHandler OnCurentPageChanged;
+        public event ChangedEventHandler OnCurrentPageChanged;
 
         private readonly TextBlock _info = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(6, 0, 6, 0) };
         private int _rows;
@@ -42,7 +42,7 @@ namespace Beltezo.Solsabex.Client.Common
                 int target = page();
                 if (target < 1 || target > _pages || target == _page) return;
                 CurrentPage = target;
-                if (OnCurentPageChanged != null) OnCurentPageChanged(this, EventArgs.Empty);
+                if (OnCurrentPageChanged != null) OnCurrentPageChanged(this, EventArgs.Empty);
             };
             panel.Children.Add(button);
         }
@@ -61,7 +61,7 @@ namespace Beltezo.Solsabex.Client.Common
             Init(rowsCount, pagesCount, 1);
         }
 
-        /// <summary>The page shown; setting it does not raise OnCurentPageChanged.</summary>
+        /// <summary>The page shown; setting it does not raise OnCurrentPageChanged.</summary>
         public int CurrentPage
         {
             get { return _page; }
