@@ -38,7 +38,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 // Only the message is kept; the original exception type and stack trace are lost.
                 throw new ClientException(ex.Message);
             }
-            dsTemp = DataSetHelper.StringTDataSet(strTemp);
+            dsTemp = DataSetHelper.StringToDataSet(strTemp);
             rowsCount = rowsCountTemp;
             pageTatol = pageTatolTemp;
             // Assumes the returned string parses to a DataSet with at least one table.

@@ -25,7 +25,7 @@ namespace Beltezo.Client.Common
     public static class DataSetHelper
     {
         /// <summary>A DataSet from its XML (DataSet.WriteXml, with or without the schema).</summary>
-        public static DataSet StringTDataSet(string xml)
+        public static DataSet StringToDataSet(string xml)
         {
             DataSet ds = new DataSet();
             ds.ReadXml(new StringReader(xml));
