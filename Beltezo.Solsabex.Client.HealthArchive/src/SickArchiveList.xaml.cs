@@ -21,7 +21,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
     {
         #region  私有变量
         private StringBuilder _SQLAdd = null;
-        private int _PageTatol = 0;        //总页数
+        private int _PageTotal = 0;        //总页数
         private int _RowsCount = 0;
         private bool _userPurview = false; //具有付写权限 Yes ；否则 No
 
@@ -137,7 +137,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 else
                 {
                     _RowsCount = xml.GetXmlNodeValue("root/output/tol_rows").To<int>();
-                    _PageTatol = xml.GetXmlNodeValue("root/output/tol_pages").To<int>();
+                    _PageTotal = xml.GetXmlNodeValue("root/output/tol_pages").To<int>();
                     rowIndex = xml.GetXmlNodeValue("root/output/row_index").To<int>();
                     pageIndex = xml.GetXmlNodeValue("root/output/page_index").To<int>();
                     if (ds != null && ds.Tables.Count > 0)
@@ -146,7 +146,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                         if (newSearch == true)
                         {
                             lblRowCount.Content = " 共有 " + _RowsCount + "份档案";
-                            ucQueryPage.Init(_RowsCount, _PageTatol, pageIndex);
+                            ucQueryPage.Init(_RowsCount, _PageTotal, pageIndex);
                             if (_RowsCount > 0)
                             {
                                 btnExport.IsEnabled = true;
