@@ -234,7 +234,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         /// <summary>
         /// The Close button is shown only when the control is hosted in a popup.
         /// </summary>
-        public void SetButtomStatus(bool isPopup)
+        public void SetButtonStatus(bool isPopup)
         {
             if (isPopup)
             {
