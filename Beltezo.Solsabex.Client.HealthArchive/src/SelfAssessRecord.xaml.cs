@@ -78,8 +78,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         {
             // Clears every mapped control first so no value from an earlier row survives.
             CFC.EmptyControlValue();
-            string strInj = null;
-            strInj = drArchive["ASSESS_CONTENT"].To<string>();
+            string assessContent = null;
+            assessContent = drArchive["ASSESS_CONTENT"].To<string>();
             // Operator is copied only inside this branch, so both fields are filled together from
             // the row.
             if (drArchive["ASSESS_NO"] != null)
@@ -90,7 +90,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
             // Empty content falls back to control defaults, so a new record does not keep values
             // from a previous one.
-            if (strInj.IsNotNull() == true) CFC.SetControlXMLData(strInj);
+            if (assessContent.IsNotNull()) CFC.SetControlXMLData(assessContent);
             else CFC.SetControlDefaultValue();
         }
 
