@@ -230,7 +230,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 DatagridSpeltPopup cf = new DatagridSpeltPopup(GlobalClass.LoginOrgID, "CACHE_SPELT_STAFF_DICT", filterString);
                 PopupControl.ShowPopup("选择人员", cf);
                 // If the picker is closed without a choice, the current name is kept.
-                if (BaseTypeExtension.IsNotNull(cf._selectedItemName))
+                if (cf._selectedItemName.IsNotNull())
                 {
                     txt_archive_operator_name.Text = cf._selectedItemName;
                 }
@@ -242,7 +242,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             string filterString = null;
             DatagridSpeltPopup cf = new DatagridSpeltPopup(GlobalClass.LoginOrgID, "CACHE_SPELT_STAFF_DICT", filterString);
             PopupControl.ShowPopup("选择人员", cf);
-            if (BaseTypeExtension.IsNotNull(cf._selectedItemName))
+            if (cf._selectedItemName.IsNotNull())
             {
                 txt_archive_operator_name.Text = cf._selectedItemName;
             }
@@ -255,7 +255,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 string filterString = null;
                 DatagridSpeltPopup cf = new DatagridSpeltPopup(GlobalClass.LoginOrgID, "CACHE_SPELT_DIAGNOSE_DICT", filterString);
                 PopupControl.ShowPopup("诊断字典", cf);
-                if (BaseTypeExtension.IsNotNull(cf._selectedItemName))
+                if (cf._selectedItemName.IsNotNull())
                 {
                     // Name and code are set together so the diagnosis pair stays consistent.
                     txt_diagnose_name.Text = cf._selectedItemName;
@@ -269,7 +269,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             string filterString = null;
             DatagridSpeltPopup cf = new DatagridSpeltPopup(GlobalClass.LoginOrgID, "CACHE_SPELT_DIAGNOSE_DICT", filterString);
             PopupControl.ShowPopup("诊断字典", cf);
-            if (BaseTypeExtension.IsNotNull(cf._selectedItemName))
+            if (cf._selectedItemName.IsNotNull())
             {
                 txt_diagnose_name.Text = cf._selectedItemName;
                 txt_diagnose_code.Text = cf._selectedItemCode;
