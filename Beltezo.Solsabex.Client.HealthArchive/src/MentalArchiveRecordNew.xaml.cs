@@ -82,8 +82,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             {
                 // The whole table of _drArchive is sent, not just this row, so any other pending
                 // changes in that table are saved too.
-                int saveResult = ServiceProxy<IServiceHygiene, int>.Create(service => service.SaveHealthArchive("MentalArchive", _drArchive.Table));
-                return saveResult;
+                return ServiceProxy<IServiceHygiene, int>.Create(service => service.SaveHealthArchive("MentalArchive", _drArchive.Table));
             }
             catch (Exception ex)
             {

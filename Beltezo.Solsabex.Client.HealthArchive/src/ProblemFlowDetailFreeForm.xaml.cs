@@ -126,8 +126,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
             else
             {
-                string strXML = common.GetControlXMLData(uc);
-                return strXML;
+                return common.GetControlXMLData(uc);
             }
         }
         
@@ -222,10 +221,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
             // The whole table is sent, not just this row, so any other pending changes in it are
             // saved too.
-            int iRet = ServiceProxy<IServiceHygiene, int>.Create(x => x.SaveHealthArchive("ProblemDetailArchive",
+            return ServiceProxy<IServiceHygiene, int>.Create(x => x.SaveHealthArchive("ProblemDetailArchive",
                 _drArchive.Table));
-
-            return iRet;
         }
 
         public int DeleteArchive()

@@ -189,8 +189,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             // gives empty content.
             UserControl ctrlArchive = gridContent.Children[0] as UserControl;
             if (ctrlArchive == null) return string.Empty;
-            string outXML = hygieneCommon.GetControlXMLData(ctrlArchive);
-            return outXML;
+            return hygieneCommon.GetControlXMLData(ctrlArchive);
         }
 
         /// <summary>
@@ -335,8 +334,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
        
             // The whole table of the row is sent, not just this row.
-            int returnInt = ServiceProxy<IServiceHygiene, int>.Create(x => x.SaveHealthArchive("ProblemArchive", _drArchive.Table));
-            return returnInt;
+            return ServiceProxy<IServiceHygiene, int>.Create(x => x.SaveHealthArchive("ProblemArchive", _drArchive.Table));
         }
 
         public int DeleteArchive()

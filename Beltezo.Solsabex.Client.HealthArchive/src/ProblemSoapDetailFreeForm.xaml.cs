@@ -222,10 +222,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
             // The whole table is sent, not just this row, so any other pending changes in it are
             // saved in the same call.
-            int resultValue = ServiceProxy<IServiceHygiene, int>.Create(x => x.SaveHealthArchive("ProblemDetailArchive", _drArchive.Table));
-          
-
-            return resultValue;
+            return ServiceProxy<IServiceHygiene, int>.Create(x => x.SaveHealthArchive("ProblemDetailArchive", _drArchive.Table));
         }
 
         public int DeleteArchive()

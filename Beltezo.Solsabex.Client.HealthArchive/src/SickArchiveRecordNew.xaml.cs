@@ -453,8 +453,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             // Zones are sorted by org order, then sort number, then code, before they fill the
             // picker.
             dv.Sort = "zone_org_sort,sort_no,zone_code";
-            DataTable dt = dv.ToTable();
-            return dt;
+            return dv.ToTable();
         }
 
         private int CheckIdentityCardNo()
