@@ -48,7 +48,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
             else
             {
-                sTempString = txt_describe_s.Text.ToString();
+                sTempString = txt_describe_s.Text;
             }
             TextBoxPopup popupSHCounsel = new TextBoxPopup(sTempString);
 
@@ -75,7 +75,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
             else
             {
-                sTempString = txt_describe_o.Text.ToString();
+                sTempString = txt_describe_o.Text;
             }
             TextBoxPopup popupSHCounsel = new TextBoxPopup(sTempString);
 
@@ -102,7 +102,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
             else
             {
-                sTempString = txt_describe_a.Text.ToString();
+                sTempString = txt_describe_a.Text;
             }
             TextBoxPopup popupSHCounsel = new TextBoxPopup(sTempString);
 
@@ -129,7 +129,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
             else
             {
-                sTempString = txt_describe_p.Text.ToString();
+                sTempString = txt_describe_p.Text;
             }
             TextBoxPopup popupSHCounsel = new TextBoxPopup(sTempString);
 

@@ -547,7 +547,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
 
             int exportCount = 0;
-            int.TryParse(Math.Ceiling((double)_RowsCount / (double)exportMaxLimit).ToString(), out exportCount);
+            int.TryParse(Math.Ceiling((double)_RowsCount / exportMaxLimit).ToString(), out exportCount);
 
             if (exportCount > 1)
             {

@@ -256,7 +256,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 // The default zone is the zone_code of the login organisation's dictionary row.
                 // First() throws if that organisation is missing from the cached dictionary.
                 updXMLParse.SetXmlNodeValue("root/input/default_zone_code", ClientCache.GetDictInfo("ORG_DICT").Tables[0].Select("org_id =" + GlobalClass.LoginOrgID).First()["zone_code"].To<string>());
-                updXMLParse.SetXmlNodeValue("root/input/sick_org_id", ORG_ID.CodeValue.ToString());
+                updXMLParse.SetXmlNodeValue("root/input/sick_org_id", ORG_ID.CodeValue);
                 updXMLParse.SetXmlNodeValue("root/input/page_index", pageIndex.To<string>());
                 // 1 for a fresh search, 0 for a page change; the flag is passed through to the
                 // service.
@@ -287,7 +287,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 int splitCount;
                 // Number of batches: for example 2,500 rows with a limit of 1,000 gives ceil(2.5)
                 // = 3 exports. With _rowsCount at 0 this is 0, and the loop exports nothing.
-                if (!int.TryParse(Math.Ceiling((double)_rowsCount / (double)rowCount).ToString(), out splitCount))
+                if (!int.TryParse(Math.Ceiling((double)_rowsCount / rowCount).ToString(), out splitCount))
                 {
                     return; 
                    
