@@ -168,7 +168,6 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 if (indexParas.Length == 1)
                 {
                     indexParas = new string[2] { indexParas[0], string.Empty };
-                    indexParas[0] = indexParas[0];
                     indexParas[1] = "sick_id=" + this._dsSickArchive.Tables[indexParas[0]].Rows[0]["sick_id"].ToString();
                 }
             }
@@ -214,7 +213,6 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 if (indexParas.Length == 1)
                 {
                     indexParas = new string[2] { indexParas[0], string.Empty };
-                    indexParas[0] = indexParas[0];
                     indexParas[1] = "sick_id=" + this._dsSickArchive.Tables[indexParas[0]].Rows[0]["sick_id"].ToString();
                 }
             }

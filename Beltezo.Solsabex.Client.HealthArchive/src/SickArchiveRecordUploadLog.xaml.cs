@@ -353,7 +353,6 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             if (grdList.SelectedIndex > -1)
             {
                 grdList.Focus();
-                int nCount = grdList.SelectedIndex;
                 // sick_id is read as a double because SickArchiveManager.Init takes the id in that
                 // form.
                 double dSickId = ((DataRowView)grdList.SelectedItem)["sick_id"].To<double>();

@@ -20,9 +20,6 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         public SickRecipeView()
         {
             this.InitializeComponent();
-
-            bool isInDesignTool = (bool)DesignerProperties.IsInDesignModeProperty
-                                   .GetMetadata(typeof(DependencyObject)).DefaultValue;
         }
 
         /// <summary>
