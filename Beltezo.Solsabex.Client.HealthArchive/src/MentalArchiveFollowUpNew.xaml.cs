@@ -156,7 +156,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive {
         /// <returns></returns>
         public int DeleteArchive() {
             // Without a row (Init was given null) there is nothing to delete.
-            if (this._drArchive != null && Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == 1) {
+            if (this._drArchive != null && Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == MessageButtonResult.Yes) {
                 // The row is only marked deleted here; the table with that change goes to the
                 // delete call before AcceptChanges drops the row.
                 this._drArchive.Delete();

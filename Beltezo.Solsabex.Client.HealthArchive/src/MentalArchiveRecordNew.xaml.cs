@@ -115,7 +115,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
         public int DeleteArchive()
         {
-            if (Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == 1)
+            if (Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == MessageButtonResult.Yes)
             {
                 _drArchive.Delete();
                 ArchiveOperate dal = new ArchiveOperate();
@@ -131,7 +131,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
         public void PrintArchive()
         {
-            if (Message.ConfirmYesNo("是否新增精神病人记录?", "打印确认") != 1)
+            if (Message.ConfirmYesNo("是否新增精神病人记录?", "打印确认") != MessageButtonResult.Yes)
             {
                 return;
             }

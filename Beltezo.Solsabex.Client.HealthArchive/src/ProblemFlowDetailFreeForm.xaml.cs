@@ -227,7 +227,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
         public int DeleteArchive()
         {
-            if (Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == 1)
+            if (Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == MessageButtonResult.Yes)
             {
                 // The row is marked deleted before the table is sent so the server can see the
                 // deletion; AcceptChanges afterwards drops it locally. If the service throws,

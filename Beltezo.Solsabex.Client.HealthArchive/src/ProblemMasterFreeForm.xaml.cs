@@ -341,7 +341,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         {
             int buttonYesNo = Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认");
             // A return value of 1 means the user answered yes.
-            if (buttonYesNo == 1)
+            if (buttonYesNo == MessageButtonResult.Yes)
             {
                 _drArchive.Delete();
                 ArchiveOperate archiveOperate = new ArchiveOperate();

@@ -228,7 +228,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         public int DeleteArchive()
         {
             // Returns 0 when deleted and -1 when the user declines; nothing is changed on decline.
-            if (Beltezo.Client.Common.Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == 1)
+            if (Beltezo.Client.Common.Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == MessageButtonResult.Yes)
             {
                 // Delete before handing the table over, so the row arrives in the Deleted state.
                 // AcceptChanges afterwards then removes it locally. Calling AcceptChanges first

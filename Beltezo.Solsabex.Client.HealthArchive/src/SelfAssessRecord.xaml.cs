@@ -187,7 +187,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         {
             // Returns 0 only when the answer is yes; any other answer leaves the row
             // untouched and returns -1.
-            if (Beltezo.Client.Common.Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == 1)
+            if (Beltezo.Client.Common.Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == Beltezo.Client.Common.MessageButtonResult.Yes)
             {
                 // The row is marked deleted before the table is handed to ArchiveOperate, and
                 // AcceptChanges runs only afterwards so the pending deletion is still visible to

@@ -716,7 +716,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             Mouse.SetCursor(Cursors.Wait);
             if (grdList.SelectedIndex > -1)
             {
-                if (Message.ConfirmYesNo("是否删除选中的健康档案信息？", "提示") == 0)
+                if (Message.ConfirmYesNo("是否删除选中的健康档案信息？", "提示") == MessageButtonResult.No)
                 {
                     return;
                 }

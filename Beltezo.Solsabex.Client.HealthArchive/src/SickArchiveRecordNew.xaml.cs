@@ -534,7 +534,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 // ID is always cleared. Both paths return -1, so the save is stopped.
                 if (oldSickID == 0)
                 {
-                    if (Message.ConfirmYesNo("是否获取已存在的人员信息进行新增？[是]获取; [否]重输身份证号码", "提示") == 0)
+                    if (Message.ConfirmYesNo("是否获取已存在的人员信息进行新增？[是]获取; [否]重输身份证号码", "提示") == MessageButtonResult.No)
                     {
                         ((MyTextBox)this.CFC.GetFormControl("IDENTITY_CARD_NO")).Text = null;
                     }
@@ -630,7 +630,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     return -1;
                 }
 
-                if (Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == 1)
+                if (Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == MessageButtonResult.Yes)
                 {
                     // The row is only marked as deleted. The delete reaches the service with the
                     // next table save.

@@ -285,7 +285,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             try
             {
                 // The dialog returns 1 for Yes. Any other answer leaves the state unchanged.
-                if (Message.ConfirmYesNo("警告！该操作将重新提交居民档案整表的数据，是否继续？", "提示！") == 1)
+                if (Message.ConfirmYesNo("警告！该操作将重新提交居民档案整表的数据，是否继续？", "提示！") == MessageButtonResult.Yes)
                 {
                     isAllUpload = true;
                     labMsg.Content = "正在执行所有居民档案补传操作，这可能需要很长时间，请稍候.........";
