@@ -18,20 +18,20 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         /// <param name="pageIndex"></param>
         /// <param name="pageSize"></param>
         /// <param name="rowsCount"></param>
-        /// <param name="pageTatol"></param>
+        /// <param name="pageTotal"></param>
         /// <returns></returns>
-        public DataTable GetArchivelist(string xmlCondition, bool isNewQuery, int pageIndex, int pageSize, ref int rowsCount, ref int pageTatol)
+        public DataTable GetArchivelist(string xmlCondition, bool isNewQuery, int pageIndex, int pageSize, ref int rowsCount, ref int pageTotal)
        {
             // Lambdas cannot capture ref parameters, so the counts are copied into locals and
             // written back only after the call and the parse succeed; if either fails, the
             // caller's values stay unchanged.
             int rowsCountTemp = rowsCount;
-            int pageTatolTemp = pageTatol;
+            int pageTotalTemp = pageTotal;
             string strTemp;
             DataSet dsTemp = new DataSet();
             try
             {
-                strTemp = ServiceProxy<IServiceHygiene, string>.Create(x => x.GetArchiveList(xmlCondition, isNewQuery, pageIndex, pageSize, ref rowsCountTemp, ref pageTatolTemp));
+                strTemp = ServiceProxy<IServiceHygiene, string>.Create(x => x.GetArchiveList(xmlCondition, isNewQuery, pageIndex, pageSize, ref rowsCountTemp, ref pageTotalTemp));
             }
             catch (Exception ex)
             {
@@ -40,7 +40,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
             dsTemp = DataSetHelper.StringToDataSet(strTemp);
             rowsCount = rowsCountTemp;
-            pageTatol = pageTatolTemp;
+            pageTotal = pageTotalTemp;
             // Assumes the returned string parses to a DataSet with at least one table.
             return dsTemp.Tables[0];
         }
@@ -79,9 +79,8 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             try
             {
               
-                int intResult = ServiceProxy<IServiceHygiene, int>.Create(x => x.DeleteHealthArchive(dt));
+                return ServiceProxy<IServiceHygiene, int>.Create(x => x.DeleteHealthArchive(dt));
                
-                return intResult;
             }
             catch (Exception ex)
             {
