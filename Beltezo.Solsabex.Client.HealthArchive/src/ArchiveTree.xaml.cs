@@ -69,7 +69,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     for (int i = 0; i < ds.Tables["zyhygiene.hygiene_sick_archive_record"].Rows.Count; i++)
                     {
                         TreeViewItem tvi = new TreeViewItem();
-                        tvi.Header = BaseTypeExtension.To<DateTime>(ds.Tables["zyhygiene.hygiene_sick_archive_record"].Rows[i]["create_time"]).GetDateTimeFormats('g')[0].ToString();
+                        tvi.Header = ds.Tables["zyhygiene.hygiene_sick_archive_record"].Rows[i]["create_time"].To<DateTime>().GetDateTimeFormats('g')[0];
                         tvi.Tag = "zyhygiene.hygiene_sick_archive_record" + ";" + "sick_id=" + ds.Tables["zyhygiene.hygiene_sick_archive_record"].Rows[i]["sick_id"].ToString();
                         // With several basic records, the first row is selected. A later
                         // IsSelected in this method overrides it, because a TreeView keeps only
@@ -111,7 +111,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                         for (int i = 0; i < dt.Rows.Count; i++)
                         {
                             TreeViewItem tvi = new TreeViewItem();
-                            tvi.Header = BaseTypeExtension.To<DateTime>(dt.Rows[i]["MEDICAL_TIME"]).GetDateTimeFormats('g')[0].ToString();
+                            tvi.Header = dt.Rows[i]["MEDICAL_TIME"].To<DateTime>().GetDateTimeFormats('g')[0];
                             tvi.Tag = "zyhygiene.hygiene_sick_medical_record" + ";" + "medical_no=" + dt.Rows[i]["medical_no"].ToString();
                             tviMedicalArchive.Items.Add(tvi);
                         }
@@ -173,7 +173,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                             for (int j = 0; j < dra.Length; j++)
                             {
                                 TreeViewItem tvi2 = new TreeViewItem();
-                                tvi2.Header = BaseTypeExtension.To<DateTime>(dra[j]["ARCHIVE_TIME"]).GetDateTimeFormats('g')[0].ToString();
+                                tvi2.Header = dra[j]["ARCHIVE_TIME"].To<DateTime>().GetDateTimeFormats('g')[0];
                                 // The Tag holds a full filter expression, for example
                                 // "problem_no=3 and soap_sub_no=2". The receiver can use it as a
                                 // row filter to find a single SOAP entry.
@@ -195,7 +195,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                             for (int j = 0; j < dra.Length; j++)
                             {
                                 TreeViewItem tvi2 = new TreeViewItem();
-                                tvi2.Header = BaseTypeExtension.To<DateTime>(dra[j]["ARCHIVE_TIME"]).GetDateTimeFormats('g')[0].ToString();
+                                tvi2.Header = dra[j]["ARCHIVE_TIME"].To<DateTime>().GetDateTimeFormats('g')[0];
                                 tvi2.Tag = "zyhygiene.hygiene_problem_flow_detail" + ";"
                                             + "problem_no=" + problemNo + " and flow_sub_no="
                                             + dra[j]["FLOW_SUB_NO"];
@@ -247,7 +247,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                             for (int j = 0; j < dra.Length; j++)
                             {
                                 TreeViewItem tvi2 = new TreeViewItem();
-                                tvi2.Header = BaseTypeExtension.To<DateTime>(dra[j]["FOLLOWUP_TIME"]).GetDateTimeFormats('g')[0].ToString();
+                                tvi2.Header = dra[j]["FOLLOWUP_TIME"].To<DateTime>().GetDateTimeFormats('g')[0];
                                 tvi2.Tag = "zyhygiene.hygiene_sick_followup_record" + ";" + "followup_no=" + dra[j]["FOLLOWUP_NO"].ToString();
                                 tvi.Items.Add(tvi2);
                             }
@@ -297,7 +297,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                         for (int m = 0; m < dtSickMental.Rows.Count; m++)
                         {
                             TreeViewItem tvi = new TreeViewItem();
-                            tvi.Header = BaseTypeExtension.To<DateTime>(dtSickMental.Rows[m]["FOLLOWUP_TIME"]).GetDateTimeFormats('g')[0].ToString();
+                            tvi.Header = dtSickMental.Rows[m]["FOLLOWUP_TIME"].To<DateTime>().GetDateTimeFormats('g')[0];
                             tvi.Tag = "zyhygiene.hygiene_mental_followup_record" + ";" + "followup_no=" + dtSickMental.Rows[m]["FOLLOWUP_NO"].ToString() + "";
                             tviMentalArchiveFollowUp.Items.Add(tvi);
                         }
@@ -339,7 +339,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                         for (int i = 0; i < dt.Rows.Count; i++)
                         {
                             TreeViewItem tvi = new TreeViewItem();
-                            tvi.Header = BaseTypeExtension.To<DateTime>(dt.Rows[i]["APPLY_TIME"]).GetDateTimeFormats('g')[0].ToString();
+                            tvi.Header = dt.Rows[i]["APPLY_TIME"].To<DateTime>().GetDateTimeFormats('g')[0];
                             tvi.Tag = "zydisp.all_recipe_view" + ";" + "RECIPE_NO=" + dt.Rows[i]["RECIPE_NO"].ToString();
                             tviDoctorArchive.Items.Add(tvi);
                         }
@@ -380,7 +380,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                         for (int i = 0; i < dt.Rows.Count; i++)
                         {
                             TreeViewItem tvi = new TreeViewItem();
-                            tvi.Header = BaseTypeExtension.To<DateTime>(dt.Rows[i]["assess_time"]).GetDateTimeFormats('g')[0].ToString();
+                            tvi.Header = dt.Rows[i]["assess_time"].To<DateTime>().GetDateTimeFormats('g')[0];
                             tvi.Tag = "zyhygiene.hygiene_sick_assess_record" + ";" + "assess_no=" + dt.Rows[i]["assess_no"].ToString();
                             tviAssessArchive.Items.Add(tvi);
                         }
