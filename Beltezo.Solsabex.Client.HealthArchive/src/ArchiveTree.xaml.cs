@@ -124,7 +124,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 #endregion
 
                 #region 健康问题档案
-                DataTable dr = ds.Tables["zyhygiene.hygiene_problem_master"];
+                DataTable dtProblem = ds.Tables["zyhygiene.hygiene_problem_master"];
                 tviProblemArchive.Tag = "zyhygiene.hygiene_problem_master" + ";" + "";
                 if (ds.Tables["zyhygiene.hygiene_problem_master"].Rows.Count > 0)
                 {
@@ -146,11 +146,11 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     }
 
                     tviProblemArchive.Items.Clear();
-                    for (int i = 0; i < dr.Rows.Count; i++)
+                    for (int i = 0; i < dtProblem.Rows.Count; i++)
                     {
-                        string problemNo = dr.Rows[i]["problem_no"].ToString();
+                        string problemNo = dtProblem.Rows[i]["problem_no"].ToString();
                         TreeViewItem tvi = new TreeViewItem();
-                        tvi.Header = dr.Rows[i]["problem_code_name"].ToString();
+                        tvi.Header = dtProblem.Rows[i]["problem_code_name"].ToString();
                         tvi.Tag = "zyhygiene.hygiene_problem_master" + ";" + "problem_no=" + problemNo;
                         // Only an exact match with the whole treePara string selects this problem.
                         // The table prefix alone does not, so a caller must pass
