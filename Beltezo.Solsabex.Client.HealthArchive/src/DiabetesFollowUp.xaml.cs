@@ -220,20 +220,20 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
             try
             {
-                int iRetun = -1;
+                int iReturn = -1;
                 // The whole table of the row is sent, not only this row.
-                iRetun = ServiceProxy<IServiceHygiene, int>.Create(x => x.SaveHealthArchive("FollowUpArchive", this._drArchive.Table));
+                iReturn = ServiceProxy<IServiceHygiene, int>.Create(x => x.SaveHealthArchive("FollowUpArchive", this._drArchive.Table));
 
                 // Only -1 is treated as failure. Any other value is passed back to the caller
                 // unchanged.
-                if (iRetun == -1)
+                if (iReturn == -1)
                 {
                     Message.Error("信息保存失败！");
                     return -1;
                 }
                 else
                 {
-                    return iRetun;
+                    return iReturn;
                 }
             }
             catch (Exception e)
