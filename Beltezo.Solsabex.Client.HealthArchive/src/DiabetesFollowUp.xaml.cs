@@ -189,16 +189,16 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         /// <returns></returns>
         public int SaveData()
         {
-            string strInternalHealthAssess;
-            strInternalHealthAssess = string.Empty;
+            string strFollowUpContent;
+            strFollowUpContent = string.Empty;
             // The form XML is captured before validation, but it is written to the row only if
             // validation passes.
-            strInternalHealthAssess = CFC_Main.GetControlXMLData();
+            strFollowUpContent = CFC_Main.GetControlXMLData();
             if (BeforeSaveCheck() < 0)
             {
                 return -1;
             }
-            _drArchive["FOLLOWUP_CONTENT"] = strInternalHealthAssess;
+            _drArchive["FOLLOWUP_CONTENT"] = strFollowUpContent;
             _drArchive["FOLLOWUP_DOCTOR"] = (((MySpeltTextBox)CFC_Main.GetFormControl("FOLLOWUP_DOCTOR")).CodeValue).To<double>();
             _drArchive["FOLLOWUP_TIME"] = ((MyDatePicker)CFC_Main.GetFormControl("FOLLOWUP_TIME")).SelectedDate;
             _drArchive["COMPLIANCE_STATE"] = ((MyComboBox)CFC_Main.GetFormControl("COMPLIANCE_STATE")).SelectedValue.To<double>();
