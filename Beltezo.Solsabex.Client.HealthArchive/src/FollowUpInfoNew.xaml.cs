@@ -48,16 +48,16 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         public void InitDataSource()
         {
             //加载下拉数据到客户端缓存中
-            CommonFunction p_Comman = new CommonFunction();
+            CommonFunction p_Common = new CommonFunction();
             DataSet p_dsComm = new DataSet();
             string p_strFilter = "";
             // Org 0 is kept alongside the login org so shared dictionary entries load together
             // with local ones.
             p_strFilter = " and org_id in (0," + _orgID + ")";
-            p_Comman.SetDictListInfo("ORG_DICT", p_strFilter, "0", ref p_dsComm);
+            p_Common.SetDictListInfo("ORG_DICT", p_strFilter, "0", ref p_dsComm);
             //随访分类
             p_strFilter = " and code in(1,2)";
-            p_Comman.SetDictListInfo("FOLLOWUP_CLASS_DICT", p_strFilter, "0", ref p_dsComm);
+            p_Common.SetDictListInfo("FOLLOWUP_CLASS_DICT", p_strFilter, "0", ref p_dsComm);
 
             DataSet dsDictSource = ClientCache.GetDictToDataSet(_orgID, p_dsComm);
 
