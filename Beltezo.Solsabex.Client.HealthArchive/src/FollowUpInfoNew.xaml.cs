@@ -139,7 +139,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
         public void PrintArchive()
         {
-            if (Message.ConfirmYesNo("是否要打印病人的健康随访?", "打印确认") != 1)
+            if (Message.ConfirmYesNo("是否要打印病人的健康随访?", "打印确认") != MessageButtonResult.Yes)
                 return;
             System.Windows.Controls.PrintDialog pd = new PrintDialog();
             // The margin is only for the printout and is reset below whether or not the dialog was
@@ -221,7 +221,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         /// <returns></returns>
         public int DeleteArchive()
         {
-            if (Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == 1)
+            if (Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == MessageButtonResult.Yes)
             {
                 this._drArchive.Delete();
                 ArchiveOperate o = new ArchiveOperate();

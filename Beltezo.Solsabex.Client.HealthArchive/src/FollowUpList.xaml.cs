@@ -312,7 +312,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             double followupStatusNew = 9;
             if (followupStatus == 9)
             {
-                if (Message.ConfirmYesNo("是否恢复选中的随访登记记录？", "提示") == 0)
+                if (Message.ConfirmYesNo("是否恢复选中的随访登记记录？", "提示") == MessageButtonResult.No)
                 {
                     return;
                 }
@@ -321,7 +321,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             }
             else
             {
-                if (Message.ConfirmYesNo("是否作废选中的随访登记记录？", "作废") == 0)
+                if (Message.ConfirmYesNo("是否作废选中的随访登记记录？", "作废") == MessageButtonResult.No)
                 {
                     return;
                 }

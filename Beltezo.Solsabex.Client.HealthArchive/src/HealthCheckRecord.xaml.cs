@@ -310,7 +310,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         /// </summary>
         public void PrintArchive()
         {
-            if (Message.ConfirmYesNo("是否要打印居民健康体检?", "打印确认") == 1)
+            if (Message.ConfirmYesNo("是否要打印居民健康体检?", "打印确认") == MessageButtonResult.Yes)
             {
                 //// 打印
                 System.Windows.Controls.PrintDialog printDialog = new System.Windows.Controls.PrintDialog();
@@ -362,7 +362,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         /// <returns>int</returns>
         public int DeleteArchive()
         {
-            if (Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == 1)
+            if (Message.ConfirmYesNo("是否要删除该档案？", "删除档案确认") == MessageButtonResult.Yes)
             {
                 // The row is only marked deleted here, so the table handed to DeleteArchive still
                 // carries the deletion. AcceptChanges then removes the row locally, and must come
