@@ -158,11 +158,11 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
         private string GetInputXml(bool newSearch, int pageIndex, int rowIndex)
         {
-            string login_inof = Beltezo.Solsabex.Client.Common.GlobalClass.GetLoginInfo();
+            string login_info = Beltezo.Solsabex.Client.Common.GlobalClass.GetLoginInfo();
 
             MyXMLEdit myXML = new MyXMLEdit();
 
-            myXML.SetXMLDoc(login_inof);
+            myXML.SetXMLDoc(login_info);
 
             myXML.AddChildNode("root", "input");
             myXML.AddChildNode("root/input", "row_follow_id");
