@@ -21,7 +21,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         #region Field
         private UIFactory uiFactory = new UIFactory();
         private double _SickID = 0.0;
-        private int _PageTatol = 0;
+        private int _PageTotal = 0;
         private int _RowsCount = 0;
         private string _InputXmlTmp;
         private bool _MentalFlag = false;
@@ -101,7 +101,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 return;
             }
             _RowsCount = xml.GetXmlNodeValue("root/output/tol_rows").To<int>();
-            _PageTatol = xml.GetXmlNodeValue("root/output/tol_pages").To<int>();
+            _PageTotal = xml.GetXmlNodeValue("root/output/tol_pages").To<int>();
 
             if (resultDataSet != null && resultDataSet.Tables.Count > 0)
             {
@@ -109,7 +109,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 if (newSearch)
                 {
                     this.lblRowCount.Content = " 共有 " + _RowsCount + "份档案";
-                    ucQueryPage.Init( _RowsCount,  _PageTatol);
+                    ucQueryPage.Init( _RowsCount,  _PageTotal);
 
                     if (_RowsCount > 0)
                     {
