@@ -133,7 +133,6 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         private string GetSearchInputXml(int pageIndex, bool newSearch,int rowSize)
         {
             string inputXml = GlobalClass.GetLoginInfo();
-            inputXml = GlobalClass.GetLoginInfo();
             MyXMLEdit xmlDoc = new MyXMLEdit();
             xmlDoc.SetXMLDoc(inputXml);
 
@@ -236,7 +235,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
             if (this.txtSickName.Text.Length > 0)
             {
-                sqlAdd = sqlAdd + " and B.sick_name like '" + this.txtSickName.Text.ToString().Replace("'", "''") + "%'";
+                sqlAdd = sqlAdd + " and B.sick_name like '" + this.txtSickName.Text.Replace("'", "''") + "%'";
             }
 
             if (this._SickID > 0)
@@ -296,7 +295,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
             if (this.txtSickName.Text.Length > 0)
             {
-                sqlAdd = sqlAdd + " and B.sick_name like '" + this.txtSickName.Text.ToString().Replace("'", "''") + "%'";
+                sqlAdd = sqlAdd + " and B.sick_name like '" + this.txtSickName.Text.Replace("'", "''") + "%'";
             }
 
             if (this._SickID > 0)
