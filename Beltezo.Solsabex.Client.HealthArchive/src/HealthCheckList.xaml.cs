@@ -341,7 +341,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             outputDS = ServiceProxy<IServiceHygiene, DataSet>.Create(x => x.GetHealthCheckRecordInfo(inputXML, ref outputXml));
             MyXMLEdit myEdit = new MyXMLEdit();
             int tol_rows = 0;
-            int ol_pages = 0;
+            int tol_pages = 0;
             myEdit.SetXMLDoc(outputXml);
             // Only the literal "false" stops here. When root/success is missing or holds any other
             // value, the code carries on to read the totals. This early return also skips
@@ -352,7 +352,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 return;
             }
             tol_rows = myEdit.GetXmlNodeValue("root/output/tol_rows").To<Int32>();
-            ol_pages = myEdit.GetXmlNodeValue("root/output/tol_pages").To<Int32>();
+            tol_pages = myEdit.GetXmlNodeValue("root/output/tol_pages").To<Int32>();
 
 
             if (outputDS != null && outputDS.Tables.Count > 0)
@@ -364,7 +364,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 if (newSearch)
                 {
                     this.lblAccount.Content = " 共有 " + tol_rows + "份体检记录";
-                    this.ucQueryPage.Init(tol_rows, ol_pages);
+                    this.ucQueryPage.Init(tol_rows, tol_pages);
                 }
                 // Setting CurrentPage after Init keeps the pager in step with the page just
                 // loaded, including page 1 after a new search.
