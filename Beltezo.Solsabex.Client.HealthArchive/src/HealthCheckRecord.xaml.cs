@@ -167,7 +167,6 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 // handled again, because a free-typed name has no code.
                 this.CFC.SetControlXMLData(strContent);
 
-                XDocument xdoc = XDocument.Parse(strContent);
                 this.GetNodesValues(strContent, "入出院医疗机构1");
                 this.GetNodesValues(strContent, "入出院医疗机构2");
                 this.GetNodesValues(strContent, "建撤床机构1");
