@@ -119,19 +119,19 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         /// <param name="e">e</param>
         private void Body_BW_TextChangedEvent(object sender, TextChangedEventArgs e)
         {
-            // Runs only when the hip text changes. The locals hold waist and hip despite their
-            // names, e.g. waist 80 and hip 100 give a ratio of 0.8.
-            double height, weight;
+            // Runs only when the hip text changes, e.g. waist 80 and hip 100 give a ratio of
+            // 0.8.
+            double waist, hip;
             double bw = 0;
             if (((MyTextBox)this.CFC.GetFormControl("臀围")).Text.IsNotNull())
             {
-                height = ((MyTextBox)this.CFC.GetFormControl("腰围")).Text.To<double>();
-                weight = ((MyTextBox)this.CFC.GetFormControl("臀围")).Text.To<double>();
+                waist = ((MyTextBox)this.CFC.GetFormControl("腰围")).Text.To<double>();
+                hip = ((MyTextBox)this.CFC.GetFormControl("臀围")).Text.To<double>();
                 // A zero hip would divide by zero, so any non-positive input clears the ratio
                 // instead.
-                if (height > 0 && weight > 0)
+                if (waist > 0 && hip > 0)
                 {
-                    bw = height / weight;
+                    bw = waist / hip;
                     bw = bw.DoubleRound(2);
                     ((MyTextBox)this.CFC.GetFormControl("腰臀围比值")).Text = bw.ToString();
                     ((MyTextBox)this.CFC.GetFormControl("腰臀围比值")).IsEnabled = false;
