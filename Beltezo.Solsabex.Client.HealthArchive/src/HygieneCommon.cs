@@ -503,7 +503,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         }
 
         //设置选择控件的状态
-        public void SetControlMidfState(UserControl userControl, object control)
+        public void SetControlModifyState(UserControl userControl, object control)
         {
             if (control is System.Windows.Controls.CheckBox)
             {
@@ -538,14 +538,14 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     {
                         // Target names are resolved through the UserControl's name scope. Unknown
                         // names give null and are ignored.
-                        SetControlMidfState(xn, userControl.FindName(xn.Name));
+                        SetControlModifyState(xn, userControl.FindName(xn.Name));
                     }
                 }
             }
         }
 
         //设置任意节点控件状态
-        private void SetControlMidfState(XmlNode node, object obj)
+        private void SetControlModifyState(XmlNode node, object obj)
         {
             if (obj != null)
             {
