@@ -967,12 +967,12 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 try
                 {
                     var controls = from ct in grid.Children.Cast<object>() where ct is Control select ct;
-                    var setdfValuetrols = from ct in controls.Cast<Control>() where ct.Tag != null select ct;
+                    var defaultValueControls = from ct in controls.Cast<Control>() where ct.Tag != null select ct;
                     // An empty <default></default> is skipped, so it never overwrites a field with
                     // blank.
-                    setdfValuetrols = from ct in setdfValuetrols.Cast<Control>() where ct.Tag.ToString().IndexOf("<default>") > -1 select ct;
-                    setdfValuetrols = from ct in setdfValuetrols.Cast<Control>() where ct.Tag.ToString().IndexOf("<default></default>") < 0 select ct;
-                    SetControlDefaultValue(setdfValuetrols);
+                    defaultValueControls = from ct in defaultValueControls.Cast<Control>() where ct.Tag.ToString().IndexOf("<default>") > -1 select ct;
+                    defaultValueControls = from ct in defaultValueControls.Cast<Control>() where ct.Tag.ToString().IndexOf("<default></default>") < 0 select ct;
+                    SetControlDefaultValue(defaultValueControls);
                 }
                 catch
                 {
@@ -989,10 +989,10 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 try
                 {
                     var controls = from ct in dockPanel.Children.Cast<Object>() where ct is Control select ct;
-                    var setdfValuetrols = from ct in controls.Cast<Control>() where ct.Tag != null select ct;
-                    setdfValuetrols = from ct in setdfValuetrols.Cast<Control>() where ct.Tag.ToString().IndexOf("<default>") > -1 select ct;
-                    setdfValuetrols = from ct in setdfValuetrols.Cast<Control>() where ct.Tag.ToString().IndexOf("<default></default>") < 0 select ct;
-                    SetControlDefaultValue(setdfValuetrols);
+                    var defaultValueControls = from ct in controls.Cast<Control>() where ct.Tag != null select ct;
+                    defaultValueControls = from ct in defaultValueControls.Cast<Control>() where ct.Tag.ToString().IndexOf("<default>") > -1 select ct;
+                    defaultValueControls = from ct in defaultValueControls.Cast<Control>() where ct.Tag.ToString().IndexOf("<default></default>") < 0 select ct;
+                    SetControlDefaultValue(defaultValueControls);
                 }
                 catch
                 {
