@@ -194,10 +194,9 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             // Resets the shared document, so each save starts from an empty root.
             xmlDoc.LoadXml(@"<?xml version=""1.0"" encoding=""GB2312""?> <root/>");
             GetPageFirstContainer(userControl.Content);
-            Grid mainGrid = this.mainGrid;
             // A null mainGrid, meaning no Grid was found on this or any earlier call, throws from
             // here to the caller; this method has no catch.
-            GetContentControl(mainGrid);
+            GetContentControl(this.mainGrid);
 
             return xmlDoc.InnerXml;
         }
@@ -471,7 +470,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                 {
                     if (isSelectBox)
                     {
-                        ((XmlElement)xmlElement).SetAttribute("value", value);
+                        xmlElement.SetAttribute("value", value);
                     }
                     else
                     {
@@ -646,8 +645,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         public void FillDict(UserControl userControl)
         {
             GetPageFirstContainer(userControl.Content);
-            Grid mainGrid = this.mainGrid;
-            GetContentControl_DICT(mainGrid);
+            GetContentControl_DICT(this.mainGrid);
         }
 
         //遍历Grid容器的所有子项
@@ -762,8 +760,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         public void EmptyControlData(UserControl userControl)
         {
             GetPageFirstContainer(userControl.Content);
-            Grid mainGrid = this.mainGrid;
-            GetContentControl_Empty(mainGrid);
+            GetContentControl_Empty(this.mainGrid);
         }
 
         //遍历Grid容器的所有子项
@@ -933,8 +930,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         public void SetDefaultValue(UserControl userControl)
         {
             GetPageFirstContainer(userControl.Content);
-            Grid mainGrid = this.mainGrid;
-            GetContentControl_DefaultValue(mainGrid);
+            GetContentControl_DefaultValue(this.mainGrid);
         }
 
         //遍历Grid容器的所有子项
