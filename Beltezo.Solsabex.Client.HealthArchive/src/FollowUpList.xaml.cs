@@ -71,7 +71,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             DataSet dictInfoSet = new DataSet();
             CommonFunction commFunction = new CommonFunction();
             // Attached once here, because the pager drives every query after the first page.
-            ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurrentPageChanged);
 
             commFunction.SetDictListInfo("FOLLOWUP_CLASS_DICT", "1", ref dictFormXml);
             commFunction.SetDictListInfo("STAFF_DICT", "1", ref dictFormXml);
@@ -340,7 +340,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
     
         #region  翻页控件相关事件
 
-        private void ucQueryPage_OnCurentPageChanged(object sender, EventArgs e)
+        private void ucQueryPage_OnCurrentPageChanged(object sender, EventArgs e)
         {
             // Keeps the pager as it is (newSearch false) and selects the first row of the new
             // page.

@@ -48,7 +48,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             this.btnQuery.Click += new RoutedEventHandler(btnQuery_Click);
             this.btnEdit.Click += new RoutedEventHandler(btnEdit_Click);
             this.btnExpExcel.Click += new RoutedEventHandler(btnExpExcel_Click);
-            this.ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            this.ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurrentPageChanged);
             // 取得控件数据源
             DataSet resultDataSet = new DataSet();
             DataSet allDictDataSet = new DataSet();
@@ -77,7 +77,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
         /// <summary>
         /// 按页查询
         /// </summary>
-        protected void ucQueryPage_OnCurentPageChanged(object sender, EventArgs e)
+        protected void ucQueryPage_OnCurrentPageChanged(object sender, EventArgs e)
         {
             QueryArchive(this.ucQueryPage.CurrentPage, false);
         }

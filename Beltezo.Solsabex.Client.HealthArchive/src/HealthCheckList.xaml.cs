@@ -33,7 +33,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
             btnSearch.Click += new RoutedEventHandler(btnSearch_Click);
 
             //注册查询控件换页响应事件
-            ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurrentPageChanged);
             grdList.PreviewMouseDoubleClick += grdList_PreviewMouseDoubleClick;
         }
         public HealthCheckList(bool isShowSearch)
@@ -43,7 +43,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
             dtcheckup_time.StartDate = System.DateTime.Today.AddMonths(-1);
             btnSearch.Click += new RoutedEventHandler(btnSearch_Click);
-            ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurentPageChanged);
+            ucQueryPage.OnCurrentPageChanged += new QueryPageNew.ChangedEventHandler(ucQueryPage_OnCurrentPageChanged);
             grdList.PreviewMouseDoubleClick += grdList_PreviewMouseDoubleClick;
 
             // The no-argument constructor waits for a search click, while this one runs the first
@@ -57,7 +57,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
 
         }
         //②换页事件处理
-        protected void ucQueryPage_OnCurentPageChanged(object sender, EventArgs e)
+        protected void ucQueryPage_OnCurrentPageChanged(object sender, EventArgs e)
         {
            this.RetrieveData(this.ucQueryPage.CurrentPage,false);
         }
@@ -178,7 +178,7 @@ namespace Beltezo.Solsabex.Client.HealthArchive
                     Message.Info("删除健康体检信息成功！");
                     // Reloading the current page keeps the same totals. After the last row on a page
                     // is deleted, that page can come back empty.
-                    this.ucQueryPage_OnCurentPageChanged(null, null);
+                    this.ucQueryPage_OnCurrentPageChanged(null, null);
                 }
                 else
                 {
