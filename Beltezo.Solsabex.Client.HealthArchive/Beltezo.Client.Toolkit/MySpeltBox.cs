@@ -157,18 +157,29 @@ namespace Beltezo.Client.Toolkit
         {
             if (_showing) return;
             SetCode(string.Empty, false);
-            string text = _txtSpell.Text.Trim().Replace("'", "''");
-            foreach (char c in "[]*%") text = text.Replace(c.ToString(), string.Empty);
-            if (text.Length == 0 || _dataSource == null)
+            string condition = _dataSource == null ? string.Empty : SpellFilter(_dataSource, _txtSpell.Text);
+            if (condition.Length == 0)
             {
                 _popup.IsOpen = false;
                 return;
             }
-            string condition = "CONVERT(CODE, 'System.String') LIKE '" + text + "*' OR NAME LIKE '*" + text + "*'";
-            if (_dataSource.Columns.Contains("SPELL_CODE")) condition += " OR SPELL_CODE LIKE '" + text + "*'";
             _list.ItemsSource = Rows(condition);
             _list.SelectedIndex = 0;
             _popup.IsOpen = _list.Items.Count > 0;
+        }
+
+        /// <summary>
+        /// The row filter for typed text: the rows whose code or spell code starts with it or whose name
+        /// holds it; the empty string when nothing is typed.
+        /// </summary>
+        public static string SpellFilter(DataTable table, string typed)
+        {
+            string text = typed.Trim().Replace("'", "''");
+            foreach (char c in "[]*%") text = text.Replace(c.ToString(), string.Empty);
+            if (text.Length == 0) return string.Empty;
+            string condition = "CONVERT(CODE, 'System.String') LIKE '" + text + "*' OR NAME LIKE '*" + text + "*'";
+            if (table.Columns.Contains("SPELL_CODE")) condition += " OR SPELL_CODE LIKE '" + text + "*'";
+            return condition;
         }
 
         private void SpellKeyDown(object sender, KeyEventArgs e)
